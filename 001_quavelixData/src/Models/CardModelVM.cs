@@ -1,0 +1,7 @@
+namespace quavelix.Data.Models
+{
+    public class CardModelVM
+    {
+        public CardModel Model { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using quavelix.Data.Base;
+using quavelix.Data.Clients.PriceTag;
+
+namespace quavelix.Data.Queries
+{
+    /// <summary>
+    /// This query returns the text form of Price with tax included.
+    /// </summary>
+    [Android.Runtime.PreserveAttribute(AllMembers = true)]
+    public class GetDisplayPriceWithTaxQuery : QueryBase<string>
+    
+    {
+        public string Price { get; set; }
+    }
+}

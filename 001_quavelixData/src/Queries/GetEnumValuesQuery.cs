@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using quavelix.Data.Base;
+using quavelix.Data.Res;
+using quavelix.Data.SharedModels;
+using quavelix.Data.Extensions;
+
+namespace quavelix.Data.Queries
+{
+    public class GetEnumValuesQuery
+    {
+        /// <summary>
+        /// Every enum member gets the same "Option_{type}_{member}" key used by GetEnumStringQuery.
+        /// A missing resource becomes "" rather than null, so the list never has null names.
+        /// </summary>
+        public List<EnumNameModel<T>> Execute<T>() where T : struct
+        {
+            var t = typeof(T).GetTypeInfo().Name;
+            var r = new List<EnumNameModel<T>>();
+
+            foreach (var r1 in Enum.GetValues(typeof(T)))
+            {
+                r.Add(new EnumNameModel<T>
+                {
+                    Id = (T) r1,
+                    Name = ($"Option_{t}_{(T) r1}").ToResource()??""
+                });
+            }
+
+            return r;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using quavelix.Data.Base;
+using quavelix.Data.Extensions;
+using quavelix.Data.Helpers;
+using quavelix.Data.Services;
+using quavelix.Data.Tables;
+
+namespace quavelix.Data.Queries
+{
+    public class GetLocalTrailingCountryCode
+    {
+        public string Execute()
+        {
+            // This returns null when the TrailingCountryCode setting is missing.
+            return new Repository<SystemSettings>().Find(r => r.Name == "TrailingCountryCode")?.Value;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Util;
+using Android.Widget;
+using quavelix.Data.Exceptions;
+using quavelix.Data.Extensions;
+
+namespace quavelix.Droid
+{
+    /// <summary>
+    /// Starts BackgroundService once the phone has finished booting.
+    /// </summary>
+    [BroadcastReceiver(Enabled = true)]
+    [IntentFilter(new[] { "android.intent.action.BOOT_COMPLETED" })]
+    public class AlarmReceiver : BroadcastReceiver
+    {
+        const string TAG = "cymerio.live";
+        public override void OnReceive(Context context, Intent intent)
+        {
+
+            // Any exception is swallowed, so a failed service start never crashes the receiver
+            // during boot.
+            try
+            {
+                var intent1 = new Intent(context, typeof(BackgroundService));
+                if (intent1 != null)
+                {
+                    context.StartService(intent1);
+                }
+
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

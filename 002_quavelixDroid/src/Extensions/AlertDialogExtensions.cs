@@ -1,0 +1,22 @@
+using Android.Content;
+using Android.Views;
+using AndroidX.AppCompat.App;
+
+namespace quavelix.Droid.Extensions
+{
+    public static class AlertDialogExtensions
+    {
+        /// <summary>
+        /// Tints the framework title divider, found by name in the android package, with the accent
+        /// colour. Returns the same dialog so calls can be chained.
+        /// </summary>
+        public static AlertDialog StyleDialog(this AlertDialog dialog, Context context)
+        {
+            var yellow = context.Resources.GetColor(Resource.Color.accent_color);
+            int dividerId = context.Resources.GetIdentifier("titleDivider", "id", "android");
+            View divider = dialog.Window.DecorView.FindViewById(dividerId);
+            divider.SetBackgroundColor(yellow);
+            return dialog;
+        }
+    }
+}

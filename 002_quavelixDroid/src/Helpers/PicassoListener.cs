@@ -1,0 +1,14 @@
+using Square.Picasso;
+
+namespace quavelix.Droid.Helpers
+{
+    /// <summary>
+    /// Picasso listener that ignores image load failures.
+    /// </summary>
+    public class PicassoListener : Java.Lang.Object, Picasso.IListener
+    {
+        public void OnImageLoadFailed(Picasso p0, Android.Net.Uri p1, Java.Lang.Exception p2)
+        {
+        }
+    }
+}
