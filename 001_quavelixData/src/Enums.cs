@@ -1,10 +1,7 @@
 using System;
-using Android.Runtime;
 
-namespace quavelix.Data
+namespace quavelix.Data.Enums
 {
-    public class Enums
-    {
         /// <summary>
         /// Every member except All is a power of two, so several categories can be combined in one
         /// value.
@@ -22,7 +19,15 @@ namespace quavelix.Data
             /// All is zero and holds no bits, so HasFlag(All) is true for every value; compare with
             /// == to detect it.
             /// </summary>
-            All = 0
+            All = 0,
+
+            /// <summary>
+            /// Category types the insert screen checks for; the server numbers are not known, so
+            /// they take unused bits.
+            /// </summary>
+            Car = 128,
+            Motorbike_Scooter = 256,
+            RoomMate = 512
         }
 
         [Flags]
@@ -38,6 +43,30 @@ namespace quavelix.Data
             PayNet = 7,
             MPesa = 8,
             SavedCard = 9,
+
+            /// <summary>
+            /// Types the payment screens handle; the server numbers are not known, so they
+            /// continue the sequence.
+            /// </summary>
+            BankTransferAccount = 10,
+            MobileDeviceOperator = 11,
+            PaycoDebitCard = 12,
+            Call = 13,
+            FreeModify = 14,
+            KapidaOdeme = 15,
+            PhonePayNow = 16,
+            PhonePayNowForegin = 17,
+            WebMoney = 18,
+            IqPay = 19,
+            Cash = 20,
+            Invoice = 21,
+            Bonus = 22,
+            BalanceByDeposit = 23,
+            BalanceByCampaign = 24,
+            BalanceByBonusCampaign = 25,
+            BalanceByFreeCampaign = 26,
+            BalanceByAdminIncrease = 27,
+            BalanceByReturnedAdsRunningTimeRemaining = 28,
         }
 
         public enum AdvertiserType
@@ -109,9 +138,11 @@ namespace quavelix.Data
 
         public enum ChatStatusType
         {
+            Undefined = 0, // no status given
             online = 1, //Bağlı
             offline = 2, //Bağlı Değil
             busy = 3, //Meşgul
+            StatusVisited = 4, // the ad was visited; server number not known
         }
 
         public enum ClientNotificationType
@@ -231,6 +262,13 @@ namespace quavelix.Data
             ExclusiveAdvertisement = 228,
 
             ExtSmsReceiving = 256,
+
+            /// <summary>
+            /// Reasons outside the ad flags; they take the next free bits, so no combination of the
+            /// members above equals them.
+            /// </summary>
+            Vip = 512,
+            AdaVakift = 1024,
         }
 
         public enum PriceFrequency
@@ -281,9 +319,4 @@ namespace quavelix.Data
             PriceAsc = 3,
             DateDesc = 2
         }
-
-
-    }
-
-
 }

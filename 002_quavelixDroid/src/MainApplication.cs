@@ -225,7 +225,7 @@ namespace quavelix.Droid
 
                     var pushData = new NotificationData.PushMessage<NotificationSavedSearchData>
                     {
-                        Type = NotificationData.MessageType.SaveSearch,
+                        Type = NotificationData.MessageType.Watch,
                         Data = data
 
                     };
@@ -264,7 +264,7 @@ namespace quavelix.Droid
 
                     var pushData = new NotificationData.PushMessage<NotificationTestData>
                     {
-                        Type = NotificationData.MessageType.AppTest,
+                        Type = NotificationData.MessageType.Test,
                         Data = data
 
                     };
@@ -535,7 +535,7 @@ namespace quavelix.Droid
 
                     TaskExt.RunSafe(() => ProceedChatMessage(chatData.Data, isSilent));
                     break;
-                case NotificationData.MessageType.SaveSearch:
+                case NotificationData.MessageType.Watch:
                     var watchData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationSavedSearchData>>(message.Data["pzmessage"]);
 
                     TaskExt.RunSafe(() => ProceedWatchData(watchData.Data, isSilent));
@@ -545,7 +545,7 @@ namespace quavelix.Droid
 
                     TaskExt.RunSafe(() => ProceedPriceReduceData(priceReduceData.Data, isSilent));
                     break;
-                case NotificationData.MessageType.AppTest:
+                case NotificationData.MessageType.Test:
                     var testData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationTestData>>(message.Data["pzmessage"]);
 
                     TaskExt.RunSafe(() => ProceedTestData(testData.Data, isSilent));

@@ -164,7 +164,7 @@ namespace quavelix.Droid
                     // Any difference counts, not only a newer server version.
                     versionDifferent = serverVersion.Data != localVersion;
 
-                    var cookies = PazarSettings.GetCookiesCollection(new Uri("https://www.galladex.al/").Authority);
+                    var cookies = PazarSettings.GetCookiesCollection(new Uri(Data.Helpers.SettingsHelper.SiteUrl).Authority);
                     var cookiesCollection = cookies.OfType<Cookie>().ToList();
 
                     // A missing auth cookie means the session is gone, so local login state is

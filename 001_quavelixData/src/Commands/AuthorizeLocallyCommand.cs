@@ -27,6 +27,7 @@ namespace quavelix.Data.Commands
             {
                 PazarSettings.UserName = Name;
                 PazarSettings.AdvertiserId = advertiser.Data;
+                PazarSettings.IsLoggedIn = true;
                 new RegisterPushNotificationsCommand().Execute();
                 return true;
             }

@@ -18,8 +18,8 @@ namespace quavelix.Data.Commands
 
             RegisterPush?.Invoke();
 
-            // Blocks the caller until the connect task completes.
-            TaskExt.RunSafe(() => new ChatHubClient().Connect()).Wait();
+            // Not awaited: Connect keeps retrying while the hub is unreachable.
+            TaskExt.RunSafe(() => new ChatHubClient().Connect());
         }
     }
 }

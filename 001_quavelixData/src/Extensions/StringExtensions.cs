@@ -52,10 +52,10 @@ namespace quavelix.Data.Extensions
         /// </summary>
         public static string ToResource(this string key)
         {
-            var culture = Res.Strings.Culture.Name;
             var assembly = typeof(Res.Strings).GetTypeInfo().Assembly;
             var resourceManager = new ResourceManager("quavelix.Data.Res.Strings", assembly);
-            return resourceManager.GetString(key, new System.Globalization.CultureInfo(culture));
+            // With no culture set, the current UI culture is used.
+            return resourceManager.GetString(key, Res.Strings.Culture);
         }
 
         /// <summary>

@@ -94,14 +94,18 @@ namespace quavelix.Data.Extensions
             });
         }
 
+        /// <summary>
+        /// start and stop are passed so the awaiting SafeFunc overload is chosen, not SafeFunc&lt;T&gt;
+        /// with T a task, which would let the exception escape.
+        /// </summary>
         public static Task RunSafe(Func<Task> action)
         {
-            return Task.Run(() => SafeFunc(action));
+            return Task.Run(() => SafeFunc(action, null, null));
         }
 
         public static Task<T> RunSafe<T>(Func<Task<T>> action)
         {
-            return Task.Run(() => SafeFunc(action));
+            return Task.Run(() => SafeFunc(action, null, null));
         }
 
         public static Task<T> RunSafe<T>(Func<Task<T>> action, Action start, Action stop)

@@ -115,5 +115,80 @@ namespace quavelix.Data.Helpers
                 return String.Empty;
             }
         }
+
+        /// <summary>
+        /// The site's base URL with its trailing slash: API, pages, chat hub and images.
+        /// </summary>
+        public static string SiteUrl
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["SiteUrl"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
+
+        public static string PaymentApiUrl
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["PaymentApiUrl"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
+
+        public static string SmtpHost
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["SmtpHost"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The RSA private key (PEM) of RsaCrypto. Line breaks inside the App.config value are
+        /// read as spaces, which the PEM reader accepts.
+        /// </summary>
+        public static string RsaKey
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["RsaKey"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The Mogo car-finance partner's endpoint for new leads.
+        /// </summary>
+        public static string MogoApiUrl
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["MogoApiUrl"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
     }
 }

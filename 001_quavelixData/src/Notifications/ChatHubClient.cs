@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
-using quavelix.Data.Helpers.Connectivity;
-using quavelix.Data.Helpers.Logger;
+using quavelix.Data.Helpers;
 using quavelix.Data.Queries;
-using quavelix.Data.Services.OfflineNotificationQueueManager;
 using quavelix.Data.Shared;
 using Android.Runtime;
 
@@ -27,20 +25,20 @@ namespace quavelix.Data.Notifications
 
         public static void AuthUser()
         {
-            Uri uri = new Uri("https://www.marketplace.example/");
+            Uri uri = new Uri(SettingsHelper.SiteUrl);
             var Cookies = PazarSettings.GetCookiesCollection(uri.Authority);
-            _hubConnection.CookieContainer.Add(uri, Cookies);
+            _hubConnection?.CookieContainer.Add(uri, Cookies);
         }
 
         public async Task<bool> Init()
         {
             try
             {
-                _hubConnection = new HubConnection("https://www.marketplace.example/", new Dictionary<string, string> {{"UserId", PazarSettings.AdvertiserId.ToString()}});
+                _hubConnection = new HubConnection(SettingsHelper.SiteUrl, new Dictionary<string, string> {{"UserId", PazarSettings.AdvertiserId.ToString()}});
 
                 _hubConnection.Protocol = new Version(1, 4);
                 _hubConnection.CookieContainer = new System.Net.CookieContainer();
-                Uri uri = new Uri("https://www.marketplace.example/");
+                Uri uri = new Uri(SettingsHelper.SiteUrl);
                 var Cookies = PazarSettings.GetCookiesCollection(uri.Authority);
                 _hubConnection.CookieContainer.Add(uri, Cookies);
 

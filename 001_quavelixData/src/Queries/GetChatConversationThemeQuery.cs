@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using quavelix.Data.Base;
-using quavelix.Data.Chat;
-using quavelix.Data.Clients;
-using quavelix.Data.Clients.Ad;
-using quavelix.Data.Clients.Adresses;
 using quavelix.Data.SharedModels;
 
 namespace quavelix.Data.Queries

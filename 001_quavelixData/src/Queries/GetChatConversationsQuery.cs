@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using quavelix.Data.Base;
-using quavelix.Data.Chat;
 using quavelix.Data.Extensions;
 using quavelix.Data.Res;
 

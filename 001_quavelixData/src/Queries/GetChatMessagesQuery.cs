@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using quavelix.Data.Base;
-using quavelix.Data.Chat;
 using quavelix.Data.Extensions;
-using quavelix.Data.Repositories.Chat;
 using quavelix.Data.Services;
 
 namespace quavelix.Data.Queries

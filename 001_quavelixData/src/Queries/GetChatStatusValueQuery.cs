@@ -1,6 +1,4 @@
 using quavelix.Data.Base;
-using quavelix.Data.Chat;
-using quavelix.Data.Clients;
 using quavelix.Data.SharedModels;
 using quavelix.Data.Tables;
 

@@ -1,5 +1,4 @@
 using quavelix.Data.Base;
-using quavelix.Data.Clients.Ad;
 using quavelix.Data.Commands;
 
 namespace quavelix.Data.Queries

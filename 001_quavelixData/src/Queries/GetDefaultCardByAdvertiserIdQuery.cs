@@ -1,5 +1,4 @@
 using quavelix.Data.Base;
-using quavelix.Data.Cards;
 using quavelix.Data.Models;
 using quavelix.Data.Tables;
 

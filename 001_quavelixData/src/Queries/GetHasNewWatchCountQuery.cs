@@ -1,5 +1,4 @@
 using quavelix.Data.Base;
-using quavelix.Data.Clients.PopUp;
 using quavelix.Data.Tables;
 
 namespace quavelix.Data.Queries

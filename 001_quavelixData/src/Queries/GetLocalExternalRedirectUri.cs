@@ -15,7 +15,7 @@ namespace quavelix.Data.Queries
 
             // The provider name goes into the callback path, for example
             // ExternalLoginGoogleCallback.
-            string siteBaseUrl = "https://www.marketplace.example/";
+            string siteBaseUrl = Helpers.SettingsHelper.SiteUrl;
 
 
             // For Facebook the URL ends with a bare "?" and carries no __provider__ parameter.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using quavelix.Data.Base;
-using quavelix.Data.Clients.Package;
 using quavelix.Data.Tables;
 
 namespace quavelix.Data.Queries

@@ -1,5 +1,4 @@
 using quavelix.Data.Base;
-using quavelix.Data.Clients.Advertiser;
 using quavelix.Data.Tables;
 
 

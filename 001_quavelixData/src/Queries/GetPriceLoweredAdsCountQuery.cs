@@ -1,6 +1,5 @@
 using System.Net.Http;
 using quavelix.Data.Base;
-using quavelix.Data.Clients.Ad;
 using quavelix.Data.Extensions;
 using quavelix.Data.Helpers;
 using quavelix.Data.Services;

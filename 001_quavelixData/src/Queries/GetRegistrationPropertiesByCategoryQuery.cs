@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using quavelix.Data.Base;
-using quavelix.Data.Products;
 using quavelix.Data.SharedModels;
 using quavelix.Data.Tables;
 

@@ -1,13 +1,10 @@
 using Android.Runtime;
-using Cymerio.Helpers;
 using quavelix.Data.Base;
 using quavelix.Data.Bindings;
 using quavelix.Data.Commands;
-using quavelix.Data.Databases;
 using quavelix.Data.Enums;
 using quavelix.Data.Models;
 using quavelix.Data.SharedModels;
-using quavelix.Data.Specs;
 using quavelix.Data.Tables;
 using Plugin.Settings;
 using System;

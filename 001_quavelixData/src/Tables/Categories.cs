@@ -1,5 +1,4 @@
 using Android.Runtime;
-using SQLite;
 using quavelix.Data.Bindings;
 
 namespace quavelix.Data.Tables

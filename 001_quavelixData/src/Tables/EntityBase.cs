@@ -3,7 +3,7 @@ using SQLite;
 
 namespace quavelix.Data.Tables
 {
-    [Preserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class EntityBase : ISqlEntity
     {
         /// <summary>

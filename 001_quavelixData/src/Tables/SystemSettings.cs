@@ -1,5 +1,4 @@
 using Android.Runtime;
-using SQLite;
 
 namespace quavelix.Data.Tables
 {

@@ -14,7 +14,7 @@ namespace quavelix.Droid.Extensions
         {
             switch (val)
             {
-                case ImageTakeOrPickAction.TakePicture:
+                case ImageTakeOrPickAction.TakeShot:
                     return Android.Resource.Drawable.IcMenuCamera;
                 case ImageTakeOrPickAction.PickFromGallery:
                     return Android.Resource.Drawable.IcMenuGallery;
@@ -24,18 +24,18 @@ namespace quavelix.Droid.Extensions
         }
 
         /// <summary>
-        /// Maps an image action to a built-in menu icon. Show uses the compass icon, and unlisted
+        /// Maps an image action to a built-in menu icon. Change uses the compass icon, and unlisted
         /// values throw.
         /// </summary>
         public static int GetIconFromEnum(this ImageAction val)
         {
             switch (val)
             {
-                case ImageAction.Primary:
+                case ImageAction.SetPrimary:
                     return Android.Resource.Drawable.IcMenuEdit;
                 case ImageAction.Remove:
                     return Android.Resource.Drawable.IcMenuDelete;
-                case ImageAction.Show:
+                case ImageAction.Change:
                     return Android.Resource.Drawable.IcMenuCompass;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(val), val, null);

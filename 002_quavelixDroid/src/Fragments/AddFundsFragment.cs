@@ -375,7 +375,7 @@ namespace quavelix.Droid.Fragments
         {
             switch (data.PaymentMethod)
             {
-                case AdPaymentType.CreditCard:
+                case AdPaymentType.Card:
                     // The first argument is always 0 here.
                     this.GetMain().GoToCardPayment(0, data.InvoiceId);
                     break;

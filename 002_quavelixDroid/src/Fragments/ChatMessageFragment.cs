@@ -383,7 +383,7 @@ namespace quavelix.Droid.Fragments
                 // The status row shows only when there is both a status value and text for it.
                 // StatusVisited picks the visited icon, and every other status gets the
                 // non-visited one.
-                bool value = result.Data.StatusValue != ChatStatusType.StatusNotSpecified && result.Data.StatusText != null;
+                bool value = result.Data.StatusValue != ChatStatusType.Undefined && result.Data.StatusText != null;
                 additionalRootView.Visibility = value ? ViewStates.Visible : ViewStates.Gone;
                 additionalRootView.SetBackgroundColor(Color.Transparent);
 

@@ -225,9 +225,9 @@ namespace quavelix.Droid.Fragments
 
 			BtnForgotPassword.Click += (sender, args) => { this.GetMain().GotoForgotPassword(); };
 
-			RadioChangeRenew.Tag = (int) DoEditSelectAction.ChangeRenew;
-			RadioQuickRenewal.Tag = (int) DoEditSelectAction.QuickRenewal;
-			RadioRemove.Tag = (int) DoEditSelectAction.Remove;
+			RadioChangeRenew.Tag = (int) DoEditSelectAction.Renew;
+			RadioQuickRenewal.Tag = (int) DoEditSelectAction.Renewal;
+			RadioRemove.Tag = (int) DoEditSelectAction.Delete;
 
 			RadioChangeRenew.Click += RadioChangeRenewOnClick;
 			RadioQuickRenewal.Click += RadioChangeRenewOnClick;
@@ -344,7 +344,7 @@ namespace quavelix.Droid.Fragments
 
 			switch (_command.DoAction)
 			{
-				case DoEditSelectAction.QuickRenewal:
+				case DoEditSelectAction.Renewal:
 
 					if (!decimal.TryParse(_command.ModifyPriceValue, NumberStyles.Any, new CultureInfo("en-US"), out var price))
 						price = 0;
@@ -378,14 +378,14 @@ namespace quavelix.Droid.Fragments
 
 
 
-				case DoEditSelectAction.ChangeRenew:
+				case DoEditSelectAction.Renew:
 
 					await TaskExt.RunSafe<bool>(() => DialogOnOnComplete(AdPaymentType.None)).ConfigureAwait(false);
 					return;
 
 
 
-				case DoEditSelectAction.Remove:
+				case DoEditSelectAction.Delete:
 					await TaskExt.RunSafe<bool>(() => DialogOnOnComplete(AdPaymentType.None)).ConfigureAwait(false);
 					break;
 			}
@@ -410,11 +410,11 @@ namespace quavelix.Droid.Fragments
 
 			switch (_command.DoAction)
 			{
-				case DoEditSelectAction.Remove:
+				case DoEditSelectAction.Delete:
 					Activity.ShowToast(Strings.Fragment_AdEdit_DeleteSuccess);
 					this.GetMain().GotoHome();
 					return true;
-				case DoEditSelectAction.ChangeRenew:
+				case DoEditSelectAction.Renew:
 					this.GetMain().GotoRenewAd(AdId);
 					return true;
 			}
@@ -428,7 +428,7 @@ namespace quavelix.Droid.Fragments
 					this.GetMain().GoToCardPayment(AdId, result.Data.GetValueOrDefault(), smsType.Data.ToString());
 					break;
 
-				case AdPaymentType.CreditCard:
+				case AdPaymentType.Card:
 					
 					this.GetMain().GoToCustomCardPayment(AdId, result.Data.GetValueOrDefault(), null, null);
 					break;
@@ -488,7 +488,7 @@ namespace quavelix.Droid.Fragments
 
 					break;
 
-				case AdPaymentType.PayBySavedCard:
+				case AdPaymentType.SavedCard:
 					await PayBySavedCard(result).ConfigureAwait(false);
 					break;
 			}
@@ -513,7 +513,7 @@ namespace quavelix.Droid.Fragments
 			if (!_isUserHasCards)
 			{
 				//redirect to card add page
-				this.GetMain().GotoSavedCardPage(role: RedirectPage.Edit, adId: AdId);
+				this.GetMain().GotoSavedCardPage(role: RedirectPage.PayAd, adId: AdId);
 			}
 			else
 			{
@@ -527,7 +527,7 @@ namespace quavelix.Droid.Fragments
 					AdId = AdId,
 					PaymentId = result.Data.GetValueOrDefault(),
 					TypeSms = smsTypeValue.Data.ToString()
-				}, AdPaymentType.PayBySavedCard);
+				}, AdPaymentType.SavedCard);
 
 				this.GetMain().HideProgress();
 

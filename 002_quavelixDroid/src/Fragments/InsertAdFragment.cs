@@ -291,7 +291,7 @@ namespace quavelix.Droid.Fragments
                        StaticPersistance.Instance.CreateAd.ChangeAdCategoryCmd.CategoryId = item.Id;
                        // A new category resets the type to None. Until LoadTypes picks a type,
                        // _LoadNewCategoryProperties does nothing.
-                       StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = AdCategoryType.None;
+                       StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = AdCategoryType.All;
 
                        // Selecting category 3026 stores 3025 instead. The item.Id check below
                        // still uses the id that was picked, not the stored one.
@@ -390,7 +390,7 @@ namespace quavelix.Droid.Fragments
                         .Select(r => new EnumNameModel<AdCategoryType>() { Id = r, Name = r.ToResourceString() })
                         .ToList();
                 // The first type returned is preselected. An empty list gives None.
-                StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = (_AdCategoryTypes.FirstOrDefault()?.Id).GetValueOrDefault(AdCategoryType.None);
+                StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = (_AdCategoryTypes.FirstOrDefault()?.Id).GetValueOrDefault(AdCategoryType.All);
                 RunOnUi(() =>
                 {
                     // The vehicle options and the properties are rebuilt for the preselected type
@@ -415,7 +415,7 @@ namespace quavelix.Droid.Fragments
                               {
                                   // Clearing the selection sets the type back to None, which hides
                                   // the vehicle fields and skips loading properties.
-                                  StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = adType?.Id ?? AdCategoryType.None;
+                                  StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = adType?.Id ?? AdCategoryType.All;
 
                                   _TriggerVehicleOptions();
                                   _LoadNewCategoryProperties();
@@ -540,7 +540,7 @@ namespace quavelix.Droid.Fragments
 
                                         // Set as primary first clears the primary flag and padding
                                         // on every filled slot, so only one photo stays primary.
-                                        if (action.Id == ImageAction.SetAsPrimary)
+                                        if (action.Id == ImageAction.SetPrimary)
                                         {
                                             var imageViews = EnumerateImageViews();
                                             foreach (var imagev in imageViews)
@@ -571,7 +571,7 @@ namespace quavelix.Droid.Fragments
                                             // with the no_photo image.
                                             BindTakeOrPick(imageId);
 
-                                            if (action.Id == ImageAction.Edit)
+                                            if (action.Id == ImageAction.Change)
                                             {
                                                 // Edit sends a synthetic touch Up to the slot just
                                                 // rebound, so the take-or-pick dialog opens at once
@@ -713,7 +713,7 @@ namespace quavelix.Droid.Fragments
                             settings.OnSelect = (action) =>
                             {
 
-                                if (action.Id == ImageAction.SetAsPrimary)
+                                if (action.Id == ImageAction.SetPrimary)
                                 {
                                     var imageViews = EnumerateImageViews();
                                     foreach (var imagev in imageViews)
@@ -741,7 +741,7 @@ namespace quavelix.Droid.Fragments
 
                                     BindTakeOrPick(imageId);
 
-                                    if (action.Id == ImageAction.Edit)
+                                    if (action.Id == ImageAction.Change)
                                     {
                                         image.DispatchTouchEvent(MotionEvent.Obtain(1, 1, MotionEventActions.Up, image.GetX() + 1, image.GetY() + 1, MetaKeyStates.NumLockOn));
                                     }
@@ -841,7 +841,7 @@ namespace quavelix.Droid.Fragments
                             settings.DialogTitle = Strings.ImageAction_Title;
                             settings.OnSelect = action =>
                             {
-                                if(action.Id == ImageAction.SetAsPrimary)
+                                if(action.Id == ImageAction.SetPrimary)
                                 {
                                     var imageViews = EnumerateImageViews();
                                     foreach (var imagev in imageViews)
@@ -864,7 +864,7 @@ namespace quavelix.Droid.Fragments
 
                                     BindTakeOrPick(imageId);
 
-                                    if (action.Id == ImageAction.Edit)
+                                    if (action.Id == ImageAction.Change)
                                     {
                                         image.DispatchTouchEvent(MotionEvent.Obtain(1, 1, MotionEventActions.Up, image.GetX() + 1, image.GetY() + 1, MetaKeyStates.NumLockOn));
                                     }
@@ -1401,7 +1401,7 @@ namespace quavelix.Droid.Fragments
         {
             var categoryType = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum;
             // When the type is None, the properties list is left as it was.
-            if (categoryType == AdCategoryType.None) return;
+            if (categoryType == AdCategoryType.All) return;
             var isCarOrMotorbike = categoryType == AdCategoryType.Motorbike_Scooter || categoryType == AdCategoryType.Car;
             var isRoomMate = categoryType == AdCategoryType.RoomMate;
             var isRoomRent = new GetLocalRoomMateCategoryId().Execute() == StaticPersistance.Instance.CreateAd.ChangeAdCategoryCmd.CategoryId;
@@ -1432,7 +1432,7 @@ namespace quavelix.Droid.Fragments
             {
                 // The PriceFrequency property is kept only for Car. For the other types it is
                 // removed, so the price block stays visible.
-                var list = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum == AdCategoryType.Car ? properties.Data.Properties.ToList() : properties.Data.Properties.Where(r => r.DisplayType != DisplayTypeEnum.PriceFrequency).ToList();
+                var list = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum == AdCategoryType.Car ? properties.Data.Properties.ToList() : properties.Data.Properties.Where(r => r.DisplayType != DisplayTypeEnum.pricereplace).ToList();
                 RunOnUi(() => UpdateCategoryProperties(list));
             }
         }
@@ -1442,7 +1442,7 @@ namespace quavelix.Droid.Fragments
             _CategoryPropertiesAdapter.SetProperties(list);
             // Each property is given 40 in child size, so 5 properties give 200.
             _layoutManager.SetChildSize(list.Count * 40);
-            var showPrice = list.Any(r => r.DisplayType == DisplayTypeEnum.PriceFrequency);
+            var showPrice = list.Any(r => r.DisplayType == DisplayTypeEnum.pricereplace);
             // When a PriceFrequency property is present, the price block is hidden.
             priceContainer.Visibility = showPrice ? ViewStates.Gone : ViewStates.Visible;
         }

@@ -158,7 +158,7 @@ namespace quavelix.Droid.Fragments
                     // unobserved in an async void lambda.
                     btnCall.Click += (sender, args) => Data.Extensions.TaskExt.RunSafe(BtnCallOnClick);
                     break;
-                case AdPaymentType.PaynetEwallet:
+                case AdPaymentType.PayNet:
                     // With an email the email row is shown in place of the phone row; without one,
                     // the phone row is shown instead, never both.
                     emailRow.Visibility = string.IsNullOrWhiteSpace(Email) ? ViewStates.Gone : ViewStates.Visible;

@@ -437,7 +437,7 @@ namespace quavelix.Droid.Fragments
                                     // touch listener with the take/pick one.
                                     BindTakeOrPick(imageId);
 
-                                    if (action.Id == ImageAction.Replace)
+                                    if (action.Id == ImageAction.Change)
                                     {
                                         // Replace sends a synthetic touch-up event. The take/pick
                                         // listener was installed by the line above, so the event
@@ -487,10 +487,10 @@ namespace quavelix.Droid.Fragments
                 {
                     switch (action.Id)
                     {
-                        case ImageTakeOrPickAction.Take:
+                        case ImageTakeOrPickAction.TakeShot:
                             TaskExt.RunSafe(() =>  TakeShot(imageId));
                             break;
-                        case ImageTakeOrPickAction.Pick:
+                        case ImageTakeOrPickAction.PickFromGallery:
                             TaskExt.RunSafe(() =>  PickFromGallery(imageId));
                             break;
                     }
@@ -606,7 +606,7 @@ namespace quavelix.Droid.Fragments
                                 if (toReset) SetFirstPrimary();
                                 BindTakeOrPick(imageId);
 
-                                if (action.Id == ImageAction.Replace)
+                                if (action.Id == ImageAction.Change)
                                 {
                                     image.DispatchTouchEvent(MotionEvent.Obtain(1, 1, MotionEventActions.Up,
                                         image.GetX() + 1f,
@@ -736,7 +736,7 @@ namespace quavelix.Droid.Fragments
                                 if (toReset) SetFirstPrimary();
                                 BindTakeOrPick(imageId);
 
-                                if (action.Id == ImageAction.Replace)
+                                if (action.Id == ImageAction.Change)
                                 {
                                     image.DispatchTouchEvent(MotionEvent.Obtain(1, 1, MotionEventActions.Up,
                                         image.GetX() + 1f,
@@ -885,7 +885,7 @@ namespace quavelix.Droid.Fragments
             // On failure the user stays on the form with the errors shown.
             if (!result.Success) return;
 
-            this.GetMain().GotoReviewAd(AdId, PaymentReason.RenewAd);
+            this.GetMain().GotoReviewAd(AdId, PaymentReason.Renew);
 		}
 
         /// <summary>

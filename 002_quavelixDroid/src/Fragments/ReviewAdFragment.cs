@@ -324,7 +324,7 @@ namespace quavelix.Droid.Fragments
                         // flow.
                         switch (result?.Data.PaymentType ?? AdPaymentType.SavedCard)
                         {
-                            case AdPaymentType.PhoneNumber:
+                            case AdPaymentType.Phone:
                                 // Phone payments reuse the card payment screen, passing the SMS
                                 // payment type as text.
                                 var smsType = await new GetSMSPaymentType().Execute().ConfigureAwait(false);
@@ -371,7 +371,7 @@ namespace quavelix.Droid.Fragments
                                 this.GetMain().GotoHome();
                                 break;
 
-                            case AdPaymentType.PaypalDebitCard:
+                            case AdPaymentType.PayPal:
                                 var paypalUrl = await new AppCreatePayPalPaymentCommand()
                                 {
                                     Reason = result.Data.Reason,
@@ -455,7 +455,7 @@ namespace quavelix.Droid.Fragments
             {
                 // With no saved cards, the card page is opened with ReviewAd as the return target
                 // and this ad's id.
-                this.GetMain().GotoSavedCardPage(RedirectPage.ReviewAd,null, AdId);
+                this.GetMain().GotoSavedCardPage(RedirectPage.PayAd,null, AdId);
             }
             else
             {

@@ -322,10 +322,10 @@ namespace quavelix.Droid.Fragments
         {
             switch (redirectPage)
             {
-                case RedirectPage.VipFragment:
+                case RedirectPage.PayForVip:
                     this.GetMain().GoToSelectpaymentPage();
                     break;
-                case RedirectPage.EditAd:
+                case RedirectPage.PayAd:
                     this.GetMain().GotoEditAd(_adId);
                     break;
                 // Any other destination stays on this page with empty fields.

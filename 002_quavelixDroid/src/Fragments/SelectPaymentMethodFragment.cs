@@ -153,7 +153,7 @@ namespace quavelix.Droid.Fragments
                 case AdPaymentType.Card:
                     this.GetMain().GoToCardPayment();
                     break;
-                case AdPaymentType.Paypal:
+                case AdPaymentType.PayPal:
                     var paypalUrl = await new AppCreatePayPalPaymentCommand
                     {
                         Reason = PaymentReason.Vip
@@ -194,7 +194,7 @@ namespace quavelix.Droid.Fragments
             // is charged here.
             if (!_isUserHasCards)
             {
-                this.GetMain().GotoSavedCardPage(RedirectPage.VipPackage, _vipItemModel);
+                this.GetMain().GotoSavedCardPage(RedirectPage.PayForVip, _vipItemModel);
             }
             else if(_defaultCard == null)
             {

@@ -53,7 +53,7 @@ namespace quavelix.Droid.Helpers {
         public void SetProperties(List<GetPropertiesListByCategoryQuery.Response> properties) {
             // Unspecified properties are dropped here, so the Unspecified case in binding is not
             // reached through this method.
-            Properties = properties.Where(r => r.DisplayType != DisplaySearchTypeEnum.Unspecified).ToList();
+            Properties = properties.Where(r => r.DisplayType != DisplaySearchTypeEnum.None).ToList();
             NotifyDataSetChanged();
         }
 
@@ -70,11 +70,11 @@ namespace quavelix.Droid.Helpers {
             // position of each entry in the dialog.
             vh.PropItems = property.Items;
             switch (property.DisplayType) {
-                case DisplaySearchTypeEnum.Unspecified:
+                case DisplaySearchTypeEnum.None:
                     vh.ItemView.Visibility = Android.Views.ViewStates.Gone;
                     break;
-                case DisplaySearchTypeEnum.PickList:
-                case DisplaySearchTypeEnum.CountryCityDistrict: {
+                case DisplaySearchTypeEnum.Single:
+                case DisplaySearchTypeEnum.Radio: {
                         vh.propSingleSpinner.Visibility = Android.Views.ViewStates.Visible;
                         vh.propFromToSpinner.Visibility = Android.Views.ViewStates.Gone;
                         vh.propCheckboxesSpinner.Visibility = Android.Views.ViewStates.Gone;
@@ -108,7 +108,7 @@ namespace quavelix.Droid.Helpers {
                             }
                                  )
                     ); break; }
-                case DisplaySearchTypeEnum.Interval: {
+                case DisplaySearchTypeEnum.FromTo: {
                         vh.propFromToSpinner.Visibility = Android.Views.ViewStates.Visible;
                         vh.propCheckboxesSpinner.Visibility = Android.Views.ViewStates.Gone;
                         vh.propSingleSpinner.Visibility = Android.Views.ViewStates.Gone;
@@ -140,7 +140,7 @@ namespace quavelix.Droid.Helpers {
                                     }
                                )
                         ); break; }
-                case DisplaySearchTypeEnum.PickListMultiChoice: {
+                case DisplaySearchTypeEnum.Checkbox: {
                         vh.propFromToSpinner.Visibility = Android.Views.ViewStates.Gone;
                         vh.propSingleSpinner.Visibility = Android.Views.ViewStates.Gone;
                         vh.propCheckboxesSpinner.Visibility = Android.Views.ViewStates.Visible;

@@ -58,7 +58,7 @@ namespace quavelix.Droid.Helpers
             if (_Properties != null)
                 foreach (var property in _Properties)
                 {
-                    if (property.DisplayType == DisplayTypeEnum.CheckBox)
+                    if (property.DisplayType == DisplayTypeEnum.checkboxlist)
                     {
                         var s = property.Items.Select(r =>
                             new Ad_PropertyInput
@@ -125,7 +125,7 @@ namespace quavelix.Droid.Helpers
             vh.CurrentProperty = ResultProperties[position];
             switch (item.DisplayType)
             {
-                case DisplayTypeEnum.TextOnly:
+                case DisplayTypeEnum.textbox:
                     {
                         vh.TextInputContainer.Visibility = ViewStates.Visible;
                         // The tag names the visible input by property id, for lookups elsewhere.
@@ -149,8 +149,8 @@ namespace quavelix.Droid.Helpers
                         break;
                     }
 
-                case DisplayTypeEnum.RadioButton:
-                case DisplayTypeEnum.SelectList:
+                case DisplayTypeEnum.radiobutton:
+                case DisplayTypeEnum.dropdown:
                     {
                         vh.TextInputContainer.Visibility = ViewStates.Gone;
                         vh.TextInputContainer.Tag = null;
@@ -196,7 +196,7 @@ namespace quavelix.Droid.Helpers
 
                     break;
 
-                case DisplayTypeEnum.IndependentRealState:
+                case DisplayTypeEnum.pricereplace:
                     {
                         vh.TextInputContainer.Visibility = ViewStates.Gone;
                         vh.TextInputContainer.Tag = null;
@@ -237,7 +237,7 @@ namespace quavelix.Droid.Helpers
 
                     break;
 
-                case DisplayTypeEnum.CheckBox:
+                case DisplayTypeEnum.checkboxlist:
                     {
                         vh.TextInputContainer.Visibility = ViewStates.Gone;
                         vh.TextInputContainer.Tag = null;
@@ -274,7 +274,7 @@ namespace quavelix.Droid.Helpers
 
 
             // Every row type except SelectList gets the standard row height as its minimum.
-            if (item.DisplayType != DisplayTypeEnum.SelectList)
+            if (item.DisplayType != DisplayTypeEnum.dropdown)
                 vh.propLayout.SetMinimumHeight((int)this.Context.Resources.GetDimension(Resource.Dimension.RowHeight));
 
             vh.CategoryPropertyTitle.Text = item.PropertyName;

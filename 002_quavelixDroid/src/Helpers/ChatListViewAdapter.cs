@@ -202,7 +202,7 @@ namespace quavelix.Droid.Helpers
 
             if (showOnline) {
                 holder.ChatStatus.Text = item.StatusText;
-                var drawableIconId = item.StatusValue == ChatStatusType.Online ? Resource.Drawable.ic_message_active : Resource.Drawable.ic_message_inactive;
+                var drawableIconId = item.StatusValue == ChatStatusType.online ? Resource.Drawable.ic_message_active : Resource.Drawable.ic_message_inactive;
                 holder.Chat.SetImageDrawable(ResourcesCompat.GetDrawable(context.Resources, drawableIconId, null));
             }
 
@@ -273,19 +273,19 @@ namespace quavelix.Droid.Helpers
             var actionsList = new List<ChatListAction>();
 
             if (item.IsBlockedConversation)
-                actionsList.Add(ChatListAction.UnblockConversation);
+                actionsList.Add(ChatListAction.UnblockChat);
             else
-                actionsList.Add(ChatListAction.BlockConversation);
+                actionsList.Add(ChatListAction.BlockChat);
 
             if (item.UserId.HasValue)
             {
                 if (item.IsBlockedUser)
-                    actionsList.Add(ChatListAction.UnblockUser);
+                    actionsList.Add(ChatListAction.UnblockAdvertiser);
                 else
-                    actionsList.Add(ChatListAction.BlockUser);
+                    actionsList.Add(ChatListAction.BlockAdvertiser);
             }
 
-            actionsList.Add(ChatListAction.RemoveChat);
+            actionsList.Add(ChatListAction.Remove);
 
             var actions = actionsList.Select(r => new EnumNameModel<ChatListAction>() { Id = r, Name = r.ToResourceString() }).ToList();
 
@@ -301,7 +301,7 @@ namespace quavelix.Droid.Helpers
                 {
                     switch (action.Id)
                     {
-                        case ChatListAction.BlockConversation:
+                        case ChatListAction.BlockChat:
                             TaskExt.RunSafe(() => new BlockChatConversationCommand()
                             {
                                 ConversationId = item.ConversationId
@@ -316,7 +316,7 @@ namespace quavelix.Droid.Helpers
                                 (context as MainActivity).GotoChatList(true);
                             }));
                             break;
-                        case ChatListAction.UnblockConversation:
+                        case ChatListAction.UnblockChat:
                             TaskExt.RunSafe(() => new UnblockChatConversationCommand()
                             {
                                 ConversationId = item.ConversationId
@@ -328,7 +328,7 @@ namespace quavelix.Droid.Helpers
                                 (context as MainActivity).GotoChatList(true);
                             }));
                             break;
-                        case ChatListAction.BlockUser:
+                        case ChatListAction.BlockAdvertiser:
                             // Repeats the guard from building the menu, because the item may have
                             // changed before the selection.
                             if (!item.UserId.HasValue)
@@ -344,7 +344,7 @@ namespace quavelix.Droid.Helpers
                                 (context as MainActivity).GotoChatList(true);
                             }));
                             break;
-                        case ChatListAction.UnblockUser:
+                        case ChatListAction.UnblockAdvertiser:
                             if (!item.UserId.HasValue)
                                 return;
                             TaskExt.RunSafe(() => new UnblockChatUserCommand()
@@ -358,7 +358,7 @@ namespace quavelix.Droid.Helpers
                                 (context as MainActivity).GotoChatList(true);
                             }));
                             break;
-                        case ChatListAction.RemoveChat:
+                        case ChatListAction.Remove:
 
                             var dialog = new AlertDialog.Builder(context);
 

@@ -12,7 +12,7 @@ namespace quavelix.Data.Helpers.EmailSender
 
         String Password = SettingsHelper.Password;
 
-        String smtpServerHost = "smtp.gmail.com";
+        String smtpServerHost = SettingsHelper.SmtpHost;
 
         public EmailSender()
         {

@@ -9,8 +9,9 @@ namespace quavelix.Data.Helpers.PaymentRequestHelper
 {
     public static class PaymentRequestHelper
     {
-        static string requestUrl = "https://entegrasyon.asseco-see.com.tr/fim/api";
-
+        /// <summary>
+        /// Posts the request as XML to the CC5 gateway of the App.config key PaymentApiUrl.
+        /// </summary>
         public static async Task<CC5Response> Post(CC5Request value)
         {
             HttpClientHandler clientHandler = new HttpClientHandler();
@@ -23,7 +24,7 @@ namespace quavelix.Data.Helpers.PaymentRequestHelper
 
                 try
                 {
-                    HttpResponseMessage result = await client.PostAsync(requestUrl, content).ConfigureAwait(false);
+                    HttpResponseMessage result = await client.PostAsync(SettingsHelper.PaymentApiUrl, content).ConfigureAwait(false);
                     string stream = await result.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (string.IsNullOrEmpty(stream))
                     {

@@ -1,4 +1,5 @@
 using System;
+using quavelix.Data.Helpers.SocialMediaHelper;
 
 namespace quavelix.Data.Helpers.SocialMediaBase
 {

@@ -106,7 +106,7 @@ namespace quavelix.Droid.Extensions.SocialMediaService
                     Token = AccessToken.CurrentAccessToken.Token,
                     UserId = AccessToken.CurrentAccessToken.UserId,
                     ExpireAt = FromJavaDateTime(AccessToken.CurrentAccessToken?.Expires?.Time),
-                    LoginState = SocialMediaHelper.LoginState.Success
+                    LoginState = SocialMediaHelper.LoginState.Logged
                 };
 
                 _completionSource?.TrySetResult(_loginResult);

@@ -1,0 +1,9 @@
+namespace quavelix.Data.Bindings
+{
+    public interface IStringTitleItem
+    {
+        string Text { get; set; }
+
+        string Value { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using quavelix.Data.SharedModels;
+
+namespace quavelix.Data.Helpers.EmailSender
+{
+    public interface IEmailSender
+    {
+        void SendEmail(EmailData emailData);
+    }
+}
