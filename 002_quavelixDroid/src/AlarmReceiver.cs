@@ -4,7 +4,6 @@ using Android.Content;
 using Android.OS;
 using Android.Util;
 using Android.Widget;
-using quavelix.Data.Exceptions;
 using quavelix.Data.Extensions;
 
 namespace quavelix.Droid

@@ -7,7 +7,7 @@ using Android.Runtime;
 using Android.Widget;
 using Android.Content;
 using Xamarin.Auth;
-using Cymerio.Business.OAuth;
+using Pazar.Business.OAuth;
 
 namespace quavelix.Droid
 {

@@ -33,6 +33,13 @@ namespace quavelix.Droid
         /// Static, so the caller sets them before starting the activity and they are shared across
         /// instances.
         /// </summary>
+        /// <summary>
+        /// The ids of the pager and its indicator row, shared with the ad page's inline gallery.
+        /// </summary>
+        public static int GalleryViewPagerId => Resource.Id.Gallery;
+
+        public static int GalleryIndicatorTableId => Resource.Id.GalleryIndicatorTable;
+
         public static int CurrentItem { get; set; }
         public static List<SimpleMediaModel> Images { get; set; }
 

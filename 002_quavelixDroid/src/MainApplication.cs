@@ -26,10 +26,8 @@ using quavelix.Data.Base;
 using quavelix.Data.Bindings;
 using quavelix.Data.Commands;
 using quavelix.Data.Enums;
-using quavelix.Data.Exceptions;
 using quavelix.Data.Extensions;
 using quavelix.Data.Helpers;
-using quavelix.Data.Logs;
 using quavelix.Data.Notifications;
 using quavelix.Data.Shared;
 using quavelix.Data.Tables;
@@ -80,7 +78,7 @@ namespace quavelix.Droid
 
             // Personal resolves to the app's private files directory, so the database lives in
             // app-private storage.
-            var dbPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "database.db3");
+            var dbPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "database.db3");
             BaseRepository.SetConnectionParams(dbPath);
 
             // The callbacks below keep CrossCurrentActivity pointed at the most recently created,

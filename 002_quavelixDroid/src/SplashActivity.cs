@@ -316,8 +316,6 @@ namespace quavelix.Droid
                     layout.Visibility = ViewStates.Visible;
                 }
 
-                this.RunOnUi(ShowLanguages);
-
                 AppExtras.Showcases.Showcase.ResetAll(this);
                 AdListViewAdapter.TheItems = new List<Data.SharedModels.ListingSearchAdVm>();
                 this.RunOnUi(ShowLanguages);

@@ -8,26 +8,30 @@ namespace PCLAppConfig
 {
     public static class ConfigurationManager
     {
-        public static AppSettingsSection AppSettings { get; private set; } = new AppSettingsSection();
+        public static AppSettingsSection AppSettings { get; } = new AppSettingsSection();
 
+        /// <summary>
+        /// Reads the file's values; a value set in code (as tests do) stays over the file's.
+        /// </summary>
         public static void Initialise(Stream configStream)
         {
-            var settings = new AppSettingsSection();
+            AppSettings.FileValues.Clear();
             foreach (var add in XDocument.Load(configStream).Root.Element("appSettings").Elements("add"))
-                settings.Values[(string)add.Attribute("key")] = (string)add.Attribute("value");
-            AppSettings = settings;
+                AppSettings.FileValues[(string)add.Attribute("key")] = (string)add.Attribute("value");
         }
     }
 
     public class AppSettingsSection
     {
-        internal Dictionary<string, string> Values { get; } = new Dictionary<string, string>();
+        internal Dictionary<string, string> FileValues { get; } = new Dictionary<string, string>();
+
+        private readonly Dictionary<string, string> _setValues = new Dictionary<string, string>();
 
         /// <summary>Null when the key is missing.</summary>
         public string this[string key]
         {
-            get => Values.TryGetValue(key, out var value) ? value : null;
-            set => Values[key] = value;
+            get => _setValues.TryGetValue(key, out var value) || FileValues.TryGetValue(key, out value) ? value : null;
+            set => _setValues[key] = value;
         }
     }
 }

@@ -47,6 +47,14 @@ namespace quavelix.Droid.Extensions
             ProceedValidations((Activity)fragment.Activity, fragment.View, error, notFound);
         }
 
+        /// <summary>
+        /// The same, written from the error's side.
+        /// </summary>
+        public static void ProceedValidations(this HttpMessageBase.ResponseError error, Fragment fragment)
+        {
+            fragment.ProceedValidations(error);
+        }
+
         private static void ProceedValidations(
             Activity activity,
             View view,

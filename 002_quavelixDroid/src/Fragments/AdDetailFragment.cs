@@ -20,8 +20,6 @@ using Crashlytics;
 using Droid.Helper;
 using Newtonsoft.Json;
 using quavelix.Data.Base;
-using quavelix.Data.Base.HttpMessageBase;
-using quavelix.Data.LoggerLevels;
 using quavelix.Data.Commands;
 using quavelix.Data.Extensions;
 using quavelix.Data.Models;

@@ -28,11 +28,9 @@ using AndroidX.Core.Content;
 using AndroidX.Core.Content.Resources;
 using AndroidX.DrawerLayout.Widget;
 using Droid.Helper;
-using DN.PhotoView;
 using quavelix.Data.Commands;
 using quavelix.Data.SharedModels;
 using quavelix.Droid.Components;
-using quavelix.Droid.Constants;
 using quavelix.Droid.Extensions;
 using Exception = System.Exception;
 using Object = Java.Lang.Object;
@@ -300,7 +298,7 @@ namespace quavelix.Droid.Fragments
                           _AdListViewAdapter
                               .SetItems(_ad.Store.Ads.Where(r => r.IdValue != AdId)
                                   .OrderBy(r => Guid.NewGuid())
-                                  .Take(3).ToList());
+                                  .Take(3).ToList(), true);
                       }
 
                       // Rows are inflated straight into a LinearLayout rather than a list view, so

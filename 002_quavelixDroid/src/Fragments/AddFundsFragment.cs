@@ -9,11 +9,11 @@ namespace quavelix.Droid.Fragments
     using Data.Commands;
     using Data.Enums;
     using Data.Extensions;
-    using Data.Localization;
     using Data.Models;
     using Data.Queries;
     using Data.Res;
     using Data.Services;
+    using SaveCardService = Data.Services.SaveCardService;
     using Data.Shared;
     using Extensions;
     using Newtonsoft.Json;

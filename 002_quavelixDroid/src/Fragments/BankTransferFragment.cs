@@ -13,7 +13,6 @@ using Android.Widget;
 using quavelix.Data;
 using quavelix.Data.Base;
 using quavelix.Data.Bindings;
-using quavelix.Data.Builders;
 using quavelix.Data.Commands;
 using quavelix.Data.Enums;
 using quavelix.Data.Extensions;
@@ -23,7 +22,6 @@ using quavelix.Data.Shared;
 using quavelix.Data.SharedModels;
 using quavelix.Droid.Extensions;
 using quavelix.Droid.Helpers;
-using quavelix.Droid.Layouts;
 using Java.IO;
 using Xamarin.Auth;
 

@@ -130,10 +130,10 @@ namespace quavelix.Droid.Fragments
             // native spinner dropdown.
             spnChatFilter.Clickable = false;
             spnChatFilter.SetOnTouchListener(new SimpleEnumNameTouchAdapter<ChatConversationFilter>(
-                activity: this.Activity,
-                adapter: spnChatFilterAdapter,
-                data: filters,
-                settingsAction: settings =>
+                this.Activity,
+                spnChatFilterAdapter,
+                filters,
+                settings =>
                 {
                     // The chosen filter is stored on the shared conversation query, so Search
                     // picks it up and it survives leaving the screen.

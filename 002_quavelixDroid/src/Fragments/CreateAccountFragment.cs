@@ -13,8 +13,6 @@ using quavelix.Data.Extensions;
 using quavelix.Data.Res;
 using quavelix.Data.Shared;
 using quavelix.Droid.Extensions;
-using quavelix.Droid.Presenters;
-using quavelix.Droid.Presenters.Dialogs;
 
 namespace quavelix.Droid.Fragments
 {
@@ -131,7 +129,7 @@ namespace quavelix.Droid.Fragments
                 // confirmation step receives.
                 if (PazarSettings.IsMobileRegisterAvailable)
                 {
-                    RunOnUi(() =>
+                    this.RunOnUi(() =>
                     {
                         this.GetMain().GotoConfirmPage(TxtEmail.Text);
                     }
@@ -139,7 +137,7 @@ namespace quavelix.Droid.Fragments
                 }
                 else
                 {
-                    RunOnUi(() => {
+                    this.RunOnUi(() => {
                         this.GetMain().GotoHome();
                     }
                     );

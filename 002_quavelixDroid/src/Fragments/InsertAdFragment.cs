@@ -25,8 +25,6 @@ using quavelix.Data.Res;
 using quavelix.Data.SharedModels;
 using quavelix.Data.Shared;
 using quavelix.Data.Tables;
-using quavelix.Droid.Activities;
-using quavelix.Droid.Application;
 using quavelix.Droid.Extensions;
 using quavelix.Droid.Helpers;
 using Droid.Helper;
@@ -160,14 +158,14 @@ namespace quavelix.Droid.Fragments
 
             // The form and the view are queued on the UI thread before the photo grid is built.
             // BindPhotos reads CategoryId from the command stored above.
-            RunOnUi(BindForm);
+            this.RunOnUi(BindForm);
 
-            RunOnUi(BindView);
+            this.RunOnUi(BindView);
 
             await BindPhotos().ConfigureAwait(false);
 
             // Currencies are bound last, after the photos are loaded.
-            RunOnUi(BindCurrencies);
+            this.RunOnUi(BindCurrencies);
 
             this.GetMain().HideProgress();
         }
@@ -391,7 +389,7 @@ namespace quavelix.Droid.Fragments
                         .ToList();
                 // The first type returned is preselected. An empty list gives None.
                 StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = (_AdCategoryTypes.FirstOrDefault()?.Id).GetValueOrDefault(AdCategoryType.All);
-                RunOnUi(() =>
+                this.RunOnUi(() =>
                 {
                     // The vehicle options and the properties are rebuilt for the preselected type
                     // before the type picker is attached.
@@ -440,7 +438,7 @@ namespace quavelix.Droid.Fragments
 
             // When the media query returns no data, every slot starts empty.
             var medias = existingMediasResult?.Data ?? new List<MediaInput>();
-            RunOnUi(() =>
+            this.RunOnUi(() =>
             {
                 // The grid is rebuilt from scratch, so slots from an earlier bind are removed.
                 tablePhotos.RemoveAllViews();
@@ -641,7 +639,7 @@ namespace quavelix.Droid.Fragments
 
             if (!CrossMedia.Current.IsPickPhotoSupported)
             {
-                RunOnUi(() =>
+                this.RunOnUi(() =>
                 {
                     if (Activity.IsFinishing) return;
 
@@ -672,7 +670,7 @@ namespace quavelix.Droid.Fragments
                     }
                 }
 
-                RunOnUi(() =>
+                this.RunOnUi(() =>
                 {
                     // The first photo added while no slot has an UploadImage becomes primary.
                     var isPrimary = !EnumerateImages().Any();
@@ -772,7 +770,7 @@ namespace quavelix.Droid.Fragments
             await CrossMedia.Current.Initialize().ConfigureAwait(false);
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
-                RunOnUi(() =>
+                this.RunOnUi(() =>
                 {
                     if (Activity.IsFinishing) return;
 
@@ -805,7 +803,7 @@ namespace quavelix.Droid.Fragments
                     }
                 }
 
-                RunOnUi(() =>
+                this.RunOnUi(() =>
                 {
                     var isPrimary = !EnumerateImages().Any();
 
@@ -1012,7 +1010,7 @@ namespace quavelix.Droid.Fragments
             // These models are also used by the free-text listener and by _Review to decide
             // whether the typed text matches a known model.
             _VehicleModelSpinnerModels = result.Data;
-            RunOnUi(() =>
+            this.RunOnUi(() =>
             {
                 if (isCarMake)
                 {
@@ -1111,7 +1109,7 @@ namespace quavelix.Droid.Fragments
 
         private void DisplayError(InsertAdFragment fragment, string message)
         {
-            RunOnUi((Action)(() => {
+            this.RunOnUi((Action)(() => {
 
                 if (Activity.IsFinishing) return;
 
@@ -1155,7 +1153,7 @@ namespace quavelix.Droid.Fragments
             // scroll target.
             View elementToPutFocusOn = default(View);
             
-            RunOnUi(() =>
+            this.RunOnUi(() =>
             {
                 var spnAdsType = e.ModelStates.FirstOrDefault(attribute => attribute.Name == "ChangeAdCategoryCmd.CategoryId");
                 if (spnAdsType != null)
@@ -1433,7 +1431,7 @@ namespace quavelix.Droid.Fragments
                 // The PriceFrequency property is kept only for Car. For the other types it is
                 // removed, so the price block stays visible.
                 var list = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum == AdCategoryType.Car ? properties.Data.Properties.ToList() : properties.Data.Properties.Where(r => r.DisplayType != DisplayTypeEnum.pricereplace).ToList();
-                RunOnUi(() => UpdateCategoryProperties(list));
+                this.RunOnUi(() => UpdateCategoryProperties(list));
             }
         }
 

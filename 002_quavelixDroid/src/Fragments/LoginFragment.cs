@@ -28,6 +28,7 @@ using Header = System.Net.Http.Headers;
 using Persistance = Pazar.Business.OAuth.Persistance;
 using AppCompatResources = AndroidX.AppCompat.Content.Res.AppCompatResources;
 using AppcompatFragment = AndroidX.Fragment.App.Fragment;
+using Res = quavelix.Data.Res;
 
 namespace quavelix.Droid.Fragments
 {

@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Webkit;
 using quavelix.Data.Base;
-using quavelix.Data.Methods;
 using quavelix.Droid.Extensions;
 using quavelix.Droid.Platform;
 

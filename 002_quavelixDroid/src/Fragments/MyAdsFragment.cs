@@ -7,18 +7,15 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
-using quavelix.CustomControls;
 using quavelix.Data.Bindings;
 using quavelix.Data.Queries;
 using quavelix.Data.Res;
 using quavelix.Droid.Extensions;
 using quavelix.Droid.Helpers;
-using quavelix.Droid.Utils;
 using Xamarin.Facebook;
 using quavelix.Data.Models;
 using quavelix.Data.Extensions;
 using static quavelix.Droid.Extensions.ValidationExtensions;
-using quavelix.Droid.Managers;
 
 namespace quavelix.Droid.Fragments
 {

@@ -56,7 +56,7 @@ namespace quavelix.Droid.Fragments
 
             _view = inflater.Inflate(Resource.Layout.add_new_card, null);
 
-            GetMain().SetToolbarTitle("Update card");
+            this.GetMain().SetToolbarTitle("Update card");
 
             _rsaCrypto = new RsaCrypto();
 
@@ -137,12 +137,12 @@ namespace quavelix.Droid.Fragments
 
             if (!ValidateCardNumber(_cardModel))
             {
-                GetMain().ShowToast(Strings.CardNumberInvalid);
+                this.GetMain().ShowToast(Strings.CardNumberInvalid);
                 return;
             }
             else if (_carddate.Text.Length < 5)
             {
-                GetMain().ShowToast("Card expiration date is in wrong format, please check it");
+                this.GetMain().ShowToast("Card expiration date is in wrong format, please check it");
                 return;
             }
 
@@ -162,11 +162,11 @@ namespace quavelix.Droid.Fragments
 
             if (result)
             {
-                GetMain().ShowToast(Strings.CardSuccessfullyAdded);
+                this.GetMain().ShowToast(Strings.CardSuccessfullyAdded);
             }
             else
             {
-                GetMain().ShowToast(Strings.SavedCardSaveMessageError);
+                this.GetMain().ShowToast(Strings.SavedCardSaveMessageError);
             }
         }
 

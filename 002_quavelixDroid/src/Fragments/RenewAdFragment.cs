@@ -20,7 +20,6 @@ namespace quavelix.Droid.Fragments
     using Data.SharedModels;
     using Data.Tables;
     using System.IO;
-    using RenewAd;
     using Plugin.Media;
     using Plugin.Media.Abstractions;
     using System;

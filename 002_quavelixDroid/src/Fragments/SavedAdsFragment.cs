@@ -8,7 +8,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using FFImageLoading.Views;
 using Java.Lang;
 using quavelix.Data.Base;
 using quavelix.Data.Bindings;

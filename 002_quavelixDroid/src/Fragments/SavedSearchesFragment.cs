@@ -3,7 +3,6 @@ using Android.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using quavelix.Data.Base;
 using quavelix.Data.Commands;
-using quavelix.Data.Containers;
 using quavelix.Data.Enums;
 using quavelix.Data.Extensions;
 using quavelix.Data.Queries;
@@ -20,11 +19,6 @@ namespace quavelix.Droid.Fragments
 {
     using global::Android.Runtime;
 
-    using quavelix.Data.Base.HttpMessageBase;
-    using quavelix.Data.Services.CurrencyConvertService;
-    using quavelix.Data.Services.GettingUserDataPage.Base;
-    using quavelix.Droid.Base.Fragments;
-    using quavelix.Droid.Extensions.Resources;
 
     /// <summary>
     /// Lists the ads matching one of the user's saved searches, chosen in a picker, with endless
@@ -251,7 +245,7 @@ namespace quavelix.Droid.Fragments
             this.RunOnUi(() =>
             {
                 var adapter = new DropDownListAdapter(
-                Context: Activity,
+                Activity,
                 Resource.Layout.simple_spinner_item_2);
 
                 spnSearchList.Adapter = adapter;
@@ -261,10 +255,10 @@ namespace quavelix.Droid.Fragments
                 spnSearchList.Clickable = false;
 
                 spnSearchList.SetOnTouchListener(new SimpleTouchAdapter<GetAdvertiserSearchResultsQuery.ResponseVm, long>(
-                Context: Activity,
-                Adapter: adapter,
-                Items: items,
-                AdapterSetup: settings =>
+                Activity,
+                adapter,
+                items,
+                settings =>
                 {
                     settings.DialogTitle = Strings.Fragment_SavedSearches_Title;
 

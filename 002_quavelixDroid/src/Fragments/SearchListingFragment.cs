@@ -13,7 +13,6 @@ using Android.Runtime;
 using quavelix.Data;
 using quavelix.Data.Res;
 using AndroidX.Core.Content.Resources;
-using Xamarin.Facebook.Internal;
 using quavelix.Data.Commands;
 using quavelix.Data.Shared;
 using System;
@@ -348,7 +347,7 @@ namespace quavelix.Droid.Fragments
             if (carMakeId.GetValueOrDefault() != 0)
             {
                 var query = new GetCarMakeBreadCrumbsQuery(
-                    carMakeId: carMakeId);
+                    makeId: carMakeId);
                 carPartString +=
                     query.Execute();
             }

@@ -22,6 +22,7 @@ using quavelix.Droid.Helpers;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using quavelix.Data.Base;
+using Bindings = quavelix.Data.Bindings;
 
 namespace quavelix.Droid.Fragments
 {

@@ -12,10 +12,7 @@ using quavelix.Droid.Extensions;
 using quavelix.Droid.Helpers;
 using quavelix.Data.Base;
 using quavelix.Data.Bindings;
-using quavelix.Data.Dtos.Requests;
 using quavelix.Data.Queries;
-using quavelix.Data.Repositories;
-using quavelix.Data.ViewModels;
 using quavelix.Data.Extensions;
 using quavelix.Data.Res;
 

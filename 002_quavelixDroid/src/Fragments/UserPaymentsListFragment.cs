@@ -18,7 +18,6 @@ using quavelix.Data.Res;
 using quavelix.Data.Shared;
 using quavelix.Droid.Adapters;
 using quavelix.Droid.Extensions;
-using quavelix.Droid.Utils;
 using Environment = Android.OS.Environment;
 using Uri = Android.Net.Uri;
 

@@ -9,7 +9,6 @@ using quavelix.Data.Models;
 using quavelix.Data.Queries;
 using quavelix.Data.Res;
 using quavelix.Data.Shared;
-using quavelix.Data.Views.Normal;
 using quavelix.Droid.Adapters;
 using quavelix.Droid.Extensions;
 

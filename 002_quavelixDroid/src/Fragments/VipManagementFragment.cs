@@ -5,7 +5,6 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using quavelix.Data.Adapters;
 using quavelix.Data.Base;
 using quavelix.Data.Commands;
 using quavelix.Data.Enums;

@@ -18,8 +18,6 @@ using quavelix.Data.SharedModels;
 using quavelix.Data.Queries;
 using quavelix.Droid.Extensions;
 using System.Threading;
-using quavelix.Data.Enums.Filtering;
-using quavelix.Droid.Views;
 
 namespace quavelix.Droid.Helpers
 {

@@ -8,11 +8,10 @@ using Android.Graphics;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using quavelix.Data.Commands.CreateAdCommand;
 using quavelix.Data.Enums;
 using quavelix.Data.Extensions;
 using quavelix.Data.Queries;
-using quavelix.Data.Queries.GetRegistrationPropertiesByCategoryQuery.Response;
+using static quavelix.Data.Queries.GetRegistrationPropertiesByCategoryQuery.Response;
 using quavelix.Data.Res;
 using quavelix.Data.SharedModels;
 using Ad_PropertyInput = quavelix.Data.Commands.CreateAdCommand.ChangeAdPropertiesCommand.Ad_PropertyInput;
@@ -20,10 +19,6 @@ using Ad_PropertyInput = quavelix.Data.Commands.CreateAdCommand.ChangeAdProperti
 namespace quavelix.Droid.Helpers
 {
     using Extensions;
-    using quavelix.Data.Commands.NotificationsCommand;
-    using quavelix.Data.Commands.RegistrationCommands;
-    using quavelix.Data.Queries.GetAdPermissionsQuery;
-    using quavelix.Data.Queries.GetNotificationsQuery.Response;
     using AndroidX.AppCompat.Content.Res;
     using AndroidX.RecyclerView.Widget;
     using AndroidX.SwipeRefreshLayout.Widget;

@@ -6,7 +6,7 @@ using Android.Widget;
 using AndroidX.Core.Content.Resources;
 using quavelix.Data.Extensions;
 using quavelix.Data.Queries;
-using quavelix.Data.Queries.GetChatMessagesQuery.Response;
+using static quavelix.Data.Queries.GetChatMessagesQuery.Response;
 using quavelix.Droid.Extensions;
 using quavelix.Droid.Helpers;
 using static Android.Views.ViewGroup;

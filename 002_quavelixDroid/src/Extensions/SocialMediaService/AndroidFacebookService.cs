@@ -12,6 +12,7 @@ using Plugin.CurrentActivity;
 using Xamarin.Facebook;
 using Xamarin.Facebook.Login;
 using Exception = System.Exception;
+using SocialMediaHelper = quavelix.Data.Helpers.SocialMediaHelper;
 
 namespace quavelix.Droid.Extensions.SocialMediaService
 {

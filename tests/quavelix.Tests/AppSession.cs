@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using AndroidStandIn;
+using quavelix.Server;
+
+namespace quavelix.Tests
+{
+    /// <summary>
+    /// The server stand-in on a free port and a device running the app against it, as a person
+    /// uses them at the console.
+    /// </summary>
+    public sealed class AppSession : IAsyncDisposable
+    {
+        public MarketServer Server { get; private set; }
+
+        public Device Device { get; private set; }
+
+        public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "quavelix-device-" + Guid.NewGuid());
+
+        public static async Task<AppSession> StartServerAsync()
+        {
+            var session = new AppSession { Server = await MarketServer.StartAsync("http://127.0.0.1:0/") };
+            PCLAppConfig.ConfigurationManager.AppSettings["SiteUrl"] = session.Server.Url;
+            return session;
+        }
+
+        /// <summary>
+        /// Starts the app on a new device that keeps this session's data folder, and returns the
+        /// first screen.
+        /// </summary>
+        public string StartApp()
+        {
+            Device?.Dispose();
+            Device = new Device(DataDir);
+            return Device.Start(typeof(quavelix.Droid.MainActivity).Assembly);
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            Device?.Dispose();
+            await Server.DisposeAsync();
+        }
+    }
+}
