@@ -73,6 +73,63 @@ namespace quavelix.Server.Api
                 throw new ApiValidationException(message, Errors);
         }
 
+        public const string AuthCookie = "PazarAdvAuth";
+
+        public const string VisitorCookie = "PazarVisitor";
+
+        private string _visitorId;
+
+        /// <summary>
+        /// The signed-in advertiser of the auth cookie; null for a visitor.
+        /// </summary>
+        public Advertiser CurrentAdvertiser =>
+            Http.Request.Cookies.TryGetValue(AuthCookie, out var token) && State.Sessions.TryGetValue(token, out var id)
+                ? State.Advertisers.FirstOrDefault(a => a.Id == id)
+                : null;
+
+        /// <summary>
+        /// The signed-in advertiser; a visitor is answered 401 {Message}.
+        /// </summary>
+        public Advertiser RequireAdvertiser() =>
+            CurrentAdvertiser ?? throw new ApiException(T("SignInFirst"), StatusCodes.Status401Unauthorized);
+
+        /// <summary>
+        /// The visitor's id from its cookie; a visitor without one is given one.
+        /// </summary>
+        public string VisitorId
+        {
+            get
+            {
+                if (_visitorId != null) return _visitorId;
+                if (!Http.Request.Cookies.TryGetValue(VisitorCookie, out _visitorId))
+                {
+                    _visitorId = Guid.NewGuid().ToString("N");
+                    Http.Response.Cookies.Append(VisitorCookie, _visitorId, new CookieOptions { Path = "/" });
+                }
+                return _visitorId;
+            }
+        }
+
+        /// <summary>
+        /// Starts a session for the advertiser: the auth cookie names it from now on.
+        /// </summary>
+        public void SignIn(Advertiser advertiser)
+        {
+            var token = Guid.NewGuid().ToString("N");
+            State.Sessions[token] = advertiser.Id;
+            Http.Response.Cookies.Append(AuthCookie, token, new CookieOptions { Path = "/", HttpOnly = true });
+        }
+
+        /// <summary>
+        /// Ends the request's session and expires its cookie.
+        /// </summary>
+        public void SignOut()
+        {
+            if (Http.Request.Cookies.TryGetValue(AuthCookie, out var token))
+                State.Sessions.Remove(token);
+            Http.Response.Cookies.Delete(AuthCookie, new CookieOptions { Path = "/" });
+        }
+
         /// <summary>
         /// The text in the request's language.
         /// </summary>

@@ -79,6 +79,11 @@ namespace quavelix.Server.State
 
         public List<Ad> Ads { get; set; } = new List<Ad>();
 
+        /// <summary>
+        /// The signed-in sessions: auth cookie value to advertiser id.
+        /// </summary>
+        public Dictionary<string, long> Sessions { get; } = new Dictionary<string, long>();
+
         #region Loading
 
         /// <summary>
