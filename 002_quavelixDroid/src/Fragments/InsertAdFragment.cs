@@ -571,7 +571,7 @@ namespace quavelix.Droid.Fragments
 
                                             if (action.Id == ImageAction.Change)
                                             {
-                                                // Edit sends a synthetic touch Up to the slot just
+                                                // Change sends a synthetic touch Up to the slot just
                                                 // rebound, so the take-or-pick dialog opens at once
                                                 // to replace the photo.
                                                 image.DispatchTouchEvent(MotionEvent.Obtain(1, 1, MotionEventActions.Up, image.GetX() + 1, image.GetY() + 1, MetaKeyStates.NumLockOn));
@@ -1428,7 +1428,7 @@ namespace quavelix.Droid.Fragments
             
             if (properties.Success)
             {
-                // The PriceFrequency property is kept only for Car. For the other types it is
+                // The pricereplace property is kept only for Car. For the other types it is
                 // removed, so the price block stays visible.
                 var list = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum == AdCategoryType.Car ? properties.Data.Properties.ToList() : properties.Data.Properties.Where(r => r.DisplayType != DisplayTypeEnum.pricereplace).ToList();
                 this.RunOnUi(() => UpdateCategoryProperties(list));
@@ -1441,7 +1441,7 @@ namespace quavelix.Droid.Fragments
             // Each property is given 40 in child size, so 5 properties give 200.
             _layoutManager.SetChildSize(list.Count * 40);
             var showPrice = list.Any(r => r.DisplayType == DisplayTypeEnum.pricereplace);
-            // When a PriceFrequency property is present, the price block is hidden.
+            // When a pricereplace property is present, the price block is hidden.
             priceContainer.Visibility = showPrice ? ViewStates.Gone : ViewStates.Visible;
         }
 

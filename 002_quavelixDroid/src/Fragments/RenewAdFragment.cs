@@ -438,7 +438,7 @@ namespace quavelix.Droid.Fragments
 
                                     if (action.Id == ImageAction.Change)
                                     {
-                                        // Replace sends a synthetic touch-up event. The take/pick
+                                        // Change sends a synthetic touch-up event. The take/pick
                                         // listener was installed by the line above, so the event
                                         // opens the take/pick chooser right away. Swapping these
                                         // two steps would reopen the action dialog instead.

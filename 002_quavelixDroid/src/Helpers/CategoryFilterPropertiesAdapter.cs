@@ -51,7 +51,7 @@ namespace quavelix.Droid.Helpers {
         }
 
         public void SetProperties(List<GetPropertiesListByCategoryQuery.Response> properties) {
-            // Unspecified properties are dropped here, so the Unspecified case in binding is not
+            // None properties are dropped here, so the None case in binding is not
             // reached through this method.
             Properties = properties.Where(r => r.DisplayType != DisplaySearchTypeEnum.None).ToList();
             NotifyDataSetChanged();

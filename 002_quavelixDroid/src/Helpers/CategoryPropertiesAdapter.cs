@@ -268,7 +268,7 @@ namespace quavelix.Droid.Helpers
             }
 
 
-            // Every row type except SelectList gets the standard row height as its minimum.
+            // Every row type except dropdown gets the standard row height as its minimum.
             if (item.DisplayType != DisplayTypeEnum.dropdown)
                 vh.propLayout.SetMinimumHeight((int)this.Context.Resources.GetDimension(Resource.Dimension.RowHeight));
 
