@@ -17,7 +17,7 @@ namespace quavelix.Droid
     [Activity (Label = "CustomUrlSchemeInterceptorActivity", NoHistory = true, LaunchMode = LaunchMode.SingleTop)]
 	[IntentFilter(new[] { Android.Content.Intent.ActionView },
 									Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable },
-									DataSchemes = new[] { "com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID" },
+									DataSchemes = new[] { "com.googleusercontent.apps.your-google-client-id" },
 									DataPath = "/oauth2redirect")]
 	public class CustomUrlSchemeInterceptorActivity : Android.App.Activity
 	{

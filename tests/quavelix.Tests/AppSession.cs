@@ -22,6 +22,9 @@ namespace quavelix.Tests
         {
             var session = new AppSession { Server = await MarketServer.StartAsync("http://127.0.0.1:0/") };
             PCLAppConfig.ConfigurationManager.AppSettings["SiteUrl"] = session.Server.Url;
+            PCLAppConfig.ConfigurationManager.AppSettings["EwalletUrl"] = session.Server.Url + "EWallet";
+            PCLAppConfig.ConfigurationManager.AppSettings["MogoApiUrl"] = session.Server.Url + "Mogo/Leads";
+            PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"] = session.Server.Url + "fim/api";
             return session;
         }
 
@@ -32,7 +35,9 @@ namespace quavelix.Tests
         public string StartApp()
         {
             Device?.Dispose();
-            Device = new Device(DataDir);
+            // A longer quiet spell before a command counts as done: the app's work between two
+            // requests (SQLite writes, posted UI work) must not pass for idle on a busy machine.
+            Device = new Device(DataDir) { Settle = TimeSpan.FromMilliseconds(700) };
             return Device.Start(typeof(quavelix.Droid.MainActivity).Assembly);
         }
 

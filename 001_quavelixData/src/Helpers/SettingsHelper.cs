@@ -190,5 +190,21 @@ namespace quavelix.Data.Helpers
                 return String.Empty;
             }
         }
+
+        /// <summary>
+        /// The PayNet e-wallet site that PaymentInfoFragment opens (http://e-wallet.mk).
+        /// </summary>
+        public static string EwalletUrl
+        {
+            get
+            {
+                var value = ConfigurationManager.AppSettings["EwalletUrl"];
+                if (!string.IsNullOrWhiteSpace(value))
+                {
+                    return value;
+                }
+                return String.Empty;
+            }
+        }
     }
 }

@@ -164,9 +164,9 @@ namespace quavelix.Droid.Extensions
                         {
                             var currentFragment = activity.GetCurrentFragment();
                             var currentFragmentName = currentFragment?.GetType().GetTypeInfo().Name;
-                            // A null name always runs the action. AdDetailFragment is also
-                            // accepted while AdDetailHolderFragment is current.
-                            isActiveFragment = fName == null || fName == currentFragmentName || fName == "AdDetailFragment" && currentFragmentName == "AdDetailHolderFragment";
+                            // A null name always runs the action. AdDetailFragment and AdFragment
+                            // are also accepted while AdDetailHolderFragment is current.
+                            isActiveFragment = fName == null || fName == currentFragmentName || (fName == "AdDetailFragment" || fName == "AdFragment") && currentFragmentName == "AdDetailHolderFragment";
                         }
                         catch (Exception)
                         {

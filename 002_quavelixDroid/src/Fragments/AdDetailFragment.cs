@@ -850,7 +850,7 @@ namespace quavelix.Droid.Fragments
                 mogoRecommededPrice.Text = string.Format(Strings.MogoRecommendedPrice, recommededPrice);
 
                 mogoUserName.SetValidation<AddMogoDataCommand>(r => r.ClientName);
-                mogoUserPhone.SetValidation<AddMogoDataCommand>(r => r.ClientName);
+                mogoUserPhone.SetValidation<AddMogoDataCommand>(r => r.ClientPhone);
 
                 mogoSumbitBtn.Click += async (s, e) => await SendMogoRequest(mogoUserName, mogoUserPhone).ConfigureAwait(false);
             });
@@ -892,6 +892,7 @@ namespace quavelix.Droid.Fragments
                 catch (Exception)
                 {
                 }
+                mogoDataCommand.RequestStatus = mogoRes ? MogoStatusRequest.Success : MogoStatusRequest.Failed;
 
                 var result = await mogoDataCommand.Execute(error => this.ProceedValidations(error)).ConfigureAwait(false);
 

@@ -24,8 +24,8 @@ using Color = Android.Graphics.Color;
 namespace quavelix.Droid.Fragments
 {
     /// <summary>
-    /// Chat screen for one conversation. ConversationId, IsChatRunning, EarliestDate and IsEmpty
-    /// are static, so every instance shares them and the most recently created or resumed fragment
+    /// Chat screen for one conversation. ConversationId, IsChatRunning and EarliestDate are
+    /// static, so every instance shares them and the most recently created or resumed fragment
     /// decides their values.
     /// </summary>
     public class ChatMessageFragment : BaseFragment
@@ -541,7 +541,7 @@ namespace quavelix.Droid.Fragments
         private DateTime lastTextChanged;
 
         private static DateTime? EarliestDate;
-        private static bool IsEmpty;
+        private bool IsEmpty;
 
         /// <summary>
         /// Loads one page of PageSize messages older than EarliestDate. When clean is true,
@@ -565,9 +565,8 @@ namespace quavelix.Droid.Fragments
 
 
             var messages = await query.Execute(e => this.ProceedValidations(e)).ConfigureAwait(false);
-            // IsEmpty is static and only gets reset by the next query. Once a page comes back
-            // empty, the scroll handler stops asking for older pages for every chat until another
-            // search runs.
+            // Once a page comes back empty, the scroll handler stops asking for older pages of
+            // this chat until another search runs.
             IsEmpty = messages.Data?.IsEmpty ?? false;
 
             if (messages.Success && !IsEmpty)

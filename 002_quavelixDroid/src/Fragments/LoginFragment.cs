@@ -412,7 +412,7 @@ namespace quavelix.Droid.Fragments
                         BtnMicrosoft.Visibility = Android.Views.ViewStates.Visible;
                         break;
                     case ProviderLoginServiceEnum.TwitterLogin:
-                        BtnYahoo.Visibility = Android.Views.ViewStates.Visible;
+                        BtnTwitter.Visibility = Android.Views.ViewStates.Visible;
                         break;
                     case ProviderLoginServiceEnum.YahooLogin:
                         BtnYahoo.Visibility = Android.Views.ViewStates.Visible;

@@ -211,7 +211,7 @@ namespace quavelix.Droid.Fragments
 
         void BtnVisitEwallet(object sender, System.EventArgs eventArgs)
         {
-            this.GetMain().GotoUrl("http://e-wallet.mk");
+            this.GetMain().GotoUrl(Data.Helpers.SettingsHelper.EwalletUrl);
         }
 
         /// <summary>

@@ -286,10 +286,11 @@ namespace quavelix.Droid.Fragments
             var queryResult = await StaticPersistance.Instance.SearchListing.Execute(error => this.ProceedValidations(error))
                 .ConfigureAwait(false);
             var result = queryResult;
-            // On failure, _isLoading is not reset here.
             if (!result.Success)
             {
                 this.GetMain().HideProgress();
+                _Page = page;
+                this._isLoading = false;
                 return;
             }
             this.RunOnUi(() =>

@@ -171,7 +171,7 @@ namespace quavelix.Droid.Fragments
 
             AdsListView.ItemClick += (sender, args) =>
             {
-                if (args.Position >= _AdListViewAdapter.Count)
+                if (args.Position > _AdListViewAdapter.Count)
                 { }
                 else if (args.Position > 0)
                 {
@@ -475,6 +475,7 @@ namespace quavelix.Droid.Fragments
             ResultData<GetAppListingSearchQuery.Response> result = await new GetAppListingSearchQuery
             {
                 AdvertiserId = StoreId,
+                Page = _Page,
             }
             .Execute(error => this.ProceedValidations(error)
             ).ConfigureAwait(false);

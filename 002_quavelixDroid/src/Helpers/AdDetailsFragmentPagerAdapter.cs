@@ -131,7 +131,7 @@ namespace quavelix.Droid.Helpers
                     var states = new IParcelable[maxLength];
                     Array.Copy(fragments, fragments.Length - states.Length, states, 0, states.Length);
 
-                    bundle.PutParcelableArray("states", fragments);
+                    bundle.PutParcelableArray("states", states);
                 }
             }
             else

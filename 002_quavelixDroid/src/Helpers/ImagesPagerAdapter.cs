@@ -196,10 +196,7 @@ namespace quavelix.Droid.Helpers
         /// <param name="objectValue">Object value.</param>
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object objectValue)
         {
-            // The cast assumes this adapter is only attached to a PazarViewPager; another
-            // container type throws here.
-            var pagerContainer = (PazarViewPager)container;
-            pagerContainer.RemoveView((View)objectValue);
+            container.RemoveView((View)objectValue);
         }
 
         /// <summary>

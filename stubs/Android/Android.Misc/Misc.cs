@@ -39,7 +39,7 @@ namespace Android
 
         public sealed class Transition
         {
-            public const int SlideLeft = 17760259;
+            public const int SlideLeft = 17760263;
         }
     }
 }

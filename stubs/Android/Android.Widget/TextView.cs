@@ -64,8 +64,15 @@ namespace Android.Widget
             AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new Editable(this)));
         }
 
-        /// <summary>The device types one key: the character is added at the end and the watchers run.</summary>
-        internal void TypeKey(char c) => ChangeText(_text + c);
+        /// <summary>
+        /// The device types one key: the character is added at the end and the watchers run. As the editor does, an
+        /// edit clears the error shown on the field.
+        /// </summary>
+        internal void TypeKey(char c)
+        {
+            Error = null;
+            ChangeText(_text + c);
+        }
 
         private void ReadAttributes(IAttributeSet attrs)
         {

@@ -207,7 +207,12 @@ namespace AndroidX.AppCompat.App
             return Alert.ButtonViews.TryGetValue(whichButton, out var b) ? b : null;
         }
 
-        public void SetView(View view) => Alert.View = view;
+        /// <summary>As on Android, a view set after Create (before Show) is shown too.</summary>
+        public void SetView(View view)
+        {
+            Alert.View = view;
+            if (_installed) Content.AddView(view);
+        }
 
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {

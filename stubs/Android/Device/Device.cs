@@ -1,6 +1,6 @@
 // Stand-in for an Android phone (the device): the program that runs the app on the Android stand-in. It creates the
 // app's [Application] class, launches its [Activity(MainLauncher = true)], and takes typed commands (screen, tap,
-// longtap, type, check, pick, menu, drawer, back, dialog, push, wait, quit, plus refresh, scroll, notification). After
+// longtap, type, check, pick, menu, drawer, back, dialog, push, wait, quit, plus refresh, scroll, notification, boot, view). After
 // each command it runs the main-thread queue until idle (also waiting for HTTP requests in flight, with a timeout).
 // Tests use the same methods in-process.
 using System;
@@ -321,7 +321,8 @@ namespace AndroidStandIn
             return result;
         }
 
-        private static string MenuText(Android.Views.MenuItem i) => (i.Name ?? "item") + (string.IsNullOrEmpty(i.Title) ? string.Empty : " \"" + i.Title + "\"");
+        private static string MenuText(Android.Views.MenuItem i) => (i.Name ?? "item") + (string.IsNullOrEmpty(i.Title) ? string.Empty : " \"" + i.Title + "\"")
+            + (string.IsNullOrEmpty(i.Icon) ? string.Empty : " (image " + i.Icon + ")");
 
         /// <summary>Swipes a drawer open ("left" or "right").</summary>
         public string Drawer(string side)
@@ -463,6 +464,47 @@ namespace AndroidStandIn
                 if (last == null) throw new DeviceException("no notification");
                 last.ContentIntent?.Send();
                 result = "opened notification: " + last;
+            });
+            return result;
+        }
+
+        /// <summary>
+        /// Delivers BOOT_COMPLETED, as the system does once the phone has booted, to each app BroadcastReceiver whose
+        /// [IntentFilter] takes it; answers with the receivers and the services running afterwards.
+        /// </summary>
+        public string Boot()
+        {
+            EnsureStarted();
+            var receivers = new List<string>();
+            Do(() =>
+            {
+                var intent = new Intent("android.intent.action.BOOT_COMPLETED");
+                foreach (var type in Activity.SafeTypes(Host.AppAssembly).Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+                    && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions != null && f.Actions.Contains(intent.Action))))
+                {
+                    receivers.Add(type.Name);
+                    ((BroadcastReceiver)Activator.CreateInstance(type, nonPublic: true)).OnReceive(Host.Application, intent);
+                }
+            });
+            if (receivers.Count == 0) return "no receiver takes BOOT_COMPLETED";
+            return "boot completed delivered to " + string.Join(", ", receivers) + "; services running: "
+                + string.Join(", ", Host.Services.Select(s => s.GetType().Name));
+        }
+
+        /// <summary>
+        /// Opens URL with an ACTION_VIEW intent from outside the app, as a browser hands a redirect back: the app activity
+        /// whose [IntentFilter] takes the URL's scheme and path is started.
+        /// </summary>
+        public string ViewUrl(string url)
+        {
+            EnsureStarted();
+            string result = null;
+            Do(() =>
+            {
+                var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
+                var type = Activity.FindByIntentFilter(intent) ?? throw new DeviceException("no app activity takes " + url);
+                Activity.Launch(null, intent, -1, null);
+                result = "opened by " + type.Name;
             });
             return result;
         }

@@ -150,6 +150,8 @@ namespace AndroidStandIn
                     case "refresh": return Refresh(Arg(1));
                     case "scroll": return Scroll(Arg(1));
                     case "notification": return Notification();
+                    case "boot": return Boot();
+                    case "view": return ViewUrl(Arg(1));
                     case "quit": return Quit();
                     case "help": return "commands: " + string.Join(" | ", Commands.Select(c => c.Key + " " + c.Value));
                     default: return "unknown command " + words[0] + " (help lists them)";
@@ -170,7 +172,7 @@ namespace AndroidStandIn
             ["screen"] = string.Empty, ["tap"] = "NAME|\"text\"", ["longtap"] = "NAME|\"text\"", ["type"] = "NAME TEXT",
             ["check"] = "NAME", ["pick"] = "NAME N", ["menu"] = "[NAME|\"title\"]", ["drawer"] = "left|right", ["back"] = string.Empty,
             ["dialog"] = "BUTTON|ITEM", ["push"] = "JSON", ["wait"] = string.Empty, ["refresh"] = "NAME", ["scroll"] = "NAME",
-            ["notification"] = string.Empty, ["quit"] = string.Empty,
+            ["notification"] = string.Empty, ["boot"] = string.Empty, ["view"] = "URL", ["quit"] = string.Empty,
         };
 
         private static string Usage(string command) => command + " " + (Commands.TryGetValue(command.ToLowerInvariant(), out var u) ? u : string.Empty);

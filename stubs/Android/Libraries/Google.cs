@@ -55,6 +55,18 @@ namespace Android.Gms.Common.Apis
         public override void SetResultCallback(IResultCallback callback) => Host.Post(() => callback.OnResult(_result));
     }
 
+    /// <summary>
+    /// A result that comes back after Play services' round trip (taken as 100 ms), on the main thread: the caller's
+    /// thread goes on meanwhile, as on a phone.
+    /// </summary>
+    internal sealed class RoundTripResult : PendingResult
+    {
+        private readonly Java.Lang.Object _result;
+        public RoundTripResult(Java.Lang.Object result) { _result = result; }
+        public override void SetResultCallback(IResultCallback callback) =>
+            System.Threading.Tasks.Task.Delay(100).ContinueWith(_ => Host.Post(() => callback.OnResult(_result)));
+    }
+
     public sealed class Statuses : Java.Lang.Object, IResult
     {
         internal Statuses(bool success, bool hasResolution = false) { IsSuccess = success; HasResolution = hasResolution; }
@@ -182,7 +194,7 @@ namespace Android.Gms.Auth.Api.Credentials
         public PendingResult Save(GoogleApiClient client, Credential credential)
         {
             Saved = credential;
-            return new ImmediateResult(new Statuses(true));
+            return new RoundTripResult(new Statuses(true));
         }
     }
 }

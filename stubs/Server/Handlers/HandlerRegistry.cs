@@ -55,6 +55,11 @@ namespace quavelix.Server.Handlers
             var registry = new HandlerRegistry();
             ReferenceData.Register(registry);
             Listings.Register(registry);
+            Accounts.Register(registry);
+            SearchFilters.Register(registry);
+            Watches.Register(registry);
+            Stores.Register(registry);
+            Ads.Register(registry);
             return registry;
         }
     }

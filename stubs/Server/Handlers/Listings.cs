@@ -89,6 +89,7 @@ namespace quavelix.Server.Handlers
             var currency = state.FindCurrency(ad.Currency);
             var status = advertiser?.ChatStatus ?? ChatStatusType.offline;
             var isCar = IsCarAd(state, ad);
+            ad.ShownInLists++;
 
             return new ListingSearchAdVm
             {
@@ -334,7 +335,9 @@ namespace quavelix.Server.Handlers
             var model = ad.CarModelId.HasValue ? state.FindCarModel(ad.CarModelId.Value) : null;
             if (CarModelId.GetValueOrDefault() != 0 && ad.CarModelId != CarModelId) return false;
             if (CarGroupId.GetValueOrDefault() != 0 && model?.GroupId != CarGroupId && ad.CarMakeId != CarGroupId) return false;
-            if (CarMakeId.GetValueOrDefault() != 0 && MakeOf(state, ad) != CarMakeId) return false;
+            // The drawer's make picker also offers the model groups under a make.
+            if (CarMakeId.GetValueOrDefault() != 0 && MakeOf(state, ad) != CarMakeId
+                && model?.GroupId != CarMakeId && ad.CarMakeId != CarMakeId) return false;
             return true;
         }
 

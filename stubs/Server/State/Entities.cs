@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using quavelix.Data.Enums;
+using quavelix.Data.Queries;
 
 namespace quavelix.Server.State
 {
@@ -56,6 +57,12 @@ namespace quavelix.Server.State
         /// The properties an ad of this category carries (its filter rows in the listing drawer).
         /// </summary>
         public List<CategoryProperty> Properties { get; set; } = new List<CategoryProperty>();
+
+        /// <summary>
+        /// The types an ad of this category may take when inserted; empty: its parent's (at the top,
+        /// ForSale and ForBuy).
+        /// </summary>
+        public List<AdCategoryType> Types { get; set; } = new List<AdCategoryType>();
     }
 
     /// <summary>
@@ -163,10 +170,93 @@ namespace quavelix.Server.State
         /// The chat presence: Undefined, online, offline or busy.
         /// </summary>
         public ChatStatusType ChatStatus { get; set; } = ChatStatusType.offline;
+
+        public string Address { get; set; }
+
+        public string Zip { get; set; }
+
+        public string Viber { get; set; }
+
+        public string Skype { get; set; }
+
+        public string WhatsApp { get; set; }
+
+        public bool YesIWantInformationAndOffer { get; set; }
+
+        /// <summary>
+        /// The code of the confirmation SMS sent at sign-up; null once confirmed (or when none was
+        /// sent). The account cannot sign in while it is pending.
+        /// </summary>
+        public string SmsCode { get; set; }
+
+        /// <summary>
+        /// The account's ids at the external sign-in providers, by provider name ("Facebook").
+        /// </summary>
+        public Dictionary<string, string> ExternalIds { get; set; } = new Dictionary<string, string>();
+
+        /// <summary>
+        /// The push token of the advertiser's device (UpdateUserDeviceInfoCommand).
+        /// </summary>
+        public string DeviceToken { get; set; }
+
+        public DeviceType DeviceType { get; set; }
+
+        /// <summary>
+        /// The advertisers this one has blocked in the chat (BlockChatUserCommand).
+        /// </summary>
+        public List<long> BlockedUserIds { get; set; } = new List<long>();
+
+        /// <summary>
+        /// The account's money (Funds: top-ups add to it), in the default currency.
+        /// </summary>
+        public decimal Balance { get; set; }
+
+        /// <summary>
+        /// The automatic top-up: when the balance falls below AutoAddFundsMinimalBalance,
+        /// AutoAddFundsAmount is charged to the card AutoAddFundsCardId.
+        /// </summary>
+        public bool IsSwitchOnAutoAddFundsEnabled { get; set; }
+
+        public float AutoAddFundsAmount { get; set; }
+
+        public float AutoAddFundsMinimalBalance { get; set; }
+
+        public long? AutoAddFundsCardId { get; set; }
+
+        /// <summary>
+        /// The VIP plan bought last and until when VIP lasts (null: never bought).
+        /// </summary>
+        public quavelix.Data.Models.VipPlans? VipPlan { get; set; }
+
+        public DateTime? VipExpiredDate { get; set; }
+
+        /// <summary>
+        /// The automatic VIP renewal charged to the card AutoVipRepayCardId.
+        /// </summary>
+        public bool IsSwitchOnAutoVipRepayEnabled { get; set; }
+
+        public long? AutoVipRepayCardId { get; set; }
+    }
+
+    /// <summary>
+    /// An external sign-in service the site offers (a button on the app's sign-in screen).
+    /// </summary>
+    public class ExternalLogin
+    {
+        public long Id { get; set; }
+
+        public quavelix.Data.Queries.ProviderLoginServiceEnum Provider { get; set; }
+
+        public bool Active { get; set; }
+
+        public int Ordinal { get; set; }
     }
 
     public class Store
     {
+        /// <summary>
+        /// The same as its owner's AdvertiserId (the app sends one for the other).
+        /// </summary>
         public long Id { get; set; }
 
         /// <summary>
@@ -259,6 +349,26 @@ namespace quavelix.Server.State
         public CarColor? CarColor { get; set; }
 
         public List<AdPropertyValue> Props { get; set; } = new List<AdPropertyValue>();
+
+        /// <summary>
+        /// The contact shown on the ad as its inserter gave it (CreateAdCommand); null in the seed.
+        /// </summary>
+        public quavelix.Data.Commands.CreateAdCommand.ChangeAdContactInfoCommand Contact { get; set; }
+
+        /// <summary>
+        /// The ad password a guest chose at review (ReviewAdCommand); "11111" for an advertiser's ad.
+        /// </summary>
+        public string Password { get; set; }
+
+        /// <summary>
+        /// The paid extras (Gallery, ExtSpecialMarking... flags of PaymentReason).
+        /// </summary>
+        public PaymentReason Extras { get; set; }
+
+        /// <summary>
+        /// How many listing rows have shown the ad (My ads' "shown in lists").
+        /// </summary>
+        public int ShownInLists { get; set; }
     }
 
     /// <summary>
@@ -270,5 +380,308 @@ namespace quavelix.Server.State
         public long PropertyId { get; set; }
 
         public string Value { get; set; }
+    }
+
+    /// <summary>
+    /// A saved search (watch): the search as the app sent it, kept for the signed-in advertiser
+    /// or, without one, for the visitor cookie's id.
+    /// </summary>
+    public class Watch
+    {
+        public long Id { get; set; }
+
+        public long? AdvertiserId { get; set; }
+
+        public string VisitorId { get; set; }
+
+        public GetAppListingSearchQuery Query { get; set; }
+
+        public DateTime CreateDate { get; set; }
+
+        /// <summary>
+        /// When its ads were last shown (GetAdvertiserSearchResultExecuteQuery); later ads are new.
+        /// </summary>
+        public DateTime? SeenDate { get; set; }
+    }
+
+    /// <summary>
+    /// An ad saved (favourite) or visited, kept for the signed-in advertiser or, without one, for
+    /// the visitor cookie's id.
+    /// </summary>
+    public class SavedAd
+    {
+        public long AdId { get; set; }
+
+        public long? AdvertiserId { get; set; }
+
+        public string VisitorId { get; set; }
+
+        /// <summary>
+        /// True for a visit, false for a save.
+        /// </summary>
+        public bool IsVisited { get; set; }
+
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// A chat between the advertiser who started it (FromAdvertiserId) and the one contacted
+    /// (ToAdvertiserId), about an ad (AdId) or with a store (AdId 0).
+    /// </summary>
+    public class Conversation
+    {
+        public long Id { get; set; }
+
+        public long AdId { get; set; }
+
+        public long FromAdvertiserId { get; set; }
+
+        public long ToAdvertiserId { get; set; }
+
+        public List<ChatMessage> Messages { get; set; } = new List<ChatMessage>();
+
+        /// <summary>
+        /// The parties who removed it from their list (until a new message comes).
+        /// </summary>
+        public List<long> HiddenBy { get; set; } = new List<long>();
+
+        /// <summary>
+        /// The parties who blocked it; while any has, no message can be sent in it.
+        /// </summary>
+        public List<long> BlockedBy { get; set; } = new List<long>();
+    }
+
+    public class ChatMessage
+    {
+        public long Id { get; set; }
+
+        public long SenderId { get; set; }
+
+        public string Text { get; set; }
+
+        public DateTime Date { get; set; }
+
+        public bool IsRead { get; set; }
+
+        /// <summary>
+        /// The id the sending app gave the message, echoed back so it can clear its "sending" mark.
+        /// </summary>
+        public string Uid { get; set; }
+
+        public string ImageGuid { get; set; }
+    }
+
+    /// <summary>
+    /// A message of a visitor's contact form, mailed to the advertiser of the ad or store.
+    /// </summary>
+    public class ContactMail
+    {
+        public long Id { get; set; }
+
+        public long AdId { get; set; }
+
+        public long StoreId { get; set; }
+
+        public long ToAdvertiserId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Email { get; set; }
+
+        public string Phone { get; set; }
+
+        public string Text { get; set; }
+
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// A report of a suspect ad (SubmitPotentialFraudCommand).
+    /// </summary>
+    public class FraudReport
+    {
+        public long Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Email { get; set; }
+
+        public string Description { get; set; }
+
+        public string AdUrl { get; set; }
+
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// A car-finance request: what the Mogo partner's endpoint received (VehicleSalesUrl set) or
+    /// what the app reported to the site with AddMogoDataCommand (AdId and RequestStatus set).
+    /// </summary>
+    public class MogoLead
+    {
+        public long AdId { get; set; }
+
+        public string ClientName { get; set; }
+
+        public string ClientPhone { get; set; }
+
+        public string VehicleSalesUrl { get; set; }
+
+        public quavelix.Data.Commands.MogoStatusRequest RequestStatus { get; set; }
+
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// A card an advertiser saved (Funds). The bank stand-in declines every charge to it unless
+    /// a test sets Approves.
+    /// </summary>
+    public class SavedCard
+    {
+        public long Id { get; set; }
+
+        public long AdvertiserId { get; set; }
+
+        /// <summary>
+        /// The digits only.
+        /// </summary>
+        public string Number { get; set; }
+
+        public string ExpirationDateMonth { get; set; }
+
+        public string ExpirationDateYear { get; set; }
+
+        public string CvvCode { get; set; }
+
+        public bool IsDefault { get; set; }
+
+        /// <summary>
+        /// Set when the bank declined a charge to it (FailErrorMessage says why); an update clears it.
+        /// </summary>
+        public bool IsFailed { get; set; }
+
+        public string FailErrorMessage { get; set; }
+
+        public bool Approves { get; set; }
+    }
+
+    /// <summary>
+    /// A balance top-up invoice (CreateStoreInvoiceQuery): paid, the sum is added to the balance.
+    /// </summary>
+    public class StoreInvoice
+    {
+        public long Id { get; set; }
+
+        public long AdvertiserId { get; set; }
+
+        public decimal Sum { get; set; }
+
+        public AdPaymentType PaymentMethod { get; set; }
+
+        public DateTime CreationDate { get; set; }
+
+        public bool IsPaid { get; set; }
+    }
+
+    /// <summary>
+    /// One opening of the bank's add-card page (GetAddCardFormQuery): the bank stand-in declines
+    /// the card sent with Token unless a test sets Approved.
+    /// </summary>
+    public class CardRequest
+    {
+        public string Token { get; set; }
+
+        public long AdvertiserId { get; set; }
+
+        public bool Approved { get; set; }
+
+        /// <summary>
+        /// The card saved through it; null while none was.
+        /// </summary>
+        public long? CardId { get; set; }
+    }
+
+    /// <summary>
+    /// Something to pay for (an ad's insertion and extras, a renewal...), made when its payment
+    /// method is chosen; the billing stand-ins or a bank transfer settle it (Payments.MarkPaid).
+    /// </summary>
+    public class Payment
+    {
+        public long Id { get; set; }
+
+        /// <summary>
+        /// The ad paid for; 0 when the payment is for no ad.
+        /// </summary>
+        public long AdId { get; set; }
+
+        /// <summary>
+        /// The advertiser who pays; 0 for a guest.
+        /// </summary>
+        public long AdvertiserId { get; set; }
+
+        public PaymentReason Reason { get; set; }
+
+        public AdPaymentType PaymentType { get; set; }
+
+        /// <summary>
+        /// Without tax, in the default currency.
+        /// </summary>
+        public decimal Amount { get; set; }
+
+        /// <summary>
+        /// The code a phone or M-Pesa payer quotes.
+        /// </summary>
+        public string CallGeneratedId { get; set; }
+
+        public DateTime Date { get; set; }
+
+        public bool IsPaid { get; set; }
+    }
+
+    /// <summary>
+    /// A bank-transfer invoice of a payment (CreateBankTransferInvoiceCommand or a bank transfer
+    /// chosen by an advertiser); its PDF is made from these values.
+    /// </summary>
+    public class BankInvoice
+    {
+        public long Id { get; set; }
+
+        public long PaymentId { get; set; }
+
+        public long AdvertiserId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Email { get; set; }
+
+        public string Address { get; set; }
+
+        public DateTime Date { get; set; }
+
+        public DateTime DueDate { get; set; }
+
+        /// <summary>
+        /// Without tax; Tax is added on top.
+        /// </summary>
+        public decimal Amount { get; set; }
+
+        public decimal Tax { get; set; }
+
+        /// <summary>
+        /// What is paid for, one invoice line each.
+        /// </summary>
+        public List<string> Lines { get; set; } = new List<string>();
+    }
+
+    /// <summary>
+    /// A file sent to the upload endpoint, kept under the name its answer gave it.
+    /// </summary>
+    public class Upload
+    {
+        public string Name { get; set; }
+
+        public byte[] Data { get; set; }
+
+        public DateTime Date { get; set; }
     }
 }

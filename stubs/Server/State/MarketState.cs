@@ -80,6 +80,71 @@ namespace quavelix.Server.State
         public List<Ad> Ads { get; set; } = new List<Ad>();
 
         /// <summary>
+        /// The external sign-in services (GetActiveExternalLoginsSettingQuery answers the active ones).
+        /// </summary>
+        public List<ExternalLogin> ExternalLogins { get; set; } = new List<ExternalLogin>();
+
+        /// <summary>
+        /// The saved searches, of advertisers and of visitors.
+        /// </summary>
+        public List<Watch> Watches { get; set; } = new List<Watch>();
+
+        /// <summary>
+        /// The saved and visited ads, of advertisers and of visitors.
+        /// </summary>
+        public List<SavedAd> SavedAds { get; set; } = new List<SavedAd>();
+
+        public List<Conversation> Conversations { get; set; } = new List<Conversation>();
+
+        /// <summary>
+        /// The visitors' contact-form messages (a signed-in sender's message starts a conversation instead).
+        /// </summary>
+        public List<ContactMail> Mails { get; set; } = new List<ContactMail>();
+
+        public List<FraudReport> FraudReports { get; set; } = new List<FraudReport>();
+
+        /// <summary>
+        /// The leads the Mogo partner's stand-in endpoint received.
+        /// </summary>
+        public List<MogoLead> MogoLeads { get; set; } = new List<MogoLead>();
+
+        /// <summary>
+        /// The car-finance requests the app reported with AddMogoDataCommand.
+        /// </summary>
+        public List<MogoLead> MogoRequests { get; set; } = new List<MogoLead>();
+
+        public List<SavedCard> SavedCards { get; set; } = new List<SavedCard>();
+
+        public List<StoreInvoice> StoreInvoices { get; set; } = new List<StoreInvoice>();
+
+        /// <summary>
+        /// The openings of the bank's add-card page.
+        /// </summary>
+        public List<CardRequest> CardRequests { get; set; } = new List<CardRequest>();
+
+        /// <summary>
+        /// The payments asked for (ad insertion and extras...), paid or not.
+        /// </summary>
+        public List<Payment> Payments { get; set; } = new List<Payment>();
+
+        public List<BankInvoice> BankInvoices { get; set; } = new List<BankInvoice>();
+
+        /// <summary>
+        /// The files the upload endpoint kept (ad photos).
+        /// </summary>
+        public List<Upload> Uploads { get; set; } = new List<Upload>();
+
+        /// <summary>
+        /// The card and PayPal pages and the CC5 gateway decline every payment unless a test sets this.
+        /// </summary>
+        public bool BillingApproves { get; set; }
+
+        /// <summary>
+        /// How many saved searches one advertiser or visitor may keep.
+        /// </summary>
+        public int MaxWatches { get; set; } = 10;
+
+        /// <summary>
         /// The signed-in sessions: auth cookie value to advertiser id.
         /// </summary>
         public Dictionary<string, long> Sessions { get; } = new Dictionary<string, long>();

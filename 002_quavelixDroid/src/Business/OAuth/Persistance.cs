@@ -17,7 +17,7 @@ namespace Pazar.Business.OAuth
                 "YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com",
                 "email profile",
                 new System.Uri("https://accounts.google.com/o/oauth2/auth"),
-                new System.Uri("com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:/oauth2redirect"),
+                new System.Uri("com.googleusercontent.apps.your-google-client-id:/oauth2redirect"),
                 new System.Uri("https://www.googleapis.com/oauth2/v4/token"));
         }
     }
