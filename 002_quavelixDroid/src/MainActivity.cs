@@ -763,7 +763,7 @@ namespace quavelix.Droid
             LoadMainFragment(new CardPaymentFragment { AdId = adId, PaymentId = paymentId, SmsType = smsType }, addtoStack: true);
 
         public void GoToCustomCardPayment(long adId, long paymentId, string smsType = null, string paymentType = null) =>
-            LoadMainFragment(new CardPaymentFragment { AdId = adId, PaymentId = paymentId, SmsType = smsType }, addtoStack: true);
+            LoadMainFragment(new CustomCardPaymentFragment { AdId = adId, PaymentId = paymentId, SmsType = smsType }, addtoStack: true);
 
         public void GoToPaypal(string url) => LoadMainFragment(new PaypalFragment { PaypalUrl = url }, addtoStack: true);
 

@@ -88,7 +88,7 @@ namespace quavelix.Droid.Adapters
         /// </summary>
         private async Task DownloadInvoice(string id)
         {
-            string url = $"https://www.classifieds.example/" + PazarSettings.GetUrlLocale() + "Registration/Payment/DownloadInvoice/" + id;
+            string url = quavelix.Data.Helpers.SettingsHelper.SiteUrl + PazarSettings.GetUrlLocale() + "Registration/Payment/DownloadInvoice/" + id;
             var fileName = "Invoice" + id + ".pdf";
             if(_action is not null)
             {

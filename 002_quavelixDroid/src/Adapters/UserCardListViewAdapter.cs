@@ -82,8 +82,11 @@ namespace quavelix.Droid.Adapters
                     {
                         var cardId = _cardViewModels[position].Id;
                         var cardService = new quavelix.Data.Services.SaveCardService.SavedCardService(); 
-                        // The list is not refreshed here after the default card changes.
-                        await cardService.SetCardAsDefaultAsync(cardId);
+                        if (await cardService.SetCardAsDefaultAsync(cardId))
+                        {
+                            _cardViewModels.ForEach(c => c.IsDefault = c.Id == cardId);
+                            this.NotifyDataSetChanged();
+                        }
                     };
                 }
                 img.Click += async (s, e) =>
@@ -98,10 +101,6 @@ namespace quavelix.Droid.Adapters
             return row;
         }
 
-        /// <summary>
-        /// The removed card is not taken out of _cardViewModels, so after invalidation the list
-        /// still holds it until the caller reloads.
-        /// </summary>
         private void AlertMessage(int position)
         {
             builder = new AlertDialog.Builder(_sContext);
@@ -121,6 +120,7 @@ namespace quavelix.Droid.Adapters
                 if (result.Success)
                 {
                     _showToast?.Invoke(Strings.CardRemovedToastValue);
+                    _cardViewModels.RemoveAt(position);
                     this.NotifyDataSetInvalidated();
                 }
             });

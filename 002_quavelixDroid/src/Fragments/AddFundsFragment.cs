@@ -314,9 +314,9 @@ namespace quavelix.Droid.Fragments
                     radioButton.Id = (int)paymentOption;
 
                     // Remove(0, 14) keeps what comes after the first 14 characters. For a 16-digit
-                    // number such as 1234567812345678 this leaves "78". A number shorter than 14
-                    // characters throws ArgumentOutOfRangeException.
-                    string last4NumberOfDefaultCard = _defaultCard?.Number?.Remove(0, 14) ?? string.Empty;
+                    // number such as 1234567812345678 this leaves "78". A number of 14 characters or
+                    // fewer leaves nothing.
+                    string last4NumberOfDefaultCard = _defaultCard?.Number?.Remove(0, Math.Min(14, _defaultCard.Number.Length)) ?? string.Empty;
 
                     // The saved-card label includes the card digits only for a logged-in user with
                     // a default card. Otherwise the option shows its resource string.
@@ -349,9 +349,10 @@ namespace quavelix.Droid.Fragments
                 return;
             }
             // Converts the checked button id back into AdPaymentType. With nothing checked the id
-            // is -1, and the previous _selectedPaymentMethod value is kept if parsing fails.
+            // is -1, and the previous _selectedPaymentMethod value is kept.
             var checkedId = _radioGroup.CheckedRadioButtonId.ToString();
-            System.Enum.TryParse(checkedId, out _selectedPaymentMethod);
+            if (_radioGroup.CheckedRadioButtonId != -1)
+                System.Enum.TryParse(checkedId, out _selectedPaymentMethod);
 
             var query = new CreateStoreInvoiceQuery
             {

@@ -83,7 +83,7 @@ namespace quavelix.Droid.Fragments
         {
             // The locale segment comes from PazarSettings and is placed directly before
             // "Registration", so it is expected to carry its own trailing slash or be empty.
-            var url = $"https://www.classifieds.example/{PazarSettings.GetUrlLocale()}Registration/BankTransfer/DownloadInvoicePdf/{InvoiceId.ToString()}";
+            var url = $"{Data.Helpers.SettingsHelper.SiteUrl}{PazarSettings.GetUrlLocale()}Registration/BankTransfer/DownloadInvoicePdf/{InvoiceId.ToString()}";
 
 
             // Saved under the public Documents folder in an "Invoices" subfolder so the user can

@@ -82,7 +82,7 @@ namespace quavelix.Droid.Fragments
             LocalWebView.Settings.JavaScriptEnabled = true;
             // PaymentType=SavedCard selects paying with the stored card; AdId and PaymentId must
             // already be set.
-            string url = $"https://www.classifieds.example/{PazarSettings.GetUrlLocale()}Registration/Payment/AppStart/{this.AdId}?PaymentId={this.PaymentId}&PaymentType=SavedCard";
+            string url = $"{Data.Helpers.SettingsHelper.SiteUrl}{PazarSettings.GetUrlLocale()}Registration/Payment/AppStart/{this.AdId}?PaymentId={this.PaymentId}&PaymentType=SavedCard";
             LocalWebView.LoadUrl(url);
         }
     }

@@ -429,7 +429,7 @@ namespace quavelix.Droid.Fragments
             }.Execute((error) => this.ProceedValidations(error)).ConfigureAwait(false);
             
             // When the count query returns no data, 12 photo slots are shown.
-            var count = countResult?.Data ?? 12;
+            var count = countResult.Success ? countResult.Data : 12;
             var existingMediasResult = await new GetAdWithMediasQuery
             {
                 Id = AdId,

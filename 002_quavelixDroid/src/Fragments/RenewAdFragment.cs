@@ -308,7 +308,7 @@ namespace quavelix.Droid.Fragments
             }.Execute(error => this.ProceedValidations(error)).ConfigureAwait(false);
 
             // Falls back to 12 slots when the count query gives no result.
-            var count = countResult?.Data ?? 12;
+            var count = countResult.Success ? countResult.Data : 12;
 
             var existingMediasResult = await new GetAdWithMediasQuery
             {

@@ -322,7 +322,7 @@ namespace quavelix.Droid.Fragments
                         }
                         // A missing payment type in the response falls back to the saved-card
                         // flow.
-                        switch (result?.Data.PaymentType ?? AdPaymentType.SavedCard)
+                        switch (result.Data?.PaymentType ?? AdPaymentType.SavedCard)
                         {
                             case AdPaymentType.Phone:
                                 // Phone payments reuse the card payment screen, passing the SMS

@@ -173,6 +173,10 @@ namespace quavelix.Droid.Fragments
             _carddate = _rootView.FindViewById<EditText>(Resource.Id.carddate);
             _setcardasdefault = _rootView.FindViewById<Switch>(Resource.Id.setcardasdefault);
             _cardnumberlabel = _rootView.FindViewById<TextView>(Resource.Id.cardnumberlabel);
+            _saveCardBtn = _rootView.FindViewById<Button>(Resource.Id.saveCardBtn);
+
+            var paymentProvider = await new GetPaymentProviderQuery().Execute();
+            if (paymentProvider.Success) { _paymentProvider = paymentProvider.Data; }
 
             this.GetMain().RunOnUi(() =>
             {
@@ -187,13 +191,11 @@ namespace quavelix.Droid.Fragments
                 _addcard.Text = Strings.AddCard;
                 _setcardasdefault.Text = Strings.SavedCard_SetAsDefaultLabel;
                 _savedCardLayout.Visibility = ViewStates.Visible;
-                _mainLayout.RemoveView(_addcard);
+                if (_paymentProvider != PaymentProvider.Askerbank)
+                    _mainLayout.RemoveView(_addcard);
                 _cardNumber.Hint = Strings.CardNumberHint;
                 _saveCardBtn.Text = Strings.SaveCardBtnLabel;
             });
-
-            var paymentProvider = await new GetPaymentProviderQuery().Execute();
-            if (paymentProvider.Success) { _paymentProvider = paymentProvider.Data; }
 
             // This bank adds cards through a web page, so the inline form is removed and none of
             // the form handlers are attached.
@@ -224,7 +226,6 @@ namespace quavelix.Droid.Fragments
             };
             _cardNumber.AfterTextChanged += CardTextChanged;
             _carddate.AfterTextChanged += CardDateTextChanged;
-            _saveCardBtn = _rootView.FindViewById<Button>(Resource.Id.saveCardBtn);
             _saveCardBtn.Click += async (s, e) =>
              {
                  await SaveCardBtn().ConfigureAwait(false);

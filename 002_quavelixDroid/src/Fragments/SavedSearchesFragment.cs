@@ -294,7 +294,7 @@ namespace quavelix.Droid.Fragments
                 Page = _Page
             }.Execute(error => this.ProceedValidations(error)).ConfigureAwait(false);
 
-            if (!result.Success) return;
+            if (!result.Success) { _Page = page; _isLoading = false; return; }
 
 
             this.RunOnUi(() =>
@@ -331,8 +331,6 @@ namespace quavelix.Droid.Fragments
 
             this.GetMain().HideProgress();
 
-            // Not cleared when the query fails, so a failed page blocks further scroll-paging
-            // until a later search succeeds.
             _isLoading = false;
         }
 

@@ -111,10 +111,11 @@ namespace quavelix.Droid.Fragments
             _goToPay.Click += async (s, e) =>
             {
                 // The checked view id equals the AdPaymentType value (see AddRadioButtonsToGroup),
-                // so the id is parsed back into the enum. When nothing is checked the id is -1 and
-                // parsing fails, leaving the previous value.
+                // so the id is parsed back into the enum. When nothing is checked the id is -1,
+                // leaving the previous value.
                 string checkedId = _radioGroup.CheckedRadioButtonId.ToString();
-                Enum.TryParse(checkedId, out _selectedPaymentMethod);
+                if (_radioGroup.CheckedRadioButtonId != -1)
+                    Enum.TryParse(checkedId, out _selectedPaymentMethod);
                 await GoToPaymentPage(_selectedPaymentMethod);
             };
 
@@ -288,8 +289,8 @@ namespace quavelix.Droid.Fragments
                     radioButton.SetTypeface(typeFace, TypefaceStyle.Normal);
                     radioButton.Id = (int)pymt;
                     // Drops the first 14 characters of the stored card number to show only its
-                    // tail; a number shorter than 14 characters makes Remove throw.
-                    var cardNumber = _defaultCard?.Number?.Remove(0,14) ?? string.Empty;
+                    // tail; a number of 14 characters or fewer leaves nothing.
+                    var cardNumber = _defaultCard?.Number?.Remove(0,Math.Min(14, _defaultCard.Number.Length)) ?? string.Empty;
                     // The saved-card label with the card tail is used only for a logged-in user
                     // with a default card; any other case shows the enum's resource text.
                     if(pymt == AdPaymentType.SavedCard && CymerioSettings.IsLoggedIn && !string.IsNullOrEmpty(cardNumber))

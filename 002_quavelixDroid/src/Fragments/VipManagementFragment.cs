@@ -118,9 +118,7 @@ namespace quavelix.Droid.Fragments
                 _vipplanlabel.Text = Strings.vipPlan_label;
                 _vipplantext.Text = _vipInfo == null ? string.Empty : _vipInfo.VipPlan.ToString();
                 _expiredPlanLabel.Text = Strings.CardExpirationDateHint;
-                // Value is read without a null check, so a response with no expiry date throws
-                // here.
-                _expiredPlanText.Text = _vipInfo == null ? string.Empty : _vipInfo.VipExpiredDate.Value.ToShortDateString();
+                _expiredPlanText.Text = _vipInfo == null ? string.Empty : _vipInfo.VipExpiredDate?.ToShortDateString();
                 _switchOnAutoPayCheckBox.Text = Strings.SavedCard_SwitchToAutoPay;
                 _chooseCardLabel.Text = Strings.SavedCard_SelectDefault;
                 _saveVipManagenentBtn.Text = Strings.SaveLabel;

@@ -291,6 +291,13 @@ namespace Android.Widget
             Scroll?.Invoke(this, new ScrollEventArgs(this, _first, Math.Min(ScreenRows, total - _first), total));
         }
 
+        /// <summary>Also scrolls the list so that the row is the first one shown.</summary>
+        public override void SetSelection(int position)
+        {
+            _first = position;
+            base.SetSelection(position);
+        }
+
         /// <summary>The device scrolls the list to the end: rows from the end are visible and the listeners are told.</summary>
         internal void ScrollToEnd()
         {

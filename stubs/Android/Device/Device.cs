@@ -543,7 +543,7 @@ namespace AndroidStandIn
             return Host.TopActivity?.Window.DecorView ?? throw new DeviceException("the app has no activity on screen");
         }
 
-        /// <summary>A view on screen (the open dialog first) by id name, or by its text when quoted.</summary>
+        /// <summary>A view on screen (the open dialog first) by id name (or "#id" for an id set in code), or by its text when quoted.</summary>
         internal static View FindTarget(string target)
         {
             if (string.IsNullOrEmpty(target)) throw new DeviceException("say which view");
@@ -562,6 +562,8 @@ namespace AndroidStandIn
                 var byName = visible.FirstOrDefault(v => v.Id != -1 && Host.Resources.NameOf(v.Id) == target)
                     ?? visible.FirstOrDefault(v => v.Id != -1 && string.Equals(Host.Resources.NameOf(v.Id), target, StringComparison.OrdinalIgnoreCase));
                 if (byName != null) return byName;
+                if (target[0] == '#' && int.TryParse(target.Substring(1), out var id))
+                    return visible.FirstOrDefault(v => v.Id == id);
             }
             var text = quoted ? target.Substring(1, target.Length - 2) : target;
             return visible.FirstOrDefault(v => !(v is ViewGroup) && string.Equals(TextOf(v), text, StringComparison.Ordinal))

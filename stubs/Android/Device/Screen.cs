@@ -92,10 +92,11 @@ namespace AndroidStandIn
             return g.Children;
         }
 
-        /// <summary>"name  Type  text": views with an id, a text, an image or a click handler; plain containers are skipped.</summary>
+        /// <summary>"name  Type  text": views with an id, a text, an image or a click handler; plain containers are skipped.
+        /// A view whose id set in code (below the framework's ids) has no resource name is named "#id".</summary>
         private static string Line(View v)
         {
-            var name = v.Id != -1 ? Host.Resources.NameOf(v.Id) : null;
+            var name = v.Id != -1 ? Host.Resources.NameOf(v.Id) ?? (v.Id > 0 && v.Id < 0x01000000 ? "#" + v.Id : null) : null;
             string text = v.Describe();
             switch (v)
             {
@@ -152,6 +153,7 @@ namespace AndroidStandIn
                     case "notification": return Notification();
                     case "boot": return Boot();
                     case "view": return ViewUrl(Arg(1));
+                    case "photo": NextPhoto = Unquote(Rest(1)); return "the next photo is " + NextPhoto;
                     case "quit": return Quit();
                     case "help": return "commands: " + string.Join(" | ", Commands.Select(c => c.Key + " " + c.Value));
                     default: return "unknown command " + words[0] + " (help lists them)";
@@ -172,7 +174,7 @@ namespace AndroidStandIn
             ["screen"] = string.Empty, ["tap"] = "NAME|\"text\"", ["longtap"] = "NAME|\"text\"", ["type"] = "NAME TEXT",
             ["check"] = "NAME", ["pick"] = "NAME N", ["menu"] = "[NAME|\"title\"]", ["drawer"] = "left|right", ["back"] = string.Empty,
             ["dialog"] = "BUTTON|ITEM", ["push"] = "JSON", ["wait"] = string.Empty, ["refresh"] = "NAME", ["scroll"] = "NAME",
-            ["notification"] = string.Empty, ["boot"] = string.Empty, ["view"] = "URL", ["quit"] = string.Empty,
+            ["notification"] = string.Empty, ["boot"] = string.Empty, ["view"] = "URL", ["photo"] = "FILE", ["quit"] = string.Empty,
         };
 
         private static string Usage(string command) => command + " " + (Commands.TryGetValue(command.ToLowerInvariant(), out var u) ? u : string.Empty);

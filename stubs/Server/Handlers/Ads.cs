@@ -409,6 +409,7 @@ namespace quavelix.Server.Handlers
                 Date = state.Now
             };
             conversation.Messages.Add(message);
+            Chat.Delivered(state, conversation, message);
             return "";
         }
 

@@ -60,6 +60,12 @@ namespace quavelix.Server.Handlers
             Watches.Register(registry);
             Stores.Register(registry);
             Ads.Register(registry);
+            Funds.Register(registry);
+            Chat.Register(registry);
+            MyAds.Register(registry);
+            SavedLists.Register(registry);
+            AdInsert.Register(registry);
+            Payments.Register(registry);
             return registry;
         }
     }

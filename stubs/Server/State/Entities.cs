@@ -356,7 +356,7 @@ namespace quavelix.Server.State
         public quavelix.Data.Commands.CreateAdCommand.ChangeAdContactInfoCommand Contact { get; set; }
 
         /// <summary>
-        /// The ad password a guest chose at review (ReviewAdCommand); "11111" for an advertiser's ad.
+        /// The ad password chosen at review (ReviewAdCommand; the app sends "11111" for an advertiser's ad).
         /// </summary>
         public string Password { get; set; }
 
@@ -533,8 +533,7 @@ namespace quavelix.Server.State
     }
 
     /// <summary>
-    /// A card an advertiser saved (Funds). The bank stand-in declines every charge to it unless
-    /// a test sets Approves.
+    /// A card an advertiser saved (Funds).
     /// </summary>
     public class SavedCard
     {
@@ -561,8 +560,6 @@ namespace quavelix.Server.State
         public bool IsFailed { get; set; }
 
         public string FailErrorMessage { get; set; }
-
-        public bool Approves { get; set; }
     }
 
     /// <summary>
@@ -584,16 +581,14 @@ namespace quavelix.Server.State
     }
 
     /// <summary>
-    /// One opening of the bank's add-card page (GetAddCardFormQuery): the bank stand-in declines
-    /// the card sent with Token unless a test sets Approved.
+    /// One opening of the bank's add-card page (GetAddCardFormQuery): the card sent with Token is
+    /// saved for AdvertiserId.
     /// </summary>
     public class CardRequest
     {
         public string Token { get; set; }
 
         public long AdvertiserId { get; set; }
-
-        public bool Approved { get; set; }
 
         /// <summary>
         /// The card saved through it; null while none was.

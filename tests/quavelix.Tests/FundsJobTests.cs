@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using quavelix.Data.Enums;
+using quavelix.Data.Shared;
+using quavelix.Server.State;
+using Xunit;
+
+namespace quavelix.Tests
+{
+    /// <summary>
+    /// J25, J27, J30, J31: add funds, saved cards, the invoices list and VIP.
+    /// </summary>
+    public class FundsJobTests
+    {
+        private static async Task<AppSession> SignInAsync(string email, string password)
+        {
+            PazarSettings.IsRedirectedToAuthorize = false;
+            PazarSettings.CheckUserAd = false;
+            var session = await AppSession.StartServerAsync();
+            session.StartApp();
+            session.Device.Tap("\"English\"");
+            session.Device.Wait();
+            session.Device.Drawer("left");
+            session.Device.Tap("\"Log in\"");
+            session.Device.Type("TxtLogin", email);
+            session.Device.Type("TxtPassword", password);
+            session.Device.Tap("BtnLogin");
+            session.Device.Wait();
+            return session;
+        }
+
+        private static void Open(AppSession s, string menuItem)
+        {
+            s.Device.Drawer("left");
+            s.Device.Tap("\"" + menuItem + "\"");
+            s.Device.Wait();
+        }
+
+        [Fact]
+        public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansAndDownloadsAnInvoice()
+        {
+            await using var s = await SignInAsync("arben@example.al", "arben123");
+
+            Open(s, "Add funds");
+            Assert.Contains("user_amount  TextView  \"1500\"", s.Device.Screen());
+            s.Device.Type("editText2", "250");
+            s.Device.Tap("\"Bank transfer\"");
+            s.Device.Tap("btnSubmit");
+            s.Device.Wait();
+            StoreInvoice invoice;
+            lock (s.Server.State.Sync)
+                invoice = s.Server.State.StoreInvoices.Single();
+            Assert.Equal((1L, 250m, AdPaymentType.BankTransfer, false),
+                (invoice.AdvertiserId, invoice.Sum, invoice.PaymentMethod, invoice.IsPaid));
+            Assert.Contains("title: Invoice created", s.Device.Screen());
+
+            Open(s, "Upgrade to VIP");
+            s.Device.Tap("\"6 months\"");
+            s.Device.Tap("upgrateToVipButton");
+            s.Device.Wait();
+            var payment = s.Device.Screen();
+            Assert.Contains("pricetopay  TextView  \"900 ALL\"", payment);
+            Assert.Contains("[ ] Saved card", payment);
+
+            Open(s, "Add funds");
+            s.Device.Tap("gotopayment");
+            s.Device.Wait();
+            Assert.Contains("Unpaid", s.Device.Screen());
+            s.Device.Tap("txt_downloadinvoice");
+            s.Device.Wait();
+            var pdf = Directory.GetFiles(s.DataDir, "Invoice" + invoice.Id + ".pdf", SearchOption.AllDirectories).Single();
+            var text = File.ReadAllText(pdf);
+            Assert.StartsWith("%PDF", text);
+            Assert.Contains("(250 ALL)", text);
+        }
+
+        [Fact]
+        public async Task ACardFromTheApprovedBankPageIsListedSetDefaultAndRemoved()
+        {
+            await using var s = await SignInAsync("arben@example.al", "arben123");
+            var state = s.Server.State;
+            Open(s, "Upgrade to VIP");
+            s.Device.Tap("\"1 month\"");
+            s.Device.Tap("upgrateToVipButton");
+            s.Device.Wait();
+            s.Device.Tap("\"Saved card\"");
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            s.Device.Tap("addcardbtn");
+            s.Device.Wait();
+            string token;
+            lock (state.Sync)
+            {
+                token = state.CardRequests.Single().Token;
+                state.SavedCards.Add(new SavedCard { Id = 1, AdvertiserId = 1, Number = "5555555555554444", ExpirationDateMonth = "01", ExpirationDateYear = "29" });
+            }
+            var form = new Dictionary<string, string>
+            {
+                ["Token"] = token, ["Number"] = "4111 1111 1111 1111", ["ExpirationDateMonth"] = "12",
+                ["ExpirationDateYear"] = "28", ["CvvCode"] = "123"
+            };
+            using var bank = new HttpClient();
+            var declined = await bank.PostAsync(s.Server.Url + "Bank/AddCard", new FormUrlEncodedContent(form));
+            Assert.Contains("Declined", await declined.Content.ReadAsStringAsync());
+            lock (state.Sync)
+            {
+                Assert.Single(state.SavedCards);
+                state.BillingApproves = true;
+            }
+            var added = await bank.PostAsync(s.Server.Url + "Bank/AddCard", new FormUrlEncodedContent(form));
+            Assert.Contains("Card added", await added.Content.ReadAsStringAsync());
+
+            Open(s, "Saved cards");
+            var list = s.Device.Screen();
+            Assert.Contains("**** **** **** 4444", list);
+            Assert.Contains("**** **** **** 1111", list);
+            s.Device.Tap("setdefaultCardBtn");
+            s.Device.Wait();
+            lock (state.Sync)
+                Assert.Equal(new[] { 1L }, state.SavedCards.Where(c => c.IsDefault).Select(c => c.Id));
+
+            s.Device.Tap("deleteBtn");
+            s.Device.Dialog("Yes");
+            s.Device.Wait();
+            list = s.Device.Screen();
+            Assert.Contains("toast: Card removed.", list);
+            Assert.DoesNotContain("4444", list);
+            lock (state.Sync)
+                Assert.Equal("4111111111111111", state.SavedCards.Single().Number);
+        }
+
+        [Fact]
+        public async Task VipAutoRenewalIsSavedOnAndOff()
+        {
+            await using var s = await SignInAsync("john@example.com", "john123");
+            var state = s.Server.State;
+            lock (state.Sync)
+                state.SavedCards.Add(new SavedCard { Id = 7, AdvertiserId = 6, Number = "4111111111111111", IsDefault = true });
+
+            Open(s, "VIP management");
+            var screen = s.Device.Screen();
+            Assert.Contains("vipplan_text  TextView  \"SixMonths\"", screen);
+            s.Device.Check("SwitchOnAutoPayCheckBox");
+            s.Device.Tap("saveVipManagenentBtn");
+            s.Device.Wait();
+            Assert.Contains("toast: Settings saved.", s.Device.Screen());
+            lock (state.Sync)
+                Assert.Equal((true, (long?)7), (state.FindAdvertiser(6).IsSwitchOnAutoVipRepayEnabled, state.FindAdvertiser(6).AutoVipRepayCardId));
+
+            s.Device.Check("SwitchOnAutoPayCheckBox");
+            s.Device.Tap("saveVipManagenentBtn");
+            s.Device.Wait();
+            lock (state.Sync)
+                Assert.False(state.FindAdvertiser(6).IsSwitchOnAutoVipRepayEnabled);
+        }
+    }
+}

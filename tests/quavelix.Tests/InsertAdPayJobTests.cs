@@ -1,0 +1,181 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AndroidStandIn;
+using quavelix.Data.Shared;
+using Xunit;
+
+namespace quavelix.Tests
+{
+    /// <summary>
+    /// J11, J12, J26, J28: insert an ad, review its extras and pay (bank-transfer invoice, card,
+    /// PayPal).
+    /// </summary>
+    public class InsertAdPayJobTests
+    {
+        private static async Task<AppSession> StartAsync()
+        {
+            PazarSettings.IsRedirectedToAuthorize = false;
+            PazarSettings.CheckUserAd = false;
+            var session = await AppSession.StartServerAsync();
+            session.StartApp();
+            session.Device.Tap("\"English\"");
+            session.Device.Wait();
+            return session;
+        }
+
+        private static void SignIn(AppSession s)
+        {
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Type("TxtLogin", "arben@example.al");
+            s.Device.Type("TxtPassword", "arben123");
+            s.Device.Tap("BtnLogin");
+            s.Device.Wait();
+        }
+
+        /// <summary>
+        /// Fills the form with a phone ad in Electronics / Mobile phones and goes to its review.
+        /// </summary>
+        private static void InsertPhoneAd(AppSession s, bool withContact)
+        {
+            s.Device.Tap("insert_ad_btn");
+            s.Device.Wait();
+            s.Device.Tap("SpnCategory");
+            s.Device.Dialog("Electronics");
+            s.Device.Dialog("Mobile phones");
+            s.Device.Wait();
+            var photo = Path.Combine(s.DataDir, "nokia.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
+            Device.NextPhoto = photo;
+            s.Device.Tap("#1005");
+            s.Device.Dialog("Choose from gallery");
+            s.Device.Type("TxtAdTitle", "Nokia 3310");
+            s.Device.Type("TxtAdDescription", "The battery lasts a week.");
+            s.Device.Type("TxtPriceValue", "5000");
+            s.Device.Tap("#1001");
+            if (withContact)
+            {
+                s.Device.Tap("SpnLocation");
+                s.Device.Dialog("Albania");
+                s.Device.Dialog("Durres");
+                s.Device.Type("TxtUserName", "Drita Leka");
+                s.Device.Type("TxtUserEmail", "drita@example.com");
+                s.Device.Type("TxtUserPhone", "0691112233");
+            }
+            s.Device.Tap("BtnReview");
+            s.Device.Wait();
+        }
+
+        [Fact]
+        public async Task AGuestInsertsAnAdReviewsItAndGetsABankTransferInvoice()
+        {
+            await using var s = await StartAsync();
+            InsertPhoneAd(s, withContact: true);
+            Assert.Contains("title: Review your ad", s.Device.Screen());
+            Server.State.Ad ad;
+            lock (s.Server.State.Sync)
+                ad = s.Server.State.Ads.Single(a => a.Title == "Nokia 3310");
+            Assert.False(ad.IsPublished);
+            Assert.Equal(0, ad.AdvertiserId);
+            Assert.Equal(21, ad.CategoryId);
+            Assert.Equal(5000m, ad.Price);
+            Assert.Equal("drita@example.com", ad.Contact.Email);
+            Assert.Equal(s.Server.State.Uploads.Single().Name, Assert.Single(ad.Images));
+
+            s.Device.Check("AdOptionGallery");
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Type("TxtPassword", "nokia1");
+            s.Device.Type("TxtPassword2", "nokia1");
+            s.Device.Tap("\"Bank transfer\"");
+            s.Device.Wait();
+            s.Device.Type("txtFirst", "Drita");
+            s.Device.Type("txtLast", "Leka");
+            s.Device.Tap("btnCreate");
+            s.Device.Wait();
+            Assert.Contains("btnDownload  Button", s.Device.Screen());
+            s.Device.Tap("btnDownload");
+            s.Device.Wait();
+            Assert.Contains("Invoices/Invoice1.pdf typ=application/pdf", s.Device.Screen());
+
+            var pdf = File.ReadAllText(Directory.GetFiles(s.DataDir, "Invoice1.pdf", SearchOption.AllDirectories).Single());
+            Assert.StartsWith("%PDF-1.4", pdf);
+            Assert.Contains("(To: Drita Leka)", pdf);
+            Assert.Contains("(Ad " + ad.Id + ": Nokia 3310)", pdf);
+            Assert.Contains("(Total: 240.00)", pdf);
+            Assert.Equal("nokia1", ad.Password);
+            Assert.False(ad.IsPublished);
+        }
+
+        [Fact]
+        public async Task ARejectedAdShowsTheServersErrorsOnItsFields()
+        {
+            await using var s = await StartAsync();
+            s.Device.Tap("insert_ad_btn");
+            s.Device.Wait();
+            s.Device.Type("TxtPriceValue", "12x");
+            s.Device.Tap("BtnReview");
+            s.Device.Wait();
+            var screen = s.Device.Screen();
+            Assert.Contains("SpnCategory  Spinner  \"selected: Select category [error: Choose a category.]", screen);
+            Assert.Contains("[error: The Name field is required.]", screen);
+            Assert.Contains("[error: The Email field is required.]", screen);
+            Assert.Contains("[error: The Phone field is required.]", screen);
+            Assert.Contains("[error: The Title field is required.]", screen);
+            Assert.Contains("[error: The price is not a number.]", screen);
+            Assert.Contains("title: Post an ad", screen);
+            Assert.DoesNotContain(s.Server.State.Ads, a => a.Id > 126);
+        }
+
+        [Fact]
+        public async Task DeclinedCardAndPayPalPaymentsGoBackAndAnApprovedOneGoesHome()
+        {
+            await using var s = await StartAsync();
+            SignIn(s);
+            InsertPhoneAd(s, withContact: false);
+            s.Device.Check("AdOptionHighlight");
+
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Tap("\"Card\"");
+            s.Device.Wait();
+            s.Device.Type("cardNumberTextBox", "4111111111111111");
+            s.Device.Type("cardCVVCodeTextBox", "123");
+            s.Device.Type("carddateTextBox", "12/29");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            var declined = s.Device.Screen();
+            Assert.Contains("toast: Payment failed.", declined);
+            Assert.Contains("title: Review your ad", declined);
+
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Tap("\"PayPal\"");
+            s.Device.Wait();
+            var paypal = s.Device.Screen();
+            Assert.Contains("toast: Payment failed.", paypal);
+            Assert.Contains("title: Review your ad", paypal);
+
+            s.Server.State.BillingApproves = true;
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Tap("\"Card\"");
+            s.Device.Wait();
+            s.Device.Type("cardNumberTextBox", "4111111111111111");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            var approved = s.Device.Screen();
+            Assert.Contains("toast: Payment successful.", approved);
+            Assert.Contains("title: Ads", approved);
+            lock (s.Server.State.Sync)
+            {
+                var ad = s.Server.State.Ads.Single(a => a.Title == "Nokia 3310");
+                Assert.True(ad.IsPublished);
+                Assert.Equal(1L, ad.AdvertiserId);
+                Assert.Equal(Data.Enums.PaymentReason.ExtSpecialMarking, ad.Extras);
+                Assert.Equal(2, s.Server.State.Payments.Count(p => p.AdId == ad.Id && !p.IsPaid));
+            }
+        }
+    }
+}
