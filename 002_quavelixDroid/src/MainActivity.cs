@@ -361,8 +361,6 @@ namespace quavelix.Droid
             {
                 this.HideSoftInput();
                 DrawerLayout.CloseDrawers();
-                // An empty shared list makes the home list search again with the new filters.
-                AdListViewAdapter.TheItems = new List<ListingSearchAdVm>();
                 GotoHome();
             };
             var resetButton = DrawerLayout.FindViewById<Button>(Resource.Id.btn_filter_reset);
