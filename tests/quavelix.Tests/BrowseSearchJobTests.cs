@@ -78,6 +78,8 @@ namespace quavelix.Tests
             Assert.DoesNotContain("Golf bag", list);
             Assert.DoesNotContain("Toyota", list);
             Assert.Equal(23, Rows(list));
+            // Every row is a car, so each shows the Carfax line, rows recycled from the first list included.
+            Assert.Equal(23, list.Split('\n').Count(l => l.Contains(Strings.CarfaxListingText)));
 
             SignIn(s, 1);
             s.Device.Tap("btn_add_watch");

@@ -152,18 +152,13 @@ namespace quavelix.Droid.Helpers
                 var onlineView = _layoutInflater.Inflate(Resource.Layout.rowOnlineView, null);
 
                 var showCarfaxLink = false;
-                if (IsCarfaxEnabled && item.AdIsCarCategory)
+                // The link opens the Carfax URL of the ad bound last, so a recycled row follows its
+                // new ad.
+                viewHolder.CarfaxLayout.Click += (s, e) =>
                 {
-                    viewHolder.CarfaxLayout.Visibility = ViewStates.Visible;
-                    if (!string.IsNullOrEmpty(item.AdCarfaxUrl))
-                    {
-                        viewHolder.CarfaxLayout.Click += (s, e) =>
-                        {
-                            RedirectToCarFax?.Invoke(item.AdCarfaxUrl);
-                        };
-                    }
-
-                }
+                    if (!string.IsNullOrEmpty(viewHolder.CarfaxUrl))
+                        RedirectToCarFax?.Invoke(viewHolder.CarfaxUrl);
+                };
                 
                 // The chat overlay is added into rel_layout once per inflated row, so recycled
                 // rows already carry it.
@@ -182,6 +177,9 @@ namespace quavelix.Droid.Helpers
             {
                 viewHolder = convertView.Tag as ViewHolder;
             }
+
+            viewHolder.CarfaxLayout.Visibility = IsCarfaxEnabled && item.AdIsCarCategory ? ViewStates.Visible : ViewStates.Gone;
+            viewHolder.CarfaxUrl = item.AdCarfaxUrl;
 
             // Badge and overlay visibility are set on every bind so recycled rows don't keep the
             // previous ad's state.

@@ -22,6 +22,7 @@ namespace quavelix.Droid.Helpers
         public RelativeLayout TextLayout;
         public LinearLayout CarfaxLayout { get; internal set; }
         public TextView CarfaxLink { get; internal set; }
+        public string CarfaxUrl;
         public LinearLayout ListItem;
         public ImageView Chat;
         public RelativeLayout OnlineLayout;
