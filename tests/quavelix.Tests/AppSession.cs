@@ -41,6 +41,18 @@ namespace quavelix.Tests
             return Device.Start(typeof(quavelix.Droid.MainActivity).Assembly);
         }
 
+        /// <summary>
+        /// Signs in through the left menu's Log in form, as a person does.
+        /// </summary>
+        public void LogIn(string email, string password)
+        {
+            Device.Drawer("left");
+            Device.Tap("\"Log in\"");
+            Device.Type("TxtLogin", email);
+            Device.Type("TxtPassword", password);
+            Device.Tap("BtnLogin");
+        }
+
         public async ValueTask DisposeAsync()
         {
             Device?.Dispose();

@@ -86,11 +86,7 @@ namespace quavelix.Tests
             s.StartApp();
             s.Device.Tap("\"English\"");
             s.Device.Wait();
-            s.Device.Drawer("left");
-            s.Device.Tap("\"Log in\"");
-            s.Device.Type("TxtLogin", email);
-            s.Device.Type("TxtPassword", password);
-            s.Device.Tap("BtnLogin");
+            s.LogIn(email, password);
             // The app's hub connects in the background once signed in.
             for (int i = 0; i < 300 && !ChatHub.For(s.Server.State).Connected.Contains(PazarSettings.AdvertiserId); i++)
                 await Task.Delay(100);

@@ -23,11 +23,7 @@ namespace quavelix.Tests
             session.StartApp();
             session.Device.Tap("\"English\"");
             session.Device.Wait();
-            session.Device.Drawer("left");
-            session.Device.Tap("\"Log in\"");
-            session.Device.Type("TxtLogin", email);
-            session.Device.Type("TxtPassword", password);
-            session.Device.Tap("BtnLogin");
+            session.LogIn(email, password);
             session.Device.Wait();
             return session;
         }

@@ -26,11 +26,7 @@ namespace quavelix.Tests
 
         private static void SignIn(AppSession s)
         {
-            s.Device.Drawer("left");
-            s.Device.Tap("\"Log in\"");
-            s.Device.Type("TxtLogin", "arben@example.al");
-            s.Device.Type("TxtPassword", "arben123");
-            s.Device.Tap("BtnLogin");
+            s.LogIn("arben@example.al", "arben123");
             s.Device.Wait();
         }
 

@@ -23,11 +23,7 @@ namespace quavelix.Tests
             s.Device.Wait();
             if (signIn)
             {
-                s.Device.Drawer("left");
-                s.Device.Tap("\"Log in\"");
-                s.Device.Type("TxtLogin", "arben@example.al");
-                s.Device.Type("TxtPassword", "arben123");
-                s.Device.Tap("BtnLogin");
+                s.LogIn("arben@example.al", "arben123");
                 s.Device.Wait();
             }
             return s;

@@ -33,11 +33,7 @@ namespace quavelix.Tests
             s.StartApp();
             s.Device.Settle = TimeSpan.FromSeconds(1);
             s.Device.Tap("\"English\"");
-            s.Device.Drawer("left");
-            s.Device.Tap("\"Log in\"");
-            s.Device.Type("TxtLogin", "arben@example.al");
-            s.Device.Type("TxtPassword", "arben123");
-            s.Device.Tap("BtnLogin");
+            s.LogIn("arben@example.al", "arben123");
             return s;
         }
 
