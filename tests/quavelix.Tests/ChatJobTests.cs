@@ -132,6 +132,13 @@ namespace quavelix.Tests
             long conversationId;
             lock (s.Server.State.Sync) conversationId = s.Server.State.Conversations.Single().Id;
 
+            // The row's "more" opens its menu alone, not the conversation under it.
+            s.Device.Tap("img_more");
+            var menu = s.Device.Screen();
+            Assert.Contains("title: Messages", menu);
+            Assert.Contains("[0] Block chat", menu);
+            s.Device.Back();
+
             s.Device.Tap("\"Elira Kola\"");
             Assert.Contains("Hello, is the Mercedes still for sale?", s.Device.Screen());
 

@@ -585,9 +585,11 @@ namespace AndroidStandIn
             if (view is AndroidX.AppCompat.Widget.Toolbar toolbar) { toolbar.PerformNavigationClick(); return "tapped navigation"; }
             if (view is EditText) view.SetFocus(true);
             long now = Environment.TickCount64;
-            view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 10, 10, MetaKeyStates.None));
+            // A view that takes the touch down (its touch listener or its click) keeps the gesture from its parents and rows.
+            bool taken = view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 10, 10, MetaKeyStates.None));
             view.DispatchTouchEvent(MotionEvent.Obtain(now, now + 80, MotionEventActions.Up, 10, 10, MetaKeyStates.None));
             if (view is CompoundButton || view.HasClickHandlers) { view.PerformClick(); return "tapped " + name; }
+            if (taken) return "tapped " + name;
             for (View v = view.ParentGroup, child = view; v != null; child = v, v = v.ParentGroup)
             {
                 if (v is AdapterView list && list.ItemViews.Contains(child))
