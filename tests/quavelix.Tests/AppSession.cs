@@ -53,6 +53,19 @@ namespace quavelix.Tests
             Device.Tap("BtnLogin");
         }
 
+        /// <summary>
+        /// Picks a photo from the gallery into a photo slot of the insert or renew form: a 640x480
+        /// JPEG's header, all the stand-in reads of a picture.
+        /// </summary>
+        public void PickGalleryPhoto(string slot)
+        {
+            var photo = Path.Combine(DataDir, "photo.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0x00, 0x11, 0x08, 0x01, 0xE0, 0x02, 0x80, 0x03, 0x01, 0x22, 0x00, 0xFF, 0xD9 });
+            Device.NextPhoto = photo;
+            Device.Tap(slot);
+            Device.Dialog("Choose from gallery");
+        }
+
         public async ValueTask DisposeAsync()
         {
             Device?.Dispose();

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using AndroidStandIn;
 using quavelix.Data.Shared;
 using Xunit;
 
@@ -41,11 +40,7 @@ namespace quavelix.Tests
             s.Device.Dialog("Electronics");
             s.Device.Dialog("Mobile phones");
             s.Device.Wait();
-            var photo = Path.Combine(s.DataDir, "nokia.jpg");
-            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 });
-            Device.NextPhoto = photo;
-            s.Device.Tap("#1005");
-            s.Device.Dialog("Choose from gallery");
+            s.PickGalleryPhoto("#1005");
             s.Device.Type("TxtAdTitle", "Nokia 3310");
             s.Device.Type("TxtAdDescription", "The battery lasts a week.");
             s.Device.Type("TxtPriceValue", "5000");

@@ -66,10 +66,15 @@ namespace quavelix.Tests
             s.Device.Wait();
             Assert.Contains("TxtAdTitle  EditText  \"Yamaha MT-07\"", s.Device.Screen());
             s.Device.Type("TxtAdTitle", "Yamaha MT-07 ABS");
+            // The ad's two photos fill the first slots; a third comes from the gallery.
+            s.PickGalleryPhoto("#3015");
             s.Device.Tap("BtnReview");
             s.Device.Wait();
             lock (s.Server.State.Sync)
+            {
                 Assert.Equal("Yamaha MT-07 ABS", s.Server.State.FindAd(107).Title);
+                Assert.Contains(s.Server.State.Uploads.Single().Name, s.Server.State.FindAd(107).Images);
+            }
             Assert.Contains("title: Review your ad", s.Device.Screen());
             // The review and payment are the insert's (AdPrice 0: posted for free).
             s.Device.Tap("BtnPaymentSelect");

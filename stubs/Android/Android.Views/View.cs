@@ -1,5 +1,6 @@
 // Stand-in for Android.Views.View and ViewGroup with their LayoutParams (Mono.Android). Views hold state only
-// (id, tag, visibility, enabled, children, layout params, listeners); nothing is measured or drawn.
+// (id, tag, visibility, enabled, children, layout params, listeners) and the size their layout params give them;
+// nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,11 +81,35 @@ namespace Android.Views
         public bool Focusable { get; set; } = true;
         public int Id { get; set; } = -1;
 
-        public int Width => Size(LayoutParameters?.Width ?? ViewGroup.LayoutParams.MatchParent, Display.DefaultWidth);
-        public int Height => System.Math.Max(_minimumHeight, Size(LayoutParameters?.Height ?? ViewGroup.LayoutParams.WrapContent, Display.DefaultHeight));
+        public int Width => LaidOut(true);
+        public int Height => LaidOut(false);
         public int Bottom => Height;
 
-        private static int Size(int spec, int full) => spec > 0 ? spec : spec == ViewGroup.LayoutParams.MatchParent ? full : 0;
+        /// <summary>
+        /// The size its layout gives the view along one axis, as a phone's layout pass would: a fixed size as it is
+        /// (dimensions are read in pixels), the window (a view with no parent) the display's size, match_parent or a
+        /// weight the room its parent gives (<see cref="ViewGroup.RoomFor"/>), wrap_content its content within that room.
+        /// </summary>
+        internal int LaidOut(bool horizontal)
+        {
+            int spec = LayoutParameters == null ? ViewGroup.LayoutParams.MatchParent : horizontal ? LayoutParameters.Width : LayoutParameters.Height;
+            int size = spec > 0 ? spec
+                : ParentGroup == null ? (horizontal ? Display.DefaultWidth : Display.DefaultHeight)
+                : spec == ViewGroup.LayoutParams.WrapContent ? System.Math.Min(ContentSize(horizontal), ParentGroup.RoomFor(this, horizontal, ViewGroup.LayoutParams.MatchParent))
+                : ParentGroup.RoomFor(this, horizontal, spec);
+            return horizontal ? size : System.Math.Max(_minimumHeight, size);
+        }
+
+        /// <summary>The size wrap_content gives: nothing is drawn, so an empty view keeps a small one (48 dp).</summary>
+        internal virtual int ContentSize(bool horizontal) => (int)(48 * Android.Util.DisplayMetrics.DefaultDensity);
+
+        /// <summary>A size given in the layout params, else what wrap_content gives (a parent's wrap_content adds these up).</summary>
+        internal int FixedOrContentSize(bool horizontal)
+        {
+            int spec = LayoutParameters == null ? 0 : horizontal ? LayoutParameters.Width : LayoutParameters.Height;
+            int size = spec > 0 ? spec : ContentSize(horizontal);
+            return horizontal ? size : System.Math.Max(_minimumHeight, size);
+        }
 
         public View RootView
         {
@@ -239,6 +264,23 @@ namespace Android.Views
         {
             if (view != null && _children.Remove(view)) view.ParentGroup = null;
         }
+
+        /// <summary>
+        /// The room this group gives a child along one axis for match_parent (its own size less the child's margins); a
+        /// size of 0 gets none (LinearLayout gives weights their share).
+        /// </summary>
+        internal virtual int RoomFor(View child, bool horizontal, int spec)
+            => spec == LayoutParams.MatchParent ? System.Math.Max(0, LaidOut(horizontal) - Margins(child, horizontal)) : 0;
+
+        internal static int Margins(View child, bool horizontal)
+            => child.LayoutParameters is MarginLayoutParams m ? (horizontal ? m.LeftMargin + m.RightMargin : m.TopMargin + m.BottomMargin) : 0;
+
+        /// <summary>What wrap_content gives a group: its largest visible child with its margins.</summary>
+        internal override int ContentSize(bool horizontal)
+            => Shown.Select(c => c.FixedOrContentSize(horizontal) + Margins(c, horizontal)).DefaultIfEmpty(0).Max();
+
+        /// <summary>The children that take room (not gone).</summary>
+        internal IEnumerable<View> Shown => _children.Where(c => c.Visibility != ViewStates.Gone);
 
         /// <summary>The layout params a child of this group gets (the inflater and AddView use it).</summary>
         internal virtual LayoutParams GenerateLayoutParams(int width, int height) => new MarginLayoutParams(width, height);

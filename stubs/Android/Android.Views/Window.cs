@@ -85,7 +85,7 @@ namespace Android.Views
         {
             _decor = new FrameContainer(context);
             Content = new FrameContainer(context) { Id = ContentId };
-            _decor.AddView(Content);
+            _decor.AddView(Content, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
         }
 
         public override View DecorView => _decor;

@@ -1,6 +1,7 @@
 // Stand-in for Android.Widget layouts and simple widgets (Mono.Android): LinearLayout, TableLayout, TableRow,
 // RelativeLayout, FrameLayout, ScrollView, ImageView, ImageButton, Toast and the widget enums.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -56,6 +57,20 @@ namespace Android.Widget
         public void SetGravity(GravityFlags gravity) { }
 
         internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height) => new LayoutParams(width, height);
+
+        /// <summary>A child of size 0 with a weight along the orientation gets its weight's share of this layout.</summary>
+        internal override int RoomFor(View child, bool horizontal, int spec)
+        {
+            if (spec != 0 || horizontal != (Orientation == Orientation.Horizontal) || !(child.LayoutParameters is LayoutParams lp) || lp.Weight <= 0)
+                return base.RoomFor(child, horizontal, spec);
+            var weights = Shown.Sum(c => (c.LayoutParameters as LayoutParams)?.Weight ?? 0);
+            return Math.Max(0, (int)(LaidOut(horizontal) * lp.Weight / Math.Max(weights, lp.Weight)) - Margins(child, horizontal));
+        }
+
+        /// <summary>wrap_content along the orientation: the children one after another.</summary>
+        internal override int ContentSize(bool horizontal)
+            => horizontal != (Orientation == Orientation.Horizontal) ? base.ContentSize(horizontal)
+                : Shown.Sum(c => c.FixedOrContentSize(horizontal) + Margins(c, horizontal));
     }
 
     public class TableLayout : LinearLayout
