@@ -74,17 +74,17 @@ namespace quavelix.Tests
             s.Device.Type("txt_email", "ana@");
             s.Device.Tap("btn_submit");
             var mail = s.Device.Screen();
-            Assert.Contains("txt_name  EditText  \"[error: The name is required.]\"", mail);
+            Assert.Contains("txt_name  EditText  \"(hint: Your name) [error: The name is required.]\"", mail);
             Assert.Contains("txt_email  EditText  \"ana@ [error: The e-mail is not valid.]\"", mail);
-            Assert.Contains("txt_message  EditText  \"[error: The message is required.]\"", mail);
+            Assert.Contains("txt_message  EditText  \"(hint: Message) [error: The message is required.]\"", mail);
 
             s.Device.Back();
             s.Device.Tap("btn_ad_security_alert");
             s.Device.Tap("btnSendReport");
             var report = s.Device.Screen();
-            Assert.Contains("txtName  EditText  \"[error: The name is required.]\"", report);
-            Assert.Contains("txtEmail  EditText  \"[error: The e-mail is required.]\"", report);
-            Assert.Contains("txtMessage  EditText  \"[error: The description is required.]\"", report);
+            Assert.Contains("txtName  EditText  \"(hint: Your name) [error: The name is required.]\"", report);
+            Assert.Contains("txtEmail  EditText  \"(hint: Your email) [error: The e-mail is required.]\"", report);
+            Assert.Contains("txtMessage  EditText  \"(hint: Message) [error: The description is required.]\"", report);
             Assert.Empty(s.Server.State.Mails);
             Assert.Empty(s.Server.State.FraudReports);
         }
