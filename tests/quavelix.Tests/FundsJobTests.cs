@@ -39,6 +39,9 @@ namespace quavelix.Tests
         public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansAndDownloadsAnInvoice()
         {
             await using var s = await SignInAsync("arben@example.al", "arben123");
+            // A guest's ad bank invoice: the top-up invoice must take another number.
+            lock (s.Server.State.Sync)
+                s.Server.State.BankInvoices.Add(new BankInvoice { Id = 1, Name = "Drita Leka", Amount = 240 });
 
             Open(s, "Add funds");
             Assert.Contains("user_amount  TextView  \"1500\"", s.Device.Screen());
@@ -52,6 +55,12 @@ namespace quavelix.Tests
             Assert.Equal((1L, 250m, AdPaymentType.BankTransfer, false),
                 (invoice.AdvertiserId, invoice.Sum, invoice.PaymentMethod, invoice.IsPaid));
             Assert.Contains("title: Invoice created", s.Device.Screen());
+            s.Device.Tap("btnDownload");
+            s.Device.Wait();
+            var created = Directory.GetFiles(s.DataDir, "Invoice" + invoice.Id + ".pdf", SearchOption.AllDirectories).Single();
+            Assert.Contains("(250 ALL)", File.ReadAllText(created));
+            Assert.Contains("(Arben Hoxha)", File.ReadAllText(created));
+            File.Delete(created);
 
             Open(s, "Upgrade to VIP");
             s.Device.Tap("\"6 months\"");

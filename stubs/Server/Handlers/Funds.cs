@@ -96,7 +96,7 @@ namespace quavelix.Server.Handlers
             var state = context.State;
             var invoice = new StoreInvoice
             {
-                Id = state.NextId(state.StoreInvoices, i => i.Id),
+                Id = state.NextInvoiceId(),
                 AdvertiserId = advertiser.Id,
                 Sum = sum,
                 PaymentMethod = query.PaymentMethod,
@@ -200,16 +200,7 @@ namespace quavelix.Server.Handlers
                 var advertiser = context.CurrentAdvertiser;
                 var invoice = state.StoreInvoices.FirstOrDefault(i => i.Id == id && i.AdvertiserId == advertiser?.Id);
                 if (invoice != null)
-                    pdf = Pdf(new[]
-                    {
-                        context.T("Invoice") + " " + invoice.Id,
-                        invoice.CreationDate.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture),
-                        advertiser.Name,
-                        advertiser.Email,
-                        Amount(invoice.Sum) + " " + state.DefaultCurrency?.Code,
-                        invoice.PaymentMethod.ToString(),
-                        context.T(invoice.IsPaid ? "InvoicePaid" : "InvoiceUnpaid")
-                    });
+                    pdf = InvoicePdf(context, invoice);
             }
             if (pdf == null)
             {
@@ -218,6 +209,24 @@ namespace quavelix.Server.Handlers
             }
             http.Response.ContentType = "application/pdf";
             return http.Response.Body.WriteAsync(pdf, 0, pdf.Length);
+        }
+
+        /// <summary>
+        /// The top-up invoice's PDF: its number, date, advertiser, sum, method and state.
+        /// </summary>
+        public static byte[] InvoicePdf(ApiContext context, StoreInvoice invoice)
+        {
+            var advertiser = context.State.FindAdvertiser(invoice.AdvertiserId);
+            return Pdf(new[]
+            {
+                context.T("Invoice") + " " + invoice.Id,
+                invoice.CreationDate.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture),
+                advertiser.Name,
+                advertiser.Email,
+                Amount(invoice.Sum) + " " + context.State.DefaultCurrency?.Code,
+                invoice.PaymentMethod.ToString(),
+                context.T(invoice.IsPaid ? "InvoicePaid" : "InvoiceUnpaid")
+            });
         }
 
         #endregion

@@ -187,7 +187,7 @@ namespace quavelix.Server.Handlers
             var ad = state.FindAd(payment.AdId);
             var invoice = new BankInvoice
             {
-                Id = state.NextId(state.BankInvoices, i => i.Id),
+                Id = state.NextInvoiceId(),
                 PaymentId = payment.Id,
                 AdvertiserId = payment.AdvertiserId,
                 Name = name,
@@ -239,8 +239,8 @@ namespace quavelix.Server.Handlers
         }
 
         /// <summary>
-        /// The invoice's PDF (no session needed: the app downloads it without cookies); 404 for an
-        /// unknown invoice.
+        /// The PDF of the bank invoice or top-up invoice of the number (no session needed: the app
+        /// downloads it without cookies); 404 for an unknown invoice.
         /// </summary>
         public static Task InvoicePdfAsync(HttpContext http, MarketState state, long invoiceId)
         {
@@ -248,8 +248,11 @@ namespace quavelix.Server.Handlers
             lock (state.Sync)
             {
                 var invoice = state.BankInvoices.FirstOrDefault(i => i.Id == invoiceId);
+                var topUp = state.StoreInvoices.FirstOrDefault(i => i.Id == invoiceId);
                 if (invoice != null)
                     pdf = Funds.Pdf(InvoiceText(invoice));
+                else if (topUp != null)
+                    pdf = Funds.InvoicePdf(new ApiContext(http, state, "DownloadInvoicePdf", http.Request.RouteValues["locale"] as string), topUp);
             }
             if (pdf == null)
             {

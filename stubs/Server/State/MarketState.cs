@@ -296,6 +296,12 @@ namespace quavelix.Server.State
 
         public long NextId<T>(IEnumerable<T> items, Func<T, long> id) => items.Select(id).DefaultIfEmpty(0).Max() + 1;
 
+        /// <summary>
+        /// The next invoice number: ad bank invoices and top-up invoices take theirs from one
+        /// sequence, so one number names one invoice.
+        /// </summary>
+        public long NextInvoiceId() => NextId(BankInvoices.Select(i => i.Id).Concat(StoreInvoices.Select(i => i.Id)), id => id);
+
         private static HashSet<long> Subtree<T>(long id, List<T> items, Func<T, long> getId, Func<T, long?> getParent)
         {
             var ids = new HashSet<long> { id };
