@@ -36,7 +36,7 @@ namespace quavelix.Tests
         }
 
         [Fact]
-        public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansAndDownloadsAnInvoice()
+        public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansDownloadsAnInvoiceAndTopsUpByCard()
         {
             await using var s = await SignInAsync("arben@example.al", "arben123");
             // A guest's ad bank invoice: the top-up invoice must take another number.
@@ -80,6 +80,25 @@ namespace quavelix.Tests
             var text = File.ReadAllText(pdf);
             Assert.StartsWith("%PDF", text);
             Assert.Contains("(250 ALL)", text);
+
+            // A card top-up on the approving card page: an unpaid ad payment has the invoice's number.
+            var adPayment = new Payment { Id = invoice.Id + 1, AdId = 126, AdvertiserId = 1, PaymentType = AdPaymentType.Card, Amount = 200 };
+            lock (s.Server.State.Sync)
+            {
+                s.Server.State.Payments.Add(adPayment);
+                s.Server.State.BillingApproves = true;
+            }
+            Open(s, "Add funds");
+            s.Device.Type("editText2", "100");
+            s.Device.Tap("\"Card\"");
+            s.Device.Tap("btnSubmit");
+            s.Device.Wait();
+            Assert.Contains("toast: Payment successful.", s.Device.Screen());
+            lock (s.Server.State.Sync)
+            {
+                Assert.Equal(1600m, s.Server.State.FindAdvertiser(1).Balance);
+                Assert.False(adPayment.IsPaid || s.Server.State.FindAd(126).IsPublished);
+            }
         }
 
         [Fact]

@@ -115,9 +115,17 @@ namespace quavelix.Server.Handlers
             var invoice = context.State.StoreInvoices.FirstOrDefault(i => i.Id == command.InvoiceId && i.AdvertiserId == advertiser.Id && !i.IsPaid)
                           ?? throw new ApiException(context.T("InvoiceNotFound"), StatusCodes.Status404NotFound);
             Charge(context, DefaultCard(context, advertiser));
-            invoice.IsPaid = true;
-            advertiser.Balance += invoice.Sum;
+            MarkPaid(context.State, invoice);
             return Amount(advertiser.Balance);
+        }
+
+        /// <summary>
+        /// Settles the top-up invoice: its sum goes to its advertiser's balance.
+        /// </summary>
+        public static void MarkPaid(MarketState state, StoreInvoice invoice)
+        {
+            invoice.IsPaid = true;
+            state.FindAdvertiser(invoice.AdvertiserId).Balance += invoice.Sum;
         }
 
         public static GetRecurentAddFundsInfoQuery.Response RecurentAddFundsInfo(ApiContext context, GetRecurentAddFundsInfoQuery query)

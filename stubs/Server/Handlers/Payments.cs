@@ -49,8 +49,9 @@ namespace quavelix.Server.Handlers
         {
             foreach (var prefix in new[] { "", "/{locale}" })
             {
+                // Ad 0: a top-up (Add funds), PaymentId its invoice.
                 app.MapGet(prefix + "/Registration/Payment/AppStart/{adId}", (HttpContext http, long adId) =>
-                    PageAsync(http, state, "PaymentId", "Registration/Payment/Result/", "Registration/Payment/Fail/"));
+                    PageAsync(http, state, "PaymentId", "Registration/Payment/Result/", "Registration/Payment/Fail/", adId == 0));
                 foreach (var outcome in new[] { "Result", "Fail", "ResultSuccessed" })
                     app.MapGet(prefix + "/Registration/Payment/" + outcome + "/{paymentId}", (HttpContext http, long paymentId) =>
                         HtmlAsync(http, "Payment " + paymentId + ": " + outcome));
@@ -266,9 +267,10 @@ namespace quavelix.Server.Handlers
         /// <summary>
         /// A billing page: the payment of the URL's last segment (or of the query value idName) is
         /// settled and the page goes on to paid + id when the billing stand-ins approve; otherwise
-        /// it goes on to failed + its ad id (card page: the payment id).
+        /// it goes on to failed + its ad id (card page: the payment id). For a top-up the id is
+        /// the top-up invoice's, settled by Funds.MarkPaid.
         /// </summary>
-        private static Task PageAsync(HttpContext http, MarketState state, string idName, string paid, string failed)
+        private static Task PageAsync(HttpContext http, MarketState state, string idName, string paid, string failed, bool topUp = false)
         {
             var path = http.Request.Path.Value ?? "";
             var idText = idName != null ? http.Request.Query[idName].ToString() : path.Substring(path.LastIndexOf('/') + 1);
@@ -277,10 +279,14 @@ namespace quavelix.Server.Handlers
             string next;
             lock (state.Sync)
             {
-                var payment = state.Payments.FirstOrDefault(p => p.Id == paymentId && !p.IsPaid);
-                if (payment != null && state.BillingApproves)
+                var payment = topUp ? null : state.Payments.FirstOrDefault(p => p.Id == paymentId && !p.IsPaid);
+                var invoice = topUp ? state.StoreInvoices.FirstOrDefault(i => i.Id == paymentId && !i.IsPaid) : null;
+                if ((payment != null || invoice != null) && state.BillingApproves)
                 {
-                    MarkPaid(state, payment);
+                    if (invoice != null)
+                        Funds.MarkPaid(state, invoice);
+                    else
+                        MarkPaid(state, payment);
                     next = paid + paymentId;
                 }
                 else
