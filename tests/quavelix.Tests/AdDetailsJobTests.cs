@@ -5,12 +5,14 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using quavelix.Data.Bindings;
+using quavelix.Data.Commands;
 using Xunit;
 
 namespace quavelix.Tests
 {
     /// <summary>
-    /// J5–J8: an ad's details from the home list, saving it, the mail form and the report form.
+    /// J5–J8: an ad's details from the home list (a car's Carfax and financing panels), saving it, the
+    /// mail form and the report form.
     /// </summary>
     public class AdDetailsJobTests
     {
@@ -27,13 +29,26 @@ namespace quavelix.Tests
         }
 
         [Fact]
-        public async Task AnAdOfTheHomeListShowsItsDetailsAndIsMailedReportedAndSaved()
+        public async Task AnAdOfTheHomeListShowsItsDetailsAndCarPanelsAndIsMailedReportedAndSaved()
         {
             await using var s = await OpenGolfAsync();
             var ad = s.Device.Screen();
             Assert.Contains("selectedAd_title  TextView  \"Volkswagen Golf 7 1.6 TDI\"", ad);
             Assert.Contains("selectedAd_price_new  TextView  \"11,500 €\"", ad);
             Assert.Contains("advertisementName  TextView  \"Auto Tirana\"", ad);
+
+            // A car: the vehicle-history panel and the financing button (a quote, then a lead).
+            s.Device.Tap("carFaxBtn");
+            Assert.Contains("VIEW dat=" + s.Server.Url + "en/Carfax/Report/101 }", s.Device.Screen());
+            s.Device.Tap("goMogoBtn");
+            Assert.Contains("mogoRecomPrice  TextView  \"Recommended price: 256 EUR\"", s.Device.Screen());
+            s.Device.Type("mogoClientName", "Ana Berisha");
+            s.Device.Type("mogoClientNumber", "0691112233");
+            s.Device.Tap("mogoSubmitBtn");
+            Assert.Contains("toast: Thank you! We will contact you soon.", s.Device.Screen());
+            Assert.Equal("Ana Berisha", s.Server.State.MogoLeads.Single().ClientName);
+            var request = s.Server.State.MogoRequests.Single();
+            Assert.Equal((101L, MogoStatusRequest.Success), (request.AdId, request.RequestStatus));
 
             s.Device.Tap("btn_sendMessage");
             s.Device.Type("txt_name", "Ana");

@@ -59,7 +59,7 @@ namespace quavelix.Tests
             {
                 var state = s.Server.State;
                 for (var i = 1; i <= 21; i++)
-                    state.Ads.Add(new Ad { Id = 1000 + i, Title = "Golf " + i, CategoryId = 2, LocationId = 2, AdvertiserId = 1, CreateDate = state.Now.AddDays(-20 - i) });
+                    state.Ads.Add(new Ad { Id = 1000 + i, Title = "Golf " + i, CategoryId = 3016, LocationId = 2, AdvertiserId = 1, CreateDate = state.Now.AddDays(-20 - i) });
                 state.Ads.Add(new Ad { Id = 1100, Title = "Golf bag", CategoryId = 4, LocationId = 2, AdvertiserId = 1, CreateDate = state.Now });
             }
             OpenHome(s);
@@ -86,7 +86,7 @@ namespace quavelix.Tests
             Assert.Contains("image ic_saved_search_selected", s.Device.Screen());
             var watch = Assert.Single(s.Server.State.Watches);
             Assert.Equal(1, watch.AdvertiserId);
-            Assert.Equal(("golf", 2L), (watch.Query.Search, watch.Query.CategoryId));
+            Assert.Equal(("golf", 3016L), (watch.Query.Search, watch.Query.CategoryId));
 
             // Back home from the menu: the new list asks the server and shows the search saved.
             SearchListingFragment.SearchSaved = false;

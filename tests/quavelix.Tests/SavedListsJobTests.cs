@@ -124,7 +124,7 @@ namespace quavelix.Tests
                     new SavedAd { AdId = 105, VisitorId = "v2", Date = now },
                     new SavedAd { AdId = 126, VisitorId = "v1", Date = now }
                 });
-                state.Watches.Add(new Watch { Id = 1, VisitorId = "v1", Query = new GetAppListingSearchQuery { Search = "toyota", CategoryId = 2 }, CreateDate = now.AddDays(-2) });
+                state.Watches.Add(new Watch { Id = 1, VisitorId = "v1", Query = new GetAppListingSearchQuery { Search = "toyota", CategoryId = 3016 }, CreateDate = now.AddDays(-2) });
                 state.Watches.Add(new Watch { Id = 2, VisitorId = "v2", Query = new GetAppListingSearchQuery(), CreateDate = now });
             }
             using var client = new HttpClient { BaseAddress = new Uri(server.Url) };

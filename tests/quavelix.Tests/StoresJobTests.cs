@@ -33,7 +33,7 @@ namespace quavelix.Tests
             {
                 state.PageSize = 10;
                 for (var i = 1; i <= 8; i++)
-                    state.Ads.Add(new Ad { Id = 900 + i, Title = "Store car " + i, CategoryId = 2, LocationId = 2, AdvertiserId = 4, CreateDate = state.Now.AddHours(-i) });
+                    state.Ads.Add(new Ad { Id = 900 + i, Title = "Store car " + i, CategoryId = 3016, LocationId = 2, AdvertiserId = 4, CreateDate = state.Now.AddHours(-i) });
             });
 
             var list = s.Device.Screen();

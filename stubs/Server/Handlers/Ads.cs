@@ -333,6 +333,21 @@ namespace quavelix.Server.Handlers
         }
 
         /// <summary>
+        /// GET {locale/}Carfax/Report/{adId}, the vehicle-history report page the Carfax link
+        /// (GenerateAdCarfaxUrlQuery) opens: a plain page naming the ad; 404 for an unknown ad.
+        /// </summary>
+        public static Task CarfaxReportAsync(HttpContext http, MarketState state, long adId)
+        {
+            string title;
+            lock (state.Sync)
+                title = state.FindAd(adId)?.Title;
+            http.Response.StatusCode = title != null ? StatusCodes.Status200OK : StatusCodes.Status404NotFound;
+            http.Response.ContentType = "text/html; charset=utf-8";
+            return http.Response.WriteAsync("<html><body><h1>Carfax</h1><p>" + System.Net.WebUtility.HtmlEncode(
+                title != null ? "Vehicle history of ad " + adId + ": " + title + ". No records (stand-in)." : "No such ad.") + "</p></body></html>");
+        }
+
+        /// <summary>
         /// The conversation WhoSendId started about the ad AdId, or (without an ad) with the
         /// advertiser (store) WhomSendId; null when there is none.
         /// </summary>
