@@ -102,7 +102,7 @@ namespace quavelix.Tests
         }
 
         [Fact]
-        public async Task ACardFromTheApprovedBankPageIsListedSetDefaultAndRemoved()
+        public async Task ACardFromTheApprovedBankPageIsListedSetDefaultAndRemovedAndADeclinedOneEdited()
         {
             await using var s = await SignInAsync("arben@example.al", "arben123");
             var state = s.Server.State;
@@ -153,7 +153,25 @@ namespace quavelix.Tests
             Assert.Contains("toast: Card removed.", list);
             Assert.DoesNotContain("4444", list);
             lock (state.Sync)
+            {
                 Assert.Equal("4111111111111111", state.SavedCards.Single().Number);
+                state.SavedCards.Add(new SavedCard { Id = 9, AdvertiserId = 1, Number = "5105105105105100", ExpirationDateMonth = "03", ExpirationDateYear = "27", IsFailed = true });
+            }
+
+            // A declined card's edit form shows its number and expiry; saved with a CVV, it is no longer failed.
+            Open(s, "Saved cards");
+            s.Device.Tap("\"Edit card\"");
+            s.Device.Wait();
+            var edit = s.Device.Screen();
+            Assert.Contains("cardNumberTextBox  EditText  \"5105105105105100\"", edit);
+            Assert.Contains("carddateTextBox  EditText  \"03/27\"", edit);
+            s.Device.Type("cardCVVCodeTextBox", "321");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            SavedCard edited;
+            lock (state.Sync)
+                edited = state.SavedCards.Single(c => c.Id == 9);
+            Assert.Equal(("321", false), (edited.CvvCode, edited.IsFailed));
         }
 
         [Fact]
