@@ -36,9 +36,12 @@ namespace quavelix.Tests
         }
 
         [Fact]
-        public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansAndDownloadsAnInvoice()
+        public async Task AUserSeesTheBalanceGetsATopUpInvoiceWalksTheVipPlansDownloadsAnInvoiceAndTopsUpByCard()
         {
             await using var s = await SignInAsync("arben@example.al", "arben123");
+            // A guest's ad bank invoice: the top-up invoice must take another number.
+            lock (s.Server.State.Sync)
+                s.Server.State.BankInvoices.Add(new BankInvoice { Id = 1, Name = "Drita Leka", Amount = 240 });
 
             Open(s, "Add funds");
             Assert.Contains("user_amount  TextView  \"1500\"", s.Device.Screen());
@@ -52,6 +55,12 @@ namespace quavelix.Tests
             Assert.Equal((1L, 250m, AdPaymentType.BankTransfer, false),
                 (invoice.AdvertiserId, invoice.Sum, invoice.PaymentMethod, invoice.IsPaid));
             Assert.Contains("title: Invoice created", s.Device.Screen());
+            s.Device.Tap("btnDownload");
+            s.Device.Wait();
+            var created = Directory.GetFiles(s.DataDir, "Invoice" + invoice.Id + ".pdf", SearchOption.AllDirectories).Single();
+            Assert.Contains("(250 ALL)", File.ReadAllText(created));
+            Assert.Contains("(Arben Hoxha)", File.ReadAllText(created));
+            File.Delete(created);
 
             Open(s, "Upgrade to VIP");
             s.Device.Tap("\"6 months\"");
@@ -71,10 +80,29 @@ namespace quavelix.Tests
             var text = File.ReadAllText(pdf);
             Assert.StartsWith("%PDF", text);
             Assert.Contains("(250 ALL)", text);
+
+            // A card top-up on the approving card page: an unpaid ad payment has the invoice's number.
+            var adPayment = new Payment { Id = invoice.Id + 1, AdId = 126, AdvertiserId = 1, PaymentType = AdPaymentType.Card, Amount = 200 };
+            lock (s.Server.State.Sync)
+            {
+                s.Server.State.Payments.Add(adPayment);
+                s.Server.State.BillingApproves = true;
+            }
+            Open(s, "Add funds");
+            s.Device.Type("editText2", "100");
+            s.Device.Tap("\"Card\"");
+            s.Device.Tap("btnSubmit");
+            s.Device.Wait();
+            Assert.Contains("toast: Payment successful.", s.Device.Screen());
+            lock (s.Server.State.Sync)
+            {
+                Assert.Equal(1600m, s.Server.State.FindAdvertiser(1).Balance);
+                Assert.False(adPayment.IsPaid || s.Server.State.FindAd(126).IsPublished);
+            }
         }
 
         [Fact]
-        public async Task ACardFromTheApprovedBankPageIsListedSetDefaultAndRemoved()
+        public async Task ACardFromTheApprovedBankPageIsListedSetDefaultAndRemovedAndADeclinedOneEdited()
         {
             await using var s = await SignInAsync("arben@example.al", "arben123");
             var state = s.Server.State;
@@ -125,7 +153,25 @@ namespace quavelix.Tests
             Assert.Contains("toast: Card removed.", list);
             Assert.DoesNotContain("4444", list);
             lock (state.Sync)
+            {
                 Assert.Equal("4111111111111111", state.SavedCards.Single().Number);
+                state.SavedCards.Add(new SavedCard { Id = 9, AdvertiserId = 1, Number = "5105105105105100", ExpirationDateMonth = "03", ExpirationDateYear = "27", IsFailed = true });
+            }
+
+            // A declined card's edit form shows its number and expiry; saved with a CVV, it is no longer failed.
+            Open(s, "Saved cards");
+            s.Device.Tap("\"Edit card\"");
+            s.Device.Wait();
+            var edit = s.Device.Screen();
+            Assert.Contains("cardNumberTextBox  EditText  \"5105105105105100\"", edit);
+            Assert.Contains("carddateTextBox  EditText  \"03/27\"", edit);
+            s.Device.Type("cardCVVCodeTextBox", "321");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            SavedCard edited;
+            lock (state.Sync)
+                edited = state.SavedCards.Single(c => c.Id == 9);
+            Assert.Equal(("321", false), (edited.CvvCode, edited.IsFailed));
         }
 
         [Fact]
