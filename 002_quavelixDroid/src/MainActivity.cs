@@ -361,6 +361,8 @@ namespace quavelix.Droid
             {
                 this.HideSoftInput();
                 DrawerLayout.CloseDrawers();
+                // An empty shared list makes the new home list search again with the new filters.
+                AdListViewAdapter.TheItems = new List<ListingSearchAdVm>();
                 GotoHome();
             };
             var resetButton = DrawerLayout.FindViewById<Button>(Resource.Id.btn_filter_reset);
@@ -368,6 +370,7 @@ namespace quavelix.Droid
             resetButton.Click += (sender, args) =>
             {
                 StaticPersistance.Instance.SearchListing = new GetAppListingSearchQuery();
+                AdListViewAdapter.TheItems = new List<ListingSearchAdVm>();
                 DrawerLayout.CloseDrawers();
                 // The drawer is rebuilt so every picker shows the cleared query.
                 Recreate();

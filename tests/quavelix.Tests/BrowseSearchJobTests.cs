@@ -94,6 +94,25 @@ namespace quavelix.Tests
             s.Device.Tap("\"" + Strings.Menu_Left_Button_AdsList + "\"");
             Assert.Contains("image ic_saved_search_selected", s.Device.Screen());
             Assert.True(SearchListingFragment.SearchSaved);
+
+            // Each search and Reset asks the server again, after a short list (10 rows or fewer) too.
+            s.Device.Drawer("right");
+            s.Device.Tap("btn_filter_reset");
+            s.Device.Drawer("right");
+            s.Device.Type("et_search_text", "bag");
+            s.Device.Tap("btn_filter_search");
+            Assert.Equal(1, Rows(s.Device.Screen()));
+            s.Device.Drawer("right");
+            s.Device.Type("et_search_text", "iphone");
+            s.Device.Tap("btn_filter_search");
+            var iphone = s.Device.Screen();
+            Assert.Contains("iPhone 13 128GB", iphone);
+            Assert.Equal(1, Rows(iphone));
+            s.Device.Drawer("right");
+            s.Device.Tap("btn_filter_reset");
+            var all = s.Device.Screen();
+            Assert.Contains("Golf bag", all);
+            Assert.Contains("iPhone 13 128GB", all);
         }
 
         [Fact]
