@@ -286,6 +286,8 @@ namespace quavelix.Droid
             category.SetOnTouchListener(new MultiLevelTouchAdapter<Categories>(this, (ArrayAdapter)category.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Fragment_AdsList_Search_Category_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new Categories { Title = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<Categories>().GetAll();
                 settings.GetTitle = id => new GetCategoryBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.CategoryId;
@@ -301,6 +303,8 @@ namespace quavelix.Droid
             location.SetOnTouchListener(new MultiLevelTouchAdapter<Locations>(this, (ArrayAdapter)location.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Fragment_AdsList_Search_Location_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new Locations { Name = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<Locations>().GetAll();
                 settings.GetTitle = id => new GetLocationBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.LocationId;
@@ -311,6 +315,8 @@ namespace quavelix.Droid
             make.SetOnTouchListener(new MultiLevelTouchAdapter<CarMakes>(this, (ArrayAdapter)make.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Options_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new CarMakes { Name = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<CarMakes>().GetAll();
                 settings.GetTitle = id => new GetCarMakeBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.CarMakeId;

@@ -104,8 +104,14 @@ namespace quavelix.Tests
             Assert.Equal(1, Rows(s.Device.Screen()));
             s.Device.Drawer("right");
             s.Device.Type("et_search_text", "iphone");
+            // A parent location can be chosen: the whole of Tirana.
+            s.Device.Tap("spn_filter_location");
+            s.Device.Dialog("Albania");
+            s.Device.Dialog("Tirana");
+            s.Device.Dialog("All Tirana");
             s.Device.Tap("btn_filter_search");
             var iphone = s.Device.Screen();
+            Assert.Contains("\"All categories in Albania / Tirana\"", iphone);
             Assert.Contains("iPhone 13 128GB", iphone);
             Assert.Equal(1, Rows(iphone));
             s.Device.Drawer("right");
