@@ -122,6 +122,17 @@ namespace quavelix.Tests
             Assert.Contains("[error: The price is not a number.]", screen);
             Assert.Contains("title: Post an ad", screen);
             Assert.DoesNotContain(s.Server.State.Ads, a => a.Id > 126);
+
+            // A car ad's types are offered by name.
+            s.Device.Tap("SpnCategory");
+            s.Device.Dialog("Vehicles");
+            s.Device.Dialog("Cars");
+            s.Device.Wait();
+            s.Device.Tap("SpnType");
+            s.Device.Dialog("Wanted to buy");
+            s.Device.Tap("SpnType");
+            s.Device.Dialog("Car");
+            Assert.Contains("SpnType  Spinner  \"selected: Car (1 items)\"", s.Device.Screen());
         }
 
         [Fact]
