@@ -33,6 +33,13 @@ namespace quavelix.Data.Enums
         [Flags]
         public enum AdPaymentType
         {
+            /// <summary>
+            /// The app's other names of the site's Phone, PayNet and MPesa payments. They come first,
+            /// so that a value's ToString (its icon and text) gives the site's name.
+            /// </summary>
+            Call = Phone,
+            PaycoDebitCard = PayNet,
+            MobileDeviceOperator = MPesa,
             None = 0,
             Card = 1,
             Phone = 2,
@@ -49,9 +56,6 @@ namespace quavelix.Data.Enums
             /// continue the sequence.
             /// </summary>
             BankTransferAccount = 10,
-            MobileDeviceOperator = 11,
-            PaycoDebitCard = 12,
-            Call = 13,
             FreeModify = 14,
             KapidaOdeme = 15,
             PhonePayNow = 16,

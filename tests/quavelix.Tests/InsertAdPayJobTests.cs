@@ -33,7 +33,7 @@ namespace quavelix.Tests
         /// <summary>
         /// Fills the form with a phone ad in Electronics / Mobile phones and goes to its review.
         /// </summary>
-        private static void InsertPhoneAd(AppSession s, bool withContact)
+        internal static void InsertPhoneAd(AppSession s, bool withContact)
         {
             s.Device.Tap("insert_ad_btn");
             s.Device.Wait();

@@ -149,6 +149,19 @@ namespace quavelix.Tests
                 Assert.Equal(300, s.Server.State.FindAdvertiser(1).Balance);
                 Assert.True(s.Server.State.Payments.Single(p => p.AdId == 102).IsPaid);
             }
+
+            // Paid by phone (J29): the call steps with the number and the code; the button calls.
+            EditFirstOfMyAds(s);
+            s.Device.Check("radio_quickrenewal");
+            s.Device.Tap("btnNext");
+            s.Device.Wait();
+            s.Device.Tap("\"Phone\"");
+            s.Device.Wait();
+            var call = s.Device.Screen();
+            Assert.Contains("txtStep1  TextView  \"1. Call 0692000300.\"", call);
+            Assert.Contains("txtStep3  TextView  \"3. When asked, enter the code " + s.Server.State.Payments.Last().CallGeneratedId + ".\"", call);
+            s.Device.Tap("btnCall");
+            Assert.Contains("intent to another app: Intent { act=android.intent.action.CALL dat=tel:0692000300 }", s.Device.Screen());
         }
 
         [Fact]

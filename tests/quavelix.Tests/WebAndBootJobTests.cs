@@ -1,14 +1,12 @@
 using System.Threading.Tasks;
-using quavelix.Data.Enums;
-using quavelix.Droid;
-using quavelix.Droid.Fragments;
+using quavelix.Data.Res;
 using Xunit;
 
 namespace quavelix.Tests
 {
     /// <summary>
-    /// J32: customer service and the web page (WebFragment through GotoUrl); J33: the boot
-    /// delivery that starts BackgroundService.
+    /// J32: customer service and the web page (WebFragment through GotoUrl, from J29's e-wallet
+    /// steps); J33: the boot delivery that starts BackgroundService.
     /// </summary>
     public class WebAndBootJobTests
     {
@@ -23,10 +21,18 @@ namespace quavelix.Tests
             session.Device.Tap("\"Customer service\"");
             Assert.Contains("title: Customer service", session.Device.Screen());
 
-            // No caller in the app builds the e-wallet steps (PayNet) yet, so the test shows them.
-            var main = (MainActivity)Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
-            main.LoadMainFragment(new PaymentInfoFragment { PaymentType = AdPaymentType.PayNet, Email = "buyer@example.com" }, addtoStack: true);
-            Assert.Contains("btnCall", session.Device.Screen());
+            // The e-wallet steps (J29) of an ad reviewed with PayNet: the button opens its page.
+            session.Device.Drawer("left");
+            session.Device.Tap("\"" + Strings.Menu_Left_Button_AdsList + "\"");
+            InsertAdPayJobTests.InsertPhoneAd(session, withContact: true);
+            session.Device.Check("AdOptionGallery");
+            session.Device.Tap("BtnPaymentSelect");
+            session.Device.Wait();
+            session.Device.Type("TxtPassword", "nokia1");
+            session.Device.Type("TxtPassword2", "nokia1");
+            session.Device.Tap("\"PayNet\"");
+            session.Device.Wait();
+            Assert.Contains("txtStep3  TextView  \"3. Send the payment to drita@example.com.\"", session.Device.Screen());
             session.Device.Tap("btnCall");
 
             var page = session.Device.Screen();
