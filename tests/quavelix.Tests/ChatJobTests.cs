@@ -158,6 +158,18 @@ namespace quavelix.Tests
             var blocked = s.Device.Screen();
             Assert.Contains("conversationBlockedMessage", blocked);
             Assert.Contains("btnSend  ImageView (disabled)", blocked);
+
+            // The menu now offers to unblock her, which unblocks both apps.
+            string[] MenuItems() => s.Device.Menu().Split(", ").Select(i => i.Split(' ')[0]).ToArray();
+            Assert.Contains("UnBlockUser", MenuItems());
+            Assert.DoesNotContain("BlockUser", MenuItems());
+            s.Device.Menu("UnBlockUser");
+            Assert.Equal(conversationId, elira.Next("UnBlocked").ConversationId);
+            await elira.Proxy.Invoke("send", conversationId, 1L, "Hello again.", null, "uid-elira-3");
+            var unblocked = ScreenWith(s, "Hello again.");
+            Assert.Contains("Hello again.", unblocked);
+            Assert.DoesNotContain("conversationBlockedMessage", unblocked);
+            Assert.Contains("BlockUser", MenuItems());
         }
 
         [Fact]

@@ -699,8 +699,7 @@ namespace quavelix.Droid.Fragments
         }
 
         /// <summary>
-        /// Blocking the user flips the conversation flags rather than the user flags, so the user
-        /// menu items stay as they were.
+        /// Blocking the user flips the user flags, so the menu then offers to unblock the user.
         /// </summary>
         private async Task BlockUser()
         {
@@ -712,8 +711,8 @@ namespace quavelix.Droid.Fragments
            .Execute(e => this.ProceedValidations(e), s =>
            {
                if (Activity.IsFinishing) return;
-               MenuState.BlockConversation = false;
-               MenuState.UnBlockConversation = true;
+               MenuState.BlockUser = false;
+               MenuState.UnBlockUser = true;
                this.RunOnUi(() => { this.GetMain().InvalidateOptionsMenu(); });
            })
             .ConfigureAwait(false);
@@ -728,8 +727,8 @@ namespace quavelix.Droid.Fragments
                 .Execute(e => this.ProceedValidations(e), s =>
                 {
                     if (Activity.IsFinishing) return;
-                    MenuState.BlockConversation = true;
-                    MenuState.UnBlockConversation = false;
+                    MenuState.BlockUser = true;
+                    MenuState.UnBlockUser = false;
                     this.RunOnUi(() => { this.GetMain().InvalidateOptionsMenu(); });
                 })
                 .ConfigureAwait(false);
