@@ -701,7 +701,7 @@ namespace quavelix.Droid
 
         public void GotoForgotPassword() => LoadMainFragment(new ForgotPasswordFragment(), addtoStack: true);
 
-        public void GotoConfirmPage(string phone) => LoadMainFragment(new ConfirmFragment { PhoneNumber = phone });
+        public void GotoConfirmPage(string phone) => LoadMainFragment(new ConfirmFragment { PhoneNumber = phone }, addtoStack: true);
 
         public void GotoMyAds() => LoadMainFragment(new MyAdsFragment(), true);
 

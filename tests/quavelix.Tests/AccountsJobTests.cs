@@ -115,6 +115,12 @@ namespace quavelix.Tests
             Assert.Contains("confirmationCode  EditText  \"000000\"", s.Device.Screen());
             lock (s.Server.State.Sync)
                 Assert.NotNull(s.Server.State.Advertisers.Single(a => a.Email == "drita@example.com").SmsCode);
+
+            // Back from the code screen shows the create-account form alone.
+            s.Device.Back();
+            var form = s.Device.Screen();
+            Assert.Contains("btnCreateAccount  Button", form);
+            Assert.DoesNotContain("confirmationCode", form);
         }
     }
 }
