@@ -286,6 +286,8 @@ namespace quavelix.Droid
             category.SetOnTouchListener(new MultiLevelTouchAdapter<Categories>(this, (ArrayAdapter)category.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Fragment_AdsList_Search_Category_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new Categories { Title = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<Categories>().GetAll();
                 settings.GetTitle = id => new GetCategoryBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.CategoryId;
@@ -301,6 +303,8 @@ namespace quavelix.Droid
             location.SetOnTouchListener(new MultiLevelTouchAdapter<Locations>(this, (ArrayAdapter)location.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Fragment_AdsList_Search_Location_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new Locations { Name = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<Locations>().GetAll();
                 settings.GetTitle = id => new GetLocationBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.LocationId;
@@ -311,6 +315,8 @@ namespace quavelix.Droid
             make.SetOnTouchListener(new MultiLevelTouchAdapter<CarMakes>(this, (ArrayAdapter)make.Adapter, settings =>
             {
                 settings.DialogTitle = Strings.Options_All;
+                settings.AllowTopSelection = true;
+                settings.GetAllItemsTitle = parentId => new CarMakes { Name = Strings.Options_All };
                 settings.GetAllItems = () => new Repository<CarMakes>().GetAll();
                 settings.GetTitle = id => new GetCarMakeBreadCrumbsQuery(id).Execute();
                 settings.SelectedId = search.CarMakeId;
@@ -361,6 +367,8 @@ namespace quavelix.Droid
             {
                 this.HideSoftInput();
                 DrawerLayout.CloseDrawers();
+                // An empty shared list makes the new home list search again with the new filters.
+                AdListViewAdapter.TheItems = new List<ListingSearchAdVm>();
                 GotoHome();
             };
             var resetButton = DrawerLayout.FindViewById<Button>(Resource.Id.btn_filter_reset);
@@ -368,6 +376,7 @@ namespace quavelix.Droid
             resetButton.Click += (sender, args) =>
             {
                 StaticPersistance.Instance.SearchListing = new GetAppListingSearchQuery();
+                AdListViewAdapter.TheItems = new List<ListingSearchAdVm>();
                 DrawerLayout.CloseDrawers();
                 // The drawer is rebuilt so every picker shows the cleared query.
                 Recreate();
@@ -692,7 +701,7 @@ namespace quavelix.Droid
 
         public void GotoForgotPassword() => LoadMainFragment(new ForgotPasswordFragment(), addtoStack: true);
 
-        public void GotoConfirmPage(string phone) => LoadMainFragment(new ConfirmFragment { PhoneNumber = phone });
+        public void GotoConfirmPage(string phone) => LoadMainFragment(new ConfirmFragment { PhoneNumber = phone }, addtoStack: true);
 
         public void GotoMyAds() => LoadMainFragment(new MyAdsFragment(), true);
 
