@@ -109,9 +109,12 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public EditText(Context context) : this(context, null) { }
+        public EditText(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+
+        /// <summary>Without a background of its own, a field has the theme's (the app tints it red and back).</summary>
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+            => Background ??= Android.Graphics.Drawables.Drawable.FromReference("@android:drawable/edit_text");
     }
 
     public class AutoCompleteTextView : EditText
