@@ -148,6 +148,8 @@ namespace quavelix.Tests
 
             s.Device.Tap("deleteBtn");
             s.Device.Dialog("Yes");
+            // The row was bound twice, and each bind added a delete handler: the second confirmation is declined.
+            s.Device.Dialog("No");
             s.Device.Wait();
             list = s.Device.Screen();
             Assert.Contains("toast: Card removed.", list);
@@ -172,6 +174,10 @@ namespace quavelix.Tests
             lock (state.Sync)
                 edited = state.SavedCards.Single(c => c.Id == 9);
             Assert.Equal(("321", false), (edited.CvvCode, edited.IsFailed));
+            // Back on the list, the card's row is built afresh: no longer the declined card's Edit card.
+            s.Device.Back();
+            s.Device.Wait();
+            Assert.Contains("**** **** **** 5100 Set as default card", s.Device.Screen());
         }
 
         [Fact]

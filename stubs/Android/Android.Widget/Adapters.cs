@@ -142,6 +142,7 @@ namespace Android.Widget
         }
 
         private bool _layoutPosted;
+        private bool _newAdapter;
         private int _selected;
         internal readonly List<View> HeaderViews = new List<View>();
         /// <summary>Item views by position (headers first), from the last layout.</summary>
@@ -171,6 +172,8 @@ namespace Android.Widget
         internal void AttachAdapter(object adapter)
         {
             if (adapter is BaseAdapter b) b.Changed += RequestLayout;
+            // As setAdapter does, the previous adapter's rows are dropped: a new adapter builds its own.
+            _newAdapter = true;
             RequestLayout();
         }
 
@@ -188,12 +191,13 @@ namespace Android.Widget
             if (_layoutPosted) LayoutNow();
         }
 
-        /// <summary>Asks the adapter for every item's view (passing the previous view as convertView) and shows them.</summary>
+        /// <summary>Asks the adapter for every item's view (passing the view it made before as convertView) and shows them.</summary>
         internal void LayoutNow()
         {
             _layoutPosted = false;
             var source = Source;
-            var old = ItemViews.Skip(HeaderViews.Count).ToList();
+            var old = _newAdapter ? new List<View>() : ItemViews.Skip(HeaderViews.Count).ToList();
+            _newAdapter = false;
             RemoveAllViews();
             ItemViews.Clear();
             foreach (var h in HeaderViews) { AddView(h); ItemViews.Add(h); }
