@@ -138,6 +138,16 @@ namespace quavelix.Tests
             InsertPhoneAd(s, withContact: false);
             s.Device.Check("AdOptionHighlight");
 
+            // Too little on the balance: the server's message, which names no field of the form, is shown.
+            lock (s.Server.State.Sync)
+                s.Server.State.FindAdvertiser(1).Balance = 10;
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Tap("\"Account balance\"");
+            s.Device.Wait();
+            Assert.Contains("toast: PaymentType: The balance is too low.", s.Device.Screen());
+            s.Device.Back();
+
             s.Device.Tap("BtnPaymentSelect");
             s.Device.Wait();
             s.Device.Tap("\"Card\"");

@@ -69,8 +69,8 @@ namespace quavelix.Droid.Extensions
 
             if (error.IsValidation && error.ModelStates != null)
             {
-                // When called off the screen thread, this is only posted. The notFoundStates check
-                // below can then run before the list is filled.
+                // When called off the screen thread, this is only posted, so the unmatched states are
+                // handled inside it, once the loop has filled the list.
                 activity.RunOnUi(() =>
                 {
                     foreach (var state in error.ModelStates)
@@ -128,23 +128,23 @@ namespace quavelix.Droid.Extensions
                         }
                         else notFoundStates.Add(state);
                     }
-                });
 
-                // Unmatched states go to the callback if one is given, otherwise into a toast as
-                // "Name: message" pairs.
-                if (notFoundStates.Any())
-                {
-                    if (notFound != null)
+                    // Unmatched states go to the callback if one is given, otherwise into a toast as
+                    // "Name: message" pairs.
+                    if (notFoundStates.Any())
                     {
-                        // callback (warning)
-                        notFound(new Notfounds { Items = notFoundStates });
+                        if (notFound != null)
+                        {
+                            // callback (warning)
+                            notFound(new Notfounds { Items = notFoundStates });
+                        }
+                        else
+                        {
+                            // toast (warning)
+                            activity.ShowToast(string.Join(", ", notFoundStates.Select(r => r.Name + ": " + r.ErrorMessage)));
+                        }
                     }
-                    else
-                    {
-                        // toast (warning)
-                        activity.ShowToast(string.Join(", ", notFoundStates.Select(r => r.Name + ": " + r.ErrorMessage)));
-                    }
-                }
+                });
 
                 // toast (error)
                 activity.ShowToast(Strings.Error_ValidationOccurs);
