@@ -128,6 +128,27 @@ namespace quavelix.Tests
             s.Device.Tap("SpnType");
             s.Device.Dialog("Car");
             Assert.Contains("SpnType  Spinner  \"selected: Car (1 items)\"", s.Device.Screen());
+
+            // Corrected, with one fuel of the check-box list ticked: only that one is kept.
+            s.Device.Tap("VehicleMakeSpinner");
+            s.Device.Dialog("Toyota");
+            s.Device.Tap("propCheckbox");
+            s.Device.Dialog("Diesel");
+            s.Device.Dialog("OK");
+            s.Device.Tap("SpnLocation");
+            s.Device.Dialog("Albania");
+            s.Device.Dialog("Durres");
+            s.Device.Type("TxtAdTitle", "Toyota Auris");
+            s.Device.Type("TxtAdDescription", "One owner.");
+            s.Device.Type("TxtPriceValue", "5200");
+            s.Device.Tap("#2002");
+            s.Device.Type("TxtUserName", "Drita Leka");
+            s.Device.Type("TxtUserEmail", "drita@example.com");
+            s.Device.Type("TxtUserPhone", "0691112233");
+            s.Device.Tap("BtnReview");
+            s.Device.Wait();
+            lock (s.Server.State.Sync)
+                Assert.Equal(new[] { "21" }, s.Server.State.Ads.Single(a => a.Title == "Toyota Auris").Props.Where(p => p.PropertyId == 2).Select(p => p.Value));
         }
 
         [Fact]

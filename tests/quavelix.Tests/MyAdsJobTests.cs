@@ -66,6 +66,7 @@ namespace quavelix.Tests
             s.Device.Wait();
             Assert.Contains("TxtAdTitle  EditText  \"Yamaha MT-07\"", s.Device.Screen());
             s.Device.Type("TxtAdTitle", "Yamaha MT-07 ABS");
+            s.Device.Type("TxtUserPhone", "0692223344");
             // The ad's two photos fill the first slots; a third comes from the gallery.
             s.PickGalleryPhoto("#3015");
             s.Device.Tap("BtnReview");
@@ -80,6 +81,11 @@ namespace quavelix.Tests
             s.Device.Tap("BtnPaymentSelect");
             s.Device.Wait();
             Assert.Contains("toast: Your ad has been posted.", s.Device.Screen());
+            // The details' Call dials the ad's renewed phone, not the account's.
+            s.Device.Tap("\"Yamaha MT-07 ABS\"");
+            s.Device.Wait();
+            s.Device.Tap("btn_call");
+            Assert.Contains("act=android.intent.action.CALL dat=tel:0692223344", s.Device.Screen());
         }
 
         [Fact]

@@ -310,7 +310,7 @@ namespace quavelix.Server.Handlers
             {
                 ad = new Ad
                 {
-                    Id = state.NextId(state.Ads, a => a.Id),
+                    Id = state.NextAdId(),
                     AdvertiserId = advertiser?.Id ?? 0,
                     CreateDate = state.Now,
                     IsPublished = false
@@ -329,8 +329,12 @@ namespace quavelix.Server.Handlers
             ad.CarModelId = car.CarModelId;
             ad.CarBody = car.CarBody;
             ad.CarColor = car.CarColor;
+            var checkboxes = state.PropertiesOf(category.Id).Where(p => p.DisplayType == DisplaySearchTypeEnum.Checkbox && p.Items.Count > 0)
+                .Select(p => p.Id).ToList();
             ad.Props = (command.ChangeAdPropertiesCmd?.AdProperties ?? new CreateAdCommand.ChangeAdPropertiesCommand.Ad_PropertyInput[0])
                 .Where(p => !string.IsNullOrWhiteSpace(p.ID_PropertyValue ?? p.Value))
+                // A check-box list sends each of its items with "True" or "False" as the Value: the ticked ones are kept.
+                .Where(p => !checkboxes.Contains(p.ID_Property.Value) || string.Equals(p.Value, bool.TrueString, StringComparison.OrdinalIgnoreCase))
                 .Select(p => new AdPropertyValue { PropertyId = p.ID_Property.Value, Value = p.ID_PropertyValue ?? p.Value })
                 .ToList();
             ad.Images = images.OrderByDescending(m => m.IsPrimary == true).Select(m => m.Title).ToList();

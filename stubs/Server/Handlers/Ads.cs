@@ -120,6 +120,9 @@ namespace quavelix.Server.Handlers
             var store = state.StoreOfAdvertiser(ad.AdvertiserId);
             var model = ad.CarModelId.HasValue ? state.FindCarModel(ad.CarModelId.Value) : null;
             var make = state.TopCarMakeId(model?.MakeId ?? ad.CarMakeId);
+            // The contact the insert or renewal form gave the ad; the seed's ads have none.
+            var contact = ad.Contact;
+            var phone = contact?.Phone ?? advertiser?.Phone;
             var status = advertiser?.ChatStatus ?? ChatStatusType.offline;
             var isCompany = store != null || (advertiser?.IsCompany ?? false);
 
@@ -136,7 +139,7 @@ namespace quavelix.Server.Handlers
                     CategoryId = ad.CategoryId,
                     LocationId = ad.LocationId,
                     AdvertiserId = ad.AdvertiserId,
-                    AdvertiserName = store?.Name ?? advertiser?.Name,
+                    AdvertiserName = store?.Name ?? contact?.Name ?? advertiser?.Name,
                     IsStore = store != null,
                     IsCompany = isCompany,
                     TypeString = AppText(context, isCompany ? "Option_AdvertiserType_Company" : "Option_AdvertiserType_Private"),
@@ -162,9 +165,9 @@ namespace quavelix.Server.Handlers
                     CarBodyString = ad.CarBody.HasValue ? AppText(context, "Option_CarBodyType_" + ad.CarBody.Value) : null,
                     CarColor = ad.CarColor,
                     CarColorString = ad.CarColor.HasValue ? AppText(context, "Option_CarColor_" + ad.CarColor.Value) : null,
-                    Phone = advertiser?.Phone,
-                    IsPhoneVisible = !string.IsNullOrEmpty(advertiser?.Phone),
-                    Email = advertiser?.Email,
+                    Phone = phone,
+                    IsPhoneVisible = !string.IsNullOrEmpty(phone),
+                    Email = contact?.Email ?? advertiser?.Email,
                     IsChatOnline = Listings.IsChatOnline(advertiser),
                     ChatStatus = status == ChatStatusType.Undefined ? null : context.T("ChatStatus_" + status),
                     ChatStatusClass = status == ChatStatusType.Undefined ? null : status.ToString()

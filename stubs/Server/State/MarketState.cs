@@ -296,6 +296,13 @@ namespace quavelix.Server.State
 
         public long NextId<T>(IEnumerable<T> items, Func<T, long> id) => items.Select(id).DefaultIfEmpty(0).Max() + 1;
 
+        private long _lastAdId;
+
+        /// <summary>
+        /// The next ad id: one never used, even when the ad with the highest id was deleted.
+        /// </summary>
+        public long NextAdId() => _lastAdId = Math.Max(_lastAdId + 1, NextId(Ads, a => a.Id));
+
         /// <summary>
         /// The next invoice number: ad bank invoices and top-up invoices take theirs from one
         /// sequence, so one number names one invoice.
