@@ -46,16 +46,22 @@ namespace quavelix.Tests
             s.Device.Type("TxtPriceValue", "5000");
             s.Device.Tap("#1001");
             if (withContact)
-            {
-                s.Device.Tap("SpnLocation");
-                s.Device.Dialog("Albania");
-                s.Device.Dialog("Durres");
-                s.Device.Type("TxtUserName", "Drita Leka");
-                s.Device.Type("TxtUserEmail", "drita@example.com");
-                s.Device.Type("TxtUserPhone", "0691112233");
-            }
+                FillGuestContact(s);
             s.Device.Tap("BtnReview");
             s.Device.Wait();
+        }
+
+        /// <summary>
+        /// A guest's location and contact on the insert form.
+        /// </summary>
+        private static void FillGuestContact(AppSession s)
+        {
+            s.Device.Tap("SpnLocation");
+            s.Device.Dialog("Albania");
+            s.Device.Dialog("Durres");
+            s.Device.Type("TxtUserName", "Drita Leka");
+            s.Device.Type("TxtUserEmail", "drita@example.com");
+            s.Device.Type("TxtUserPhone", "0691112233");
         }
 
         [Fact]
@@ -135,16 +141,11 @@ namespace quavelix.Tests
             s.Device.Tap("propCheckbox");
             s.Device.Dialog("Diesel");
             s.Device.Dialog("OK");
-            s.Device.Tap("SpnLocation");
-            s.Device.Dialog("Albania");
-            s.Device.Dialog("Durres");
             s.Device.Type("TxtAdTitle", "Toyota Auris");
             s.Device.Type("TxtAdDescription", "One owner.");
             s.Device.Type("TxtPriceValue", "5200");
             s.Device.Tap("#2002");
-            s.Device.Type("TxtUserName", "Drita Leka");
-            s.Device.Type("TxtUserEmail", "drita@example.com");
-            s.Device.Type("TxtUserPhone", "0691112233");
+            FillGuestContact(s);
             s.Device.Tap("BtnReview");
             s.Device.Wait();
             lock (s.Server.State.Sync)
