@@ -194,7 +194,7 @@ namespace quavelix.Server.Handlers
                         PropertyId = p.Id,
                         PropertyName = context.T(p.Name),
                         DisplayType = p.Items.Count == 0 ? DisplayTypeEnum.textbox
-                            : p.DisplayType == DisplaySearchTypeEnum.Checkbox ? DisplayTypeEnum.checkboxlist : DisplayTypeEnum.dropdown,
+                            : IsCheckboxList(p) ? DisplayTypeEnum.checkboxlist : DisplayTypeEnum.dropdown,
                         ValidationEnum = p.Items.Count == 0 ? PropertyValidationEnum.numeric : PropertyValidationEnum.required,
                         Value = value,
                         Items = p.Items.Select(i => new DropDownExSelectListItem
@@ -207,6 +207,12 @@ namespace quavelix.Server.Handlers
                 }).ToList()
             };
         }
+
+        /// <summary>
+        /// A property the insert form offers as a check-box list: one with items, shown as check boxes.
+        /// </summary>
+        private static bool IsCheckboxList(CategoryProperty property) =>
+            property.Items.Count > 0 && property.DisplayType == DisplaySearchTypeEnum.Checkbox;
 
         /// <summary>
         /// The photos of the requester's ad, the first primary; none for Id 0 or videos.
@@ -329,8 +335,7 @@ namespace quavelix.Server.Handlers
             ad.CarModelId = car.CarModelId;
             ad.CarBody = car.CarBody;
             ad.CarColor = car.CarColor;
-            var checkboxes = state.PropertiesOf(category.Id).Where(p => p.DisplayType == DisplaySearchTypeEnum.Checkbox && p.Items.Count > 0)
-                .Select(p => p.Id).ToList();
+            var checkboxes = state.PropertiesOf(category.Id).Where(IsCheckboxList).Select(p => p.Id).ToList();
             ad.Props = (command.ChangeAdPropertiesCmd?.AdProperties ?? new CreateAdCommand.ChangeAdPropertiesCommand.Ad_PropertyInput[0])
                 .Where(p => !string.IsNullOrWhiteSpace(p.ID_PropertyValue ?? p.Value))
                 // A check-box list sends each of its items with "True" or "False" as the Value: the ticked ones are kept.
