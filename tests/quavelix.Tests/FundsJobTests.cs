@@ -88,7 +88,9 @@ namespace quavelix.Tests
                 s.Server.State.Payments.Add(adPayment);
                 s.Server.State.BillingApproves = true;
             }
-            Open(s, "Add funds");
+            // Back on Add funds from the invoices list, one OK makes one invoice.
+            s.Device.Back();
+            s.Device.Wait();
             s.Device.Type("editText2", "100");
             s.Device.Tap("\"Card\"");
             s.Device.Tap("btnSubmit");
@@ -96,6 +98,7 @@ namespace quavelix.Tests
             Assert.Contains("toast: Payment successful.", s.Device.Screen());
             lock (s.Server.State.Sync)
             {
+                Assert.Equal(2, s.Server.State.StoreInvoices.Count);
                 Assert.Equal(1600m, s.Server.State.FindAdvertiser(1).Balance);
                 Assert.False(adPayment.IsPaid || s.Server.State.FindAd(126).IsPublished);
             }
@@ -145,13 +148,17 @@ namespace quavelix.Tests
             s.Device.Wait();
             lock (state.Sync)
                 Assert.Equal(new[] { 1L }, state.SavedCards.Where(c => c.IsDefault).Select(c => c.Id));
+            // Both rows are bound again: each shows its own card's label.
+            list = s.Device.Screen();
+            Assert.Contains("**** **** **** 4444 Default", list);
+            Assert.Contains("**** **** **** 1111 Set as default card", list);
 
+            // The rebound row asks once, and Yes removes its card alone.
             s.Device.Tap("deleteBtn");
             s.Device.Dialog("Yes");
-            // The row was bound twice, and each bind added a delete handler: the second confirmation is declined.
-            s.Device.Dialog("No");
             s.Device.Wait();
             list = s.Device.Screen();
+            Assert.DoesNotContain("dialog:", list);
             Assert.Contains("toast: Card removed.", list);
             Assert.DoesNotContain("4444", list);
             lock (state.Sync)

@@ -44,7 +44,14 @@ namespace quavelix.Droid.Adapters
                 if (row == null)
                 {
                     row = LayoutInflater.From(sContext).Inflate(Resource.Layout.paymentTemplate, null, false);
+                    // The handler is added once per inflated row and reads the row's current
+                    // position from its Tag, so a recycled row downloads its own invoice only.
+                    row.FindViewById<TextView>(Resource.Id.txt_downloadinvoice).Click += async (s, e) =>
+                    {
+                        await DownloadInvoice(_storeInvoices[(int)row.Tag].Id.ToString()).ConfigureAwait(false);
+                    };
                 }
+                row.Tag = position;
                 TextView txtInvoicNumber = row.FindViewById<TextView>(Resource.Id.txt_invoice_number);
                 TextView _txtInvoiceNumber_val = row.FindViewById<TextView>(Resource.Id.txt_invoice_number_val);
                 TextView txtIssueDate = row.FindViewById<TextView>(Resource.Id.txt_issue_date);
@@ -66,13 +73,6 @@ namespace quavelix.Droid.Adapters
                 txtIssueDate.Text = _storeInvoices[position].CreationDate.ToString();
                 txtInvoiceAmount.Text = _storeInvoices[position].Sum.ToString();
                 _txtStatus_val.Text = _storeInvoices[position].Status.ToString();
-
-                // A handler is added on every bind. A recycled row therefore keeps its earlier
-                // handlers and fires them too, each using the position it captured.
-                txtdownload.Click += async (s, e) =>
-                {
-                    await DownloadInvoice(_storeInvoices[position].Id.ToString()).ConfigureAwait(false);
-                };
 
             }
             catch (Exception e)

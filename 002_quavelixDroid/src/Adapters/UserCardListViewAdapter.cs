@@ -53,9 +53,36 @@ namespace quavelix.Droid.Adapters
                 if (row == null)
                 {
                     row = LayoutInflater.From(_sContext).Inflate(Resource.Layout.CardView, null, false);
+                    // Click handlers are added once per inflated row. They read the row's current
+                    // position from its Tag, so a recycled row acts on the card it shows.
+                    var actionBtn = row.FindViewById<Button>(Resource.Id.setdefaultCardBtn);
+                    actionBtn.Click += async (s, e) =>
+                    {
+                        var card = _cardViewModels[(int)row.Tag];
+                        if (card.IsFailed)
+                        {
+                            actionBtn.SetTextColor(Android.Graphics.Color.Black);
+                            actionBtn.SetBackgroundResource(Resource.Color.mainPageBackgroundColor);
+                            _redirectAction?.Invoke(card);
+                        }
+                        else if (!card.IsDefault)
+                        {
+                            var cardId = card.Id;
+                            var cardService = new quavelix.Data.Services.SaveCardService.SavedCardService(); 
+                            if (await cardService.SetCardAsDefaultAsync(cardId))
+                            {
+                                _cardViewModels.ForEach(c => c.IsDefault = c.Id == cardId);
+                                this.NotifyDataSetChanged();
+                            }
+                        }
+                    };
+                    row.FindViewById<ImageButton>(Resource.Id.deleteBtn).Click += async (s, e) =>
+                    {
+                        AlertMessage((int)row.Tag);
+                    };
                 }
+                row.Tag = position;
                 TextView txtView = row.FindViewById<TextView>(Resource.Id.cardNumber);
-                ImageButton img = row.FindViewById<ImageButton>(Resource.Id.deleteBtn);
                 Button setdefaultCardBtn = row.FindViewById<Button>(Resource.Id.setdefaultCardBtn);
                 txtView.Text = _cardViewModels[position].Number;
                 if (_cardViewModels[position].IsDefault)
@@ -67,32 +94,11 @@ namespace quavelix.Droid.Adapters
                 else if (_cardViewModels[position].IsFailed)
                 {
                     setdefaultCardBtn.Text = Strings.CardList_Editcard;
-                    // Click handlers are added on every bind and never removed, so recycled rows
-                    // gather handlers from earlier positions.
-                    setdefaultCardBtn.Click += async (s, e) =>
-                    {
-                        setdefaultCardBtn.SetTextColor(Android.Graphics.Color.Black);
-                        setdefaultCardBtn.SetBackgroundResource(Resource.Color.mainPageBackgroundColor);
-                        _redirectAction?.Invoke(_cardViewModels[position]);
-                    };
                 }
-                else if (!_cardViewModels[position].IsDefault && !_cardViewModels[position].IsFailed)
+                else
                 {
-                    setdefaultCardBtn.Click += async (s, e) =>
-                    {
-                        var cardId = _cardViewModels[position].Id;
-                        var cardService = new quavelix.Data.Services.SaveCardService.SavedCardService(); 
-                        if (await cardService.SetCardAsDefaultAsync(cardId))
-                        {
-                            _cardViewModels.ForEach(c => c.IsDefault = c.Id == cardId);
-                            this.NotifyDataSetChanged();
-                        }
-                    };
+                    setdefaultCardBtn.Text = Strings.SavedCard_SetAsDefaultLabel;
                 }
-                img.Click += async (s, e) =>
-                {
-                    AlertMessage(position);
-                };
 
             }
             catch (Exception e)

@@ -88,6 +88,7 @@ namespace quavelix.Droid.Fragments
             // view changes are wrapped in RunOnUi.
             await GetUserData().ConfigureAwait(false);
             BindView();
+            isFirstLoad = false;
 
             this.GetMain().HideProgress();
         }
@@ -102,10 +103,13 @@ namespace quavelix.Droid.Fragments
             {
                 base.OnCreateView(inflater, container, savedInstanceState);
                 _rootView = inflater.Inflate(Resource.Layout.AddFunds, container, false);
+                // Only a fresh inflate sets it, so the click handlers are attached once per view.
+                isFirstLoad = true;
             }
             return _rootView;
         }
 
+        private bool isFirstLoad = false;
         private void BindView()
         {
             // This RadioGroup is replaced by the one found in the layout a few lines below.
@@ -170,8 +174,8 @@ namespace quavelix.Droid.Fragments
             });
 
 
-            // Click handlers are added each time BindView runs.
-            _saveReccurentPaymentConfig.Click += async (s, e) => { await ReccurentPayAsync().ConfigureAwait(false); };
+            if (isFirstLoad)
+                _saveReccurentPaymentConfig.Click += async (s, e) => { await ReccurentPayAsync().ConfigureAwait(false); };
             _enterAmountText.SetValidation<CreateStoreInvoiceQuery>(r => r.Sum);
             _radioGroup.SetValidation<CreateStoreInvoiceQuery>(r => r.PaymentMethod);
             _autoroloadEdit.SetValidation<UpdateRecurentAddFundsInfoCommand>(r => r.AutoAddFundsAmount);
@@ -248,9 +252,12 @@ namespace quavelix.Droid.Fragments
                 _submitBtn.SetText(Strings.OK, TextView.BufferType.Normal);
             });
 
-            _submitBtn.Click += async (s, e) => { await AddFundsAsync().ConfigureAwait(false); };
+            if (isFirstLoad)
+            {
+                _submitBtn.Click += async (s, e) => { await AddFundsAsync().ConfigureAwait(false); };
 
-            _gopaymentsbtn.Click += (s, e) => { this.GetMain().GotoUserPaymentsListFragment(); };
+                _gopaymentsbtn.Click += (s, e) => { this.GetMain().GotoUserPaymentsListFragment(); };
+            }
             var total = _radioGroup.ChildCount;
 
             if (total == 0)
