@@ -146,10 +146,25 @@ namespace quavelix.Tests
             s.Device.Type("TxtPriceValue", "5200");
             s.Device.Tap("#2002");
             FillGuestContact(s);
+            s.Device.Check("SwitchHidePhone");
             s.Device.Tap("BtnReview");
             s.Device.Wait();
             lock (s.Server.State.Sync)
                 Assert.Equal(new[] { "21" }, s.Server.State.Ads.Single(a => a.Title == "Toyota Auris").Props.Where(p => p.PropertyId == 2).Select(p => p.Value));
+
+            // Posted for free, its details show neither Call nor SMS: the phone is hidden.
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Type("TxtPassword", "toyota1");
+            s.Device.Type("TxtPassword2", "toyota1");
+            s.Device.Tap("BtnContinueReview");
+            s.Device.Wait();
+            s.Device.Tap("\"Toyota Auris\"");
+            s.Device.Wait();
+            var details = s.Device.Screen();
+            Assert.Contains("advertisementName  TextView  \"Drita Leka\"", details);
+            Assert.DoesNotContain("btn_call", details);
+            Assert.DoesNotContain("btn_sms", details);
         }
 
         [Fact]

@@ -120,9 +120,10 @@ namespace quavelix.Server.Handlers
             var store = state.StoreOfAdvertiser(ad.AdvertiserId);
             var model = ad.CarModelId.HasValue ? state.FindCarModel(ad.CarModelId.Value) : null;
             var make = state.TopCarMakeId(model?.MakeId ?? ad.CarMakeId);
-            // The contact the insert or renewal form gave the ad; the seed's ads have none.
+            // The contact the insert or renewal form gave the ad; the seed's ads have none. A hidden
+            // phone is answered as none.
             var contact = ad.Contact;
-            var phone = contact?.Phone ?? advertiser?.Phone;
+            var phone = contact?.IsPhoneHidden == true ? null : contact?.Phone ?? advertiser?.Phone;
             var status = advertiser?.ChatStatus ?? ChatStatusType.offline;
             var isCompany = store != null || (advertiser?.IsCompany ?? false);
 
