@@ -198,6 +198,21 @@ namespace quavelix.Tests
             Assert.Contains("toast: Payment failed.", declined);
             Assert.Contains("title: Review your ad", declined);
 
+            // A gateway that cannot be reached fails the payment too, and the failure is reported.
+            var gateway = PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"];
+            PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"] = "http://127.0.0.1:9/fim/api";
+            s.Device.Tap("BtnPaymentSelect");
+            s.Device.Wait();
+            s.Device.Tap("\"Card\"");
+            s.Device.Wait();
+            s.Device.Type("cardNumberTextBox", "4111111111111111");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            var unreachable = s.Device.Screen();
+            Assert.Contains("toast: Payment failed.", unreachable);
+            Assert.Contains("crashlytics: On TaskExt Error:  + Ex: Connection refused", unreachable);
+            PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"] = gateway;
+
             s.Device.Tap("BtnPaymentSelect");
             s.Device.Wait();
             s.Device.Tap("\"PayPal\"");
@@ -217,13 +232,16 @@ namespace quavelix.Tests
             var approved = s.Device.Screen();
             Assert.Contains("toast: Payment successful.", approved);
             Assert.Contains("title: Ads", approved);
+            // No mail server answers here: the payment's mail is reported as not sent.
+            Assert.Contains("crashlytics: On TaskExt Error:  + Ex: Failure sending mail.", approved);
             lock (s.Server.State.Sync)
             {
                 var ad = s.Server.State.Ads.Single(a => a.Title == "Nokia 3310");
                 Assert.True(ad.IsPublished);
                 Assert.Equal(1L, ad.AdvertiserId);
                 Assert.Equal(Data.Enums.PaymentReason.ExtSpecialMarking, ad.Extras);
-                Assert.Equal(2, s.Server.State.Payments.Count(p => p.AdId == ad.Id && !p.IsPaid));
+                // The declined, unreached and PayPal payments stay unpaid.
+                Assert.Equal(3, s.Server.State.Payments.Count(p => p.AdId == ad.Id && !p.IsPaid));
             }
         }
     }

@@ -16,6 +16,10 @@ namespace quavelix.Data.Commands
 
             var userPhone = (Phone ?? "").Trim().Replace(" ", "");
 
+            // Without a country code no number can be told international, so none gets a "+".
+            if (countryCode.Length == 0)
+                return userPhone;
+
             // With code "44", "044 123" fails here, loses its zero to become "44123" and returns
             // "+44123".
             if (userPhone.StartsWith(countryCode))

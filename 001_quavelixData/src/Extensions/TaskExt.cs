@@ -19,7 +19,7 @@ namespace quavelix.Data.Extensions
 
         /// <summary>
         /// start runs outside the try block, so an exception thrown by start still propagates to
-        /// the caller.
+        /// the caller. stop runs once the action has ended, whether it failed or not.
         /// </summary>
         public static void SafeAction(Action action, Action start = null, Action stop = null)
         {
@@ -31,6 +31,10 @@ namespace quavelix.Data.Extensions
             catch (Exception ex)
             {
                 OnError?.Invoke(ex);
+            }
+            finally
+            {
+                stop?.Invoke();
             }
         }
 
@@ -44,6 +48,10 @@ namespace quavelix.Data.Extensions
             catch (Exception ex)
             {
                 OnError?.Invoke(ex);
+            }
+            finally
+            {
+                stop?.Invoke();
             }
         }
 
@@ -61,6 +69,10 @@ namespace quavelix.Data.Extensions
             {
                 OnError?.Invoke(ex);
             }
+            finally
+            {
+                stop?.Invoke();
+            }
 
             return default(T);
         }
@@ -77,6 +89,14 @@ namespace quavelix.Data.Extensions
                 OnError?.Invoke(ex);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Reports an exception that was caught elsewhere, as the wrappers do.
+        /// </summary>
+        public static void ReportError(Exception ex)
+        {
+            OnError?.Invoke(ex);
         }
 
         public static Task RunSafe(Action action)

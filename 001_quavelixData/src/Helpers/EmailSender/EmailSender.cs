@@ -1,4 +1,5 @@
 using System;
+using quavelix.Data.Extensions;
 using quavelix.Data.SharedModels;
 using System.Net;
 using System.Net.Mail;
@@ -40,6 +41,8 @@ namespace quavelix.Data.Helpers.EmailSender
             }
             catch (Exception ex)
             {
+                // The mail is not sent: the failure is reported, not passed off as sent.
+                TaskExt.ReportError(ex);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Text;
+using quavelix.Data.Extensions;
 using quavelix.Data.SharedModels;
 using quavelix.Data.Helpers;
 using System.Threading.Tasks;
@@ -10,7 +11,9 @@ namespace quavelix.Data.Helpers.PaymentRequestHelper
     public static class PaymentRequestHelper
     {
         /// <summary>
-        /// Posts the request as XML to the CC5 gateway of the App.config key PaymentApiUrl.
+        /// Posts the request as XML to the CC5 gateway of the App.config key PaymentApiUrl. A
+        /// failure (no connection, an empty or unreadable answer) is reported through
+        /// TaskExt.OnError and returns null, so it is not taken for a declined payment.
         /// </summary>
         public static async Task<CC5Response> Post(CC5Request value)
         {
@@ -36,9 +39,10 @@ namespace quavelix.Data.Helpers.PaymentRequestHelper
                 }
                 catch (Exception e)
                 {
+                    TaskExt.ReportError(e);
                 }
             }
-            return new CC5Response();
+            return null;
         }
     }
 }
