@@ -62,16 +62,16 @@ namespace quavelix.Droid.Adapters
                 TextView _txtStatus_val = row.FindViewById<TextView>(Resource.Id.txt_status_val);
                 TextView txtdownload = row.FindViewById<TextView>(Resource.Id.txt_downloadinvoice);
 
-                _txtInvoiceNumber_val.Text = Strings.FundsPage_InvoiceNumber;
-                _txtIssueDate_val.Text = Strings.FundsPage_DateTimeLabel;
-                _txtInvoiceAmount_val.Text = Strings.FundsPage_InvoiceAmount;
+                txtInvoicNumber.Text = Strings.FundsPage_InvoiceNumber;
+                txtIssueDate.Text = Strings.FundsPage_DateTimeLabel;
+                txtInvoiceAmount.Text = Strings.FundsPage_InvoiceAmount;
                 txtStatus.Text = Strings.FundsPage_Status;
                 txtdownload.Text = Strings.FundsPage_downloadpdf;
                 // Each row fills its value views from the invoice fields and its label views from
                 // fixed strings.
-                txtInvoicNumber.Text = _storeInvoices[position].Id.ToString();
-                txtIssueDate.Text = _storeInvoices[position].CreationDate.ToString();
-                txtInvoiceAmount.Text = _storeInvoices[position].Sum.ToString();
+                _txtInvoiceNumber_val.Text = _storeInvoices[position].Id.ToString();
+                _txtIssueDate_val.Text = _storeInvoices[position].CreationDate.ToString();
+                _txtInvoiceAmount_val.Text = _storeInvoices[position].Sum.ToString();
                 _txtStatus_val.Text = _storeInvoices[position].Status.ToString();
 
             }

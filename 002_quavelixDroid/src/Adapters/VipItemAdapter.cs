@@ -63,34 +63,41 @@ namespace quavelix.Droid.Adapters
 
             try
             {
-                // A row is bound only when first inflated; a recycled convertView keeps the texts,
-                // checked state and handler of the row it was made for.
+                // The handler is added once per inflated row; every bind, a recycled convertView
+                // included, sets the row's texts, checked state and the position in its Tag.
                 if (itemView == null)
                 {
                     itemView = LayoutInflater.From(_sContext).Inflate(Resource.Layout.vip_item_list_row, null);
-                    var checkbox = itemView.FindViewById<CheckBox>(Resource.Id.radioButtonCheckBox);
-                    var itemTextView = itemView.FindViewById<TextView>(Resource.Id.itemTextView);
-                    var itemDiscountTextView = itemView.FindViewById<TextView>(Resource.Id.discountTextView);
+                    var row = itemView;
 
-                    // Rows are matched to selection state by VipPlan, so each plan must appear at
-                    // most once in both lists; a missing match makes item null and the next line
-                    // throws.
-                    var item = _selectedItems.FirstOrDefault(p => p.Model.VipPlan == _vipItemModels[position].VipPlan);
-
-                    checkbox.Checked = item.IsSelected;
-
-                    // The handler captures this position and fires on every check change,
-                    // including programmatic ones, reporting the plan and its new state.
-                    checkbox.CheckedChange += (s,e) => _checkListener?.Invoke(_vipItemModels[position], e.IsChecked);
-
-                    checkbox.Text = GetMonthLabel(_vipItemModels[position]);
-
-                    // Built as price, then currency, then "/ mo", e.g. a price of 5 and currency
-                    // "$" gives "5$/ mo"; a null currency becomes empty in the constructor.
-                    itemTextView.Text = _vipItemModels[position].MonthPrice + _currency + "/ mo";
-
-                    itemDiscountTextView.Text = "(" + GetDiscountLabel(_vipItemModels[position]) + ")";
+                    // The handler reports the plan the row shows and its new state. While the row
+                    // is bound its Tag is null, so setting its checked state reports nothing.
+                    row.FindViewById<CheckBox>(Resource.Id.radioButtonCheckBox).CheckedChange += (s,e) =>
+                    {
+                        if (row.Tag != null)
+                            _checkListener?.Invoke(_vipItemModels[(int)row.Tag], e.IsChecked);
+                    };
                 }
+                itemView.Tag = null;
+                var checkbox = itemView.FindViewById<CheckBox>(Resource.Id.radioButtonCheckBox);
+                var itemTextView = itemView.FindViewById<TextView>(Resource.Id.itemTextView);
+                var itemDiscountTextView = itemView.FindViewById<TextView>(Resource.Id.discountTextView);
+
+                // Rows are matched to selection state by VipPlan, so each plan must appear at
+                // most once in both lists; a missing match makes item null and the next line
+                // throws.
+                var item = _selectedItems.FirstOrDefault(p => p.Model.VipPlan == _vipItemModels[position].VipPlan);
+
+                checkbox.Checked = item.IsSelected;
+                itemView.Tag = position;
+
+                checkbox.Text = GetMonthLabel(_vipItemModels[position]);
+
+                // Built as price, then currency, then "/ mo", e.g. a price of 5 and currency
+                // "$" gives "5$/ mo"; a null currency becomes empty in the constructor.
+                itemTextView.Text = _vipItemModels[position].MonthPrice + _currency + "/ mo";
+
+                itemDiscountTextView.Text = "(" + GetDiscountLabel(_vipItemModels[position]) + ")";
             }
             catch (System.Exception e)
             {

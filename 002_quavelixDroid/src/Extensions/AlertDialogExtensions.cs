@@ -8,14 +8,15 @@ namespace quavelix.Droid.Extensions
     {
         /// <summary>
         /// Tints the framework title divider, found by name in the android package, with the accent
-        /// colour. Returns the same dialog so calls can be chained.
+        /// colour; a theme without that view is left as it is. Returns the same dialog so calls can
+        /// be chained.
         /// </summary>
         public static AlertDialog StyleDialog(this AlertDialog dialog, Context context)
         {
             var yellow = context.Resources.GetColor(Resource.Color.accent_color);
             int dividerId = context.Resources.GetIdentifier("titleDivider", "id", "android");
             View divider = dialog.Window.DecorView.FindViewById(dividerId);
-            divider.SetBackgroundColor(yellow);
+            divider?.SetBackgroundColor(yellow);
             return dialog;
         }
     }

@@ -111,9 +111,11 @@ namespace quavelix.Droid.Helpers
             var vh = holder as CategoryPropertyViewHolder;
             var item = this._Properties[position];
 
-            // Holders are recycled, so the text from the previous row bound to this holder is
-            // cleared first.
-            vh.CategoryPropertyValueInput.Text = "";
+            // Holders are recycled, so the inputs are given this row's stored value while the
+            // holder points at no property: the previous row's value is left as it was.
+            vh.CurrentProperty = null;
+            vh.CategoryPropertyValueInput.Text = ResultProperties[position].Value;
+            vh.PriceValue.Text = ResultProperties[position].Value;
             vh.PropItems = item.Items;
             // The holder keeps a reference to the entry in ResultProperties, so the selection
             // callbacks below write straight into the values GetProps returns.

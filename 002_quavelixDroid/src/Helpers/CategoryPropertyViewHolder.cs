@@ -158,7 +158,7 @@ namespace quavelix.Droid.Helpers
         int[] _currencyButtons;
         /// <summary>
         /// Adds one button per stored currency and marks the local default as selected. Each call
-        /// appends more buttons to the layout, so it is meant to run once per row.
+        /// (every bind of a recycled row) replaces the buttons an earlier call added.
         /// </summary>
         public void BindCurrencies(Activity context, View itemView)
         {
@@ -170,6 +170,7 @@ namespace quavelix.Droid.Helpers
 
             var i = 0;
             var c = itemView.FindViewById<LinearLayout>(Resource.Id.propertyCurrencyLayout);
+            c.RemoveAllViews();
 
             // With no stored currencies the array is empty and no buttons are added.
             _currencyButtons = new int[currencies.Count];
@@ -204,7 +205,7 @@ namespace quavelix.Droid.Helpers
                 btnCurrency.SetTextColor(new Color(textColor));
 
                 // Ids are 1000, 2000, 3000 and so on for the first, second and third currency.
-                // They are not unique across rows, so two bound rows would produce the same ids.
+                // They are not unique across rows, so a row finds its buttons in its own layout.
                 btnCurrency.Id = (i + 1) * 1000;
                 _currencyButtons[i] = btnCurrency.Id;
 
@@ -219,9 +220,9 @@ namespace quavelix.Droid.Helpers
 
                     foreach (var btnId in _currencyButtons)
                     {
-                        // The lookup goes through the activity and returns the first view with
-                        // that id, which could belong to another row that uses the same ids.
-                        var btn = context.FindViewById<Button>(btnId);
+                        // The lookup stays inside this row's currency layout, as other rows use
+                        // the same ids.
+                        var btn = c.FindViewById<Button>(btnId);
 
                         backColor = ContextCompat.GetColor(context,
                             btn.Id == btnCurrency.Id ? Resource.Color.colorPrimary : Resource.Color.disabled);

@@ -19,17 +19,22 @@ namespace quavelix.Droid.Helpers
         /// </summary>
         public override View GetDropDownView(int position, View convertView, ViewGroup parent)
         {
-            // When the base view is not a TextView (a custom layout), null is returned rather than
-            // the unformatted view.
-            if (!(base.GetDropDownView(position, convertView, parent) is TextView textView))
-                return null;
+            // With a layout resource the base view is the layout's root, and the text it bound is
+            // in the TextView of textViewResourceId.
+            var view = base.GetDropDownView(position, convertView, parent);
+            var textView = view as TextView ?? view.FindViewById<TextView>(_textViewResourceId);
 
             // The markup is read back from the view's own text, so the item's ToString() result
             // must already be the HTML source.
             textView.SetText(Html.FromHtml(textView.Text), TextView.BufferType.Spannable);
 
-            return textView;
+            return view;
         }
+
+        /// <summary>
+        /// The TextView inside a layout resource; 0 when the resource is the TextView itself.
+        /// </summary>
+        private readonly int _textViewResourceId;
 
         public HtmlArrayAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
@@ -41,6 +46,7 @@ namespace quavelix.Droid.Helpers
 
         public HtmlArrayAdapter(Android.Content.Context context, int resource, int textViewResourceId) : base(context, resource, textViewResourceId)
         {
+            _textViewResourceId = textViewResourceId;
         }
 
         public HtmlArrayAdapter(Android.Content.Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects)
@@ -49,6 +55,7 @@ namespace quavelix.Droid.Helpers
 
         public HtmlArrayAdapter(Android.Content.Context context, int resource, int textViewResourceId, T[] objects) : base(context, resource, textViewResourceId, objects)
         {
+            _textViewResourceId = textViewResourceId;
         }
 
         public HtmlArrayAdapter(Android.Content.Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects)
@@ -57,6 +64,7 @@ namespace quavelix.Droid.Helpers
 
         public HtmlArrayAdapter(Android.Content.Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, objects)
         {
+            _textViewResourceId = textViewResourceId;
         }
     }
 }

@@ -161,8 +161,7 @@ namespace quavelix.Droid.Helpers
             {
                 _settings.Selected[which] = isChecked;
                 BuildTitle();
-                // OnSelect is called without a null check here, unlike the button handlers.
-                _settings.OnSelect.Invoke(_settings.Selected);
+                _settings.OnSelect?.Invoke(_settings.Selected);
             }
             else
             {

@@ -155,6 +155,9 @@ namespace quavelix.Droid.Helpers
             // Items with it.
             myAdViewHolder.Position = position;
 
+            // Cancelling the pending load for this view stops a slow earlier request from
+            // overwriting the ad now bound, with or without an image of its own.
+            Picasso3Http.With(context)?.CancelRequest(myAdViewHolder.Image);
             // The placeholder is shown first so a recycled row never keeps the previous ad's
             // image, while loading or when the new ad has none.
             myAdViewHolder.Image.SetImageDrawable(_noImageDrawable);
@@ -172,9 +175,6 @@ namespace quavelix.Droid.Helpers
 
                 try
                 {
-                    // Cancelling the pending load for this view stops a slow earlier request from
-                    // overwriting the ad now bound.
-                    Picasso3Http.With(context).CancelRequest(myAdViewHolder.Image);
                     Picasso3Http.With(context).Load(url)
                             .Error(Resource.Drawable.noimageadded)
                             .Into(myAdViewHolder.Image);

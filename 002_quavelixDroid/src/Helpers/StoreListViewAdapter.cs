@@ -181,7 +181,9 @@ namespace quavelix.Droid.Helpers
             }
             else
             {
-                // This is set explicitly so a recycled row drops the previous store's logo.
+                // This is set explicitly so a recycled row drops the previous store's logo, and
+                // its pending load is cancelled so that logo does not land later.
+                Picasso3Http.With(context)?.CancelRequest(storeViewHolder.Logo);
                 storeViewHolder.Logo.SetImageDrawable(_noImageDrawable);
             }
 
