@@ -119,6 +119,19 @@ namespace quavelix.Tests
             var all = s.Device.Screen();
             Assert.Contains("Golf bag", all);
             Assert.Contains("iPhone 13 128GB", all);
+
+            // A price range chosen with OK stays when a change is cancelled, and OK alone keeps it.
+            s.Device.Drawer("right");
+            s.Device.Tap("spn_filter_price");
+            s.Device.Pick("FromList", 2);
+            s.Device.Dialog("OK");
+            s.Device.Tap("spn_filter_price");
+            s.Device.Pick("FromList", 3);
+            s.Device.Dialog("Cancel");
+            Assert.Contains("spn_filter_price  Spinner  \"selected: 5,000 ALL - (1 items)\"", s.Device.Screen());
+            s.Device.Tap("spn_filter_price");
+            s.Device.Dialog("OK");
+            Assert.Contains("spn_filter_price  Spinner  \"selected: 5,000 ALL - (1 items)\"", s.Device.Screen());
         }
 
         [Fact]

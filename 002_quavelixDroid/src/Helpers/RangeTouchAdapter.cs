@@ -107,14 +107,17 @@ namespace quavelix.Droid.Helpers
             var toTitle = view.FindViewById<TextView>(Resource.Id.ToTitle);
             fromTitle.SetText(Html.FromHtml(_settings.FromTitle), TextView.BufferType.Spannable);
             toTitle.SetText(Html.FromHtml(_settings.ToTitle), TextView.BufferType.Spannable);
+            // A tap only records the value for this dialog; OK stores and reports it, Cancel
+            // drops it.
+            var selectedFrom = _settings.SelectedFrom;
+            var selectedTo = _settings.SelectedTo;
             fromList.ItemClick += (sender, args) =>
             {
-                // A tap only records the value; nothing is reported until OK is pressed.
-                _settings.SelectedFrom = _fromItems[args.Position]?.Value;
+                selectedFrom = _fromItems[args.Position]?.Value;
             };
             toList.ItemClick += (sender, args) =>
             {
-                _settings.SelectedTo = _toItems[args.Position]?.Value;
+                selectedTo = _toItems[args.Position]?.Value;
             };
 
             fromList.Adapter = fromAdapter;
@@ -132,20 +135,22 @@ namespace quavelix.Droid.Helpers
                 .SetPositiveButton(Strings.OK, (sender, args) =>
                 {
                     // Items are looked up again by value so that the latest taps are what gets
-                    // reported.
-                    var fromItem = _fromItems.FirstOrDefault(r => r.Value == _settings.SelectedFrom);
-                    var toItem = _toItems.FirstOrDefault(r => r.Value == _settings.SelectedTo);
-                    _settings.OnSelect(fromItem, toItem);
+                    // reported, and the next opening starts at them.
+                    _settings.SelectedFrom = selectedFrom;
+                    _settings.SelectedTo = selectedTo;
+                    _fromSelected = _fromItems.FirstOrDefault(r => r.Value == _settings.SelectedFrom);
+                    _toSelected = _toItems.FirstOrDefault(r => r.Value == _settings.SelectedTo);
+                    _settings.OnSelect(_fromSelected, _toSelected);
                     _arrayAdapter.Clear();
-                    _arrayAdapter.Add(fromItem.GetRangeTitle(toItem));
+                    _arrayAdapter.Add(_fromSelected.GetRangeTitle(_toSelected));
                     _arrayAdapter.NotifyDataSetChanged();
                 })
                 .SetNegativeButton(Strings.Options_Cancel, (sender, args) =>
                 {
-                    // Cancel does not touch SelectedFrom or SelectedTo, but the field text is set
-                    // to the "all" label.
+                    // Cancel does not touch SelectedFrom or SelectedTo, and the field text shows
+                    // the range they still hold.
                     _arrayAdapter.Clear();
-                    _arrayAdapter.Add(Strings.Options_All);
+                    _arrayAdapter.Add(_fromSelected.GetRangeTitle(_toSelected));
                     _arrayAdapter.NotifyDataSetChanged();
                 })
                 .Create();
