@@ -57,6 +57,8 @@ namespace quavelix.Tests
             Assert.Contains("title: Invoice created", s.Device.Screen());
             s.Device.Tap("btnDownload");
             s.Device.Wait();
+            // The viewer is given a content URI of the app's FileProvider, not a file:// one.
+            Assert.Contains("dat=content://al.galladex.fileprovider/", s.Device.Screen());
             var created = Directory.GetFiles(s.DataDir, "Invoice" + invoice.Id + ".pdf", SearchOption.AllDirectories).Single();
             Assert.Contains("(250 ALL)", File.ReadAllText(created));
             Assert.Contains("(Arben Hoxha)", File.ReadAllText(created));

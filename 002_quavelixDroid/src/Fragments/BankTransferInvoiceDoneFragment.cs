@@ -122,8 +122,10 @@ namespace quavelix.Droid.Fragments
             }.Execute().ConfigureAwait(false);
 
             var pdfOpenintent = new Android.Content.Intent(Intent.ActionView);
-            pdfOpenintent.SetFlags(pdfOpenintent.Flags | ActivityFlags.ClearTop);
-            Android.Net.Uri uri = Android.Net.Uri.FromFile(file);
+            pdfOpenintent.SetFlags(pdfOpenintent.Flags | ActivityFlags.ClearTop | ActivityFlags.GrantReadUriPermission);
+            // From Android 7 a file:// URI may not leave the app, so the viewer gets a content URI
+            // of the app's FileProvider, with read access granted.
+            Android.Net.Uri uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Activity, Activity.PackageName + ".fileprovider", file);
             pdfOpenintent.SetDataAndType(uri, "application/pdf");
             ComponentName appToOpenPDF = pdfOpenintent.ResolveActivity(Activity.PackageManager);
 

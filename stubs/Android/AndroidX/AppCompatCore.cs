@@ -1,6 +1,6 @@
 // Stand-in for AndroidX AppCompat (AppCompatActivity, AlertDialog and its Builder, AppCompatDialog, AppCompatDelegate,
 // AppCompatResources, AppCompatEditText, ShareActionProvider), AndroidX Core (ComponentActivity, ContextCompat,
-// ResourcesCompat, MenuItemCompat, ActionProvider, NotificationCompat, NotificationManagerCompat, ShareCompat)
+// ResourcesCompat, MenuItemCompat, ActionProvider, NotificationCompat, NotificationManagerCompat, ShareCompat, FileProvider)
 // and AndroidX.Annotations.NonNull (Xamarin.AndroidX.*).
 using System;
 using System.Collections.Generic;
@@ -84,6 +84,13 @@ namespace AndroidX.Core.Content
     public class ContextCompat : Java.Lang.Object
     {
         public static int GetColor(Context context, int id) => Android.Content.Res.Resources.ColorValue(id);
+    }
+
+    public class FileProvider : Java.Lang.Object
+    {
+        /// <summary>A content URI of the provider's authority that names the file.</summary>
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
+            Android.Net.Uri.Parse("content://" + authority + file.AbsolutePath);
     }
 }
 
