@@ -104,6 +104,14 @@ namespace quavelix.Tests
                 Assert.Equal(1600m, s.Server.State.FindAdvertiser(1).Balance);
                 Assert.False(adPayment.IsPaid || s.Server.State.FindAd(126).IsPublished);
             }
+
+            // The top-up settings fail to load: Add funds opens with the box unchecked, nothing thrown.
+            s.Server.Handlers.Query<Data.Queries.GetRecurentAddFundsInfoQuery, Data.Queries.GetRecurentAddFundsInfoQuery.Response>((context, query) =>
+                throw new Server.Api.ApiException("Unavailable"));
+            Open(s, "Add funds");
+            var funds = s.Device.Screen();
+            Assert.Contains("switch_On_Auto_Pay__check_box  CheckBox  \"[ ] Turn on automatic top-up\"", funds);
+            Assert.DoesNotContain("crashlytics", funds);
         }
 
         [Fact]

@@ -134,11 +134,11 @@ namespace quavelix.Droid.Fragments
             _cardinfoLabel = _rootView.FindViewById<TextView>(Resource.Id.cardinfo_label);
             _balanceFallsBelowLabel = _rootView.FindViewById<TextView>(Resource.Id.balance_falls_below_label);
             _reccurentText = _rootView.FindViewById<TextView>(Resource.Id.reccurent_text);
-            _balanceFallsBelowEdit.Visibility = ViewStates.Visible;
             // Labels, the card spinner and the auto top-up panel are set on the UI thread. The
             // panel is only made visible when the setting parsed to true.
             this.RunOnUi(() =>
             {
+                _balanceFallsBelowEdit.Visibility = ViewStates.Visible;
                 _balanceFallsBelowCurrencyLabel.Text = _defaultCurrency;
                 _autoroloadCurrecnyEdit.Text = _defaultCurrency;
                 _selectReccurentCardDropDown.Prompt = Strings.SelectCardLabel;
@@ -167,10 +167,10 @@ namespace quavelix.Droid.Fragments
             this.RunOnUi(() =>
             {
                 _userCurrency.Text = currency;
-                // Reads _recurentAddFundsInfo without a null check, so it relies on
-                // GetRecurentAddFundsInfoQuery having succeeded in GetUserData.
-                _balanceFallsBelowEdit.Text = _recurentAddFundsInfo.AutoAddFundsMinimalBalance.ToString();
-                _switchOnAutoPayCheckBoxValue.Checked = _recurentAddFundsInfo.IsSwitchOnAutoAddFundsEnabled;
+                // When GetRecurentAddFundsInfoQuery failed in GetUserData, the field stays empty
+                // and the box unchecked.
+                _balanceFallsBelowEdit.Text = _recurentAddFundsInfo?.AutoAddFundsMinimalBalance.ToString();
+                _switchOnAutoPayCheckBoxValue.Checked = _recurentAddFundsInfo?.IsSwitchOnAutoAddFundsEnabled ?? false;
             });
 
 
