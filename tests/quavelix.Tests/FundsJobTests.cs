@@ -112,6 +112,52 @@ namespace quavelix.Tests
             var funds = s.Device.Screen();
             Assert.Contains("switch_On_Auto_Pay__check_box  CheckBox  \"[ ] Turn on automatic top-up\"", funds);
             Assert.DoesNotContain("crashlytics", funds);
+
+            // VIP by saved card with no card yet, on a bank whose cards are typed in the form.
+            var cardsSent = 0;
+            s.Server.Handlers.Command<Data.Commands.AddCardSecureCommand, string>((context, command) =>
+            {
+                cardsSent++;
+                return Server.Handlers.Funds.AddCardSecure(context, command);
+            });
+            lock (s.Server.State.Sync)
+                s.Server.State.SystemSettings["PaymentProvider"] = "Halkbank";
+            Open(s, "Upgrade to VIP");
+            s.Device.Tap("\"6 months\"");
+            s.Device.Tap("upgrateToVipButton");
+            s.Device.Wait();
+            s.Device.Tap("\"Saved card\"");
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            // A slash typed twice is dropped; without a CVV the card is not sent.
+            s.Device.Type("cardnumber", "4111111111111111");
+            s.Device.Type("carddate", "12//29");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            var form = s.Device.Screen();
+            Assert.Contains("carddate  EditText  \"12/29\"", form);
+            Assert.Contains("[error: CVV is required.]", form);
+            Assert.Equal(0, cardsSent);
+            s.Device.Type("cvv", "123");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            // The card saved, the choice of payment goes on with the plan's price.
+            Assert.Contains("pricetopay  TextView  \"900 ALL\"", s.Device.Screen());
+            // Back on the form, a second card is sent once.
+            s.Device.Back();
+            s.Device.Wait();
+            s.Device.Type("cardnumber", "5555555555554444");
+            s.Device.Type("cvv", "321");
+            s.Device.Type("carddate", "0130");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Equal(2, cardsSent);
+            s.Device.Tap("#" + (int)AdPaymentType.SavedCard);
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            Assert.Contains("toast: Your account updated to VIP", s.Device.Screen());
+            lock (s.Server.State.Sync)
+                Assert.Equal((true, (Data.Models.VipPlans?)Data.Models.VipPlans.SixMonths), (s.Server.State.FindAdvertiser(1).IsVip, s.Server.State.FindAdvertiser(1).VipPlan));
         }
 
         [Fact]

@@ -82,36 +82,58 @@ namespace quavelix.Droid.Fragments
             _rsaCrypto = new RsaCrypto();
         }
 
+        /// <summary>
+        /// Used when the system recreates the page; OnCreate reads the redirect, plan and ad back.
+        /// </summary>
+        public SavedCardPage() : this(RedirectPage.None) { }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+            {
+                _redirectPage = (RedirectPage)savedInstanceState.GetInt("redirectPage");
+                _vipItemModel = JsonConvert.DeserializeObject<VipItemModel>(savedInstanceState.GetString("vipItemModel"));
+                _adId = savedInstanceState.GetLong("adId");
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutInt("redirectPage", (int)_redirectPage);
+            outState.PutString("vipItemModel", JsonConvert.SerializeObject(_vipItemModel));
+            outState.PutLong("adId", _adId);
+            base.OnSaveInstanceState(outState);
+        }
+
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             if (_rootView == null)
             {
                 _rootView = inflater.Inflate(Resource.Layout.fragment_savedcard_layout, container, false);
                 this.GetMain().SetToolbarTitle(Strings.SavedCard_HeaderText);
-                // The first load blocks until the card list arrives so _isUserHasCards is known
-                // before the options menu is decided.
-                Task.Run(async () =>
-                {
-                    await LoadPageData().ConfigureAwait(false);
-                }).Wait();
-
-                if (_isUserHasCards)
-                {
-                    // The saved-cards menu is shown only to signed-in users who already have at
-                    // least one card.
-                    HasOptionsMenu = PazarSettings.IsLoggedIn;
-                }
+                // Only a fresh inflate sets it, so the form handlers are attached once per view.
+                isFirstLoad = true;
             }
 
             return _rootView;
         }
 
+        private bool isFirstLoad = false;
         public override async void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
-            // Cards are loaded again here, so the view binds against the current list.
+            // Cards are loaded here, without blocking the screen, so the view binds against the
+            // current list.
             await LoadPageData();
+            if (_isUserHasCards)
+            {
+                // The saved-cards menu is shown only to signed-in users who already have at
+                // least one card.
+                HasOptionsMenu = PazarSettings.IsLoggedIn;
+            }
             await BindView().ConfigureAwait(false);
+            isFirstLoad = false;
         }
 
 
@@ -202,14 +224,18 @@ namespace quavelix.Droid.Fragments
             if (_paymentProvider == PaymentProvider.Askerbank)
             {
                 _addcard.Visibility = ViewStates.Visible;
-                _addcard.Click += (s, e) =>
-                {
-                    this.GetMain().GoToAddCardWebViewFragment();
-                };
+                if (isFirstLoad)
+                    _addcard.Click += (s, e) =>
+                    {
+                        this.GetMain().GoToAddCardWebViewFragment();
+                    };
                 _mainLayout.RemoveView(_savedCardLayout);
                 return;
             }
 
+            // A view bound before keeps its handlers.
+            if (!isFirstLoad)
+                return;
             _cardNumber.FocusChange += (s, e) =>
              {
                  this.GetMain().RunOnUi(() =>
@@ -267,6 +293,15 @@ namespace quavelix.Droid.Fragments
             cardModel.CvvCode = _cardCVVCode.Text;
             // If the text has no slash, month and year stay unset on the model.
             ParseDate(cardModel);
+            // Without a CVV (its field already shows the error) or a month and year the card is
+            // not sent.
+            if (string.IsNullOrEmpty(cardModel.CvvCode))
+                return;
+            if (string.IsNullOrEmpty(cardModel.ExpirationDateMonth) || string.IsNullOrEmpty(cardModel.ExpirationDateYear))
+            {
+                this.GetMain().ShowToast("Card expiration date is in wrong format, please check it");
+                return;
+            }
             cardModel.IsDefault = _setcardasdefault.Checked;
             cardModelVM.Model = cardModel;
             var _addCardCommand = new AddCardCommand();
@@ -319,7 +354,7 @@ namespace quavelix.Droid.Fragments
             switch (redirectPage)
             {
                 case RedirectPage.PayForVip:
-                    this.GetMain().GoToSelectpaymentPage();
+                    this.GetMain().GoToSelectpaymentPage(_vipItemModel);
                     break;
                 case RedirectPage.PayAd:
                     this.GetMain().GotoEditAd(_adId);
@@ -353,8 +388,8 @@ namespace quavelix.Droid.Fragments
 
         private void ProceedPaymentValidation()
         {
-            // These checks only mark the fields with errors; saving continues and is stopped by
-            // the card number check below.
+            // These checks only mark the fields with errors; saving is stopped by the card number,
+            // date and CVV checks in SaveCardBtn.
             if (string.IsNullOrEmpty(_cardNumber.Text))
             {
                 this.GetMain().RunOnUi(() =>
@@ -409,13 +444,12 @@ namespace quavelix.Droid.Fragments
         /// </summary>
         private static void FormatStringForCard(IEditable s, int position, char separator)
         {
-            // Step one removes dashes that are out of place or at the end. The check always uses
-            // the dash, even when formatting the date.
+            // Step one removes separators that are out of place or at the end.
             for (int i = 0; i < s.Length();)
             {
-                // A dash is kept only at indexes 4, 9, 14, ... (for position 5) and never as the
-                // last character, so deleting a digit also removes the dash before it.
-                if (space == s.CharAt(i) && ((i + 1) % position != 0 || i + 1 == s.Length()))
+                // A separator is kept only at indexes 4, 9, 14, ... (for position 5) and never as
+                // the last character, so deleting a digit also removes the separator before it.
+                if (separator == s.CharAt(i) && ((i + 1) % position != 0 || i + 1 == s.Length()))
                     s.Delete(i, i + 1);
                 else
                     i++;

@@ -17,6 +17,7 @@ using quavelix.Data.Services.SaveCardService;
 using quavelix.Data.Shared;
 using quavelix.Droid.Extensions;
 using Android.Text;
+using Newtonsoft.Json;
 
 namespace quavelix.Droid.Fragments
 {
@@ -40,7 +41,7 @@ namespace quavelix.Droid.Fragments
         private const string PaymentOprtionsKey = "InvoicePaymentOptions";
         private const string GothamFont = "GothamPro.ttf";
 
-        private readonly VipItemModel _vipItemModel;
+        private VipItemModel _vipItemModel;
 
         private View _rootView;
         private RadioGroup _radioGroup;
@@ -96,6 +97,16 @@ namespace quavelix.Droid.Fragments
         {
             base.OnCreate(savedInstanceState);
             AssetManager mgr = Activity.Assets;
+            // After the system recreates the fragment through the parameterless constructor, the
+            // plan is read back from the saved state.
+            if (savedInstanceState != null)
+                _vipItemModel = JsonConvert.DeserializeObject<VipItemModel>(savedInstanceState.GetString("vipItemModel"));
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutString("vipItemModel", JsonConvert.SerializeObject(_vipItemModel));
+            base.OnSaveInstanceState(outState);
         }
 
         void BindView()
@@ -123,7 +134,7 @@ namespace quavelix.Droid.Fragments
             {
                 _goToPay.SetText(Strings.OK, TextView.BufferType.Normal);
 
-                // With the parameterless constructor _vipItemModel is null and no price is shown.
+                // Without a plan _vipItemModel is null and no price is shown.
                 if(_vipItemModel != null)
                 {
                     _pricetopay.SetTextColor(new Color(81, 181, 121));
