@@ -241,6 +241,28 @@ namespace quavelix.Tests
             s.Device.Back();
             s.Device.Wait();
             Assert.Contains("**** **** **** 5100 Set as default card", s.Device.Screen());
+
+            // Declined again, its number typed anew: without a CVV nothing is sent, then the number goes without the form's dashes.
+            var numbersSent = new List<string>();
+            s.Server.Handlers.Command<Data.Commands.UpdateCardCommand, string>((context, command) =>
+            {
+                numbersSent.Add(command.Card?.Number);
+                return Server.Handlers.Funds.UpdateCard(context, command);
+            });
+            lock (state.Sync)
+                state.SavedCards.Single(c => c.Id == 9).IsFailed = true;
+            Open(s, "Saved cards");
+            s.Device.Tap("\"Edit card\"");
+            s.Device.Wait();
+            s.Device.Type("cardNumberTextBox", "5105105105105100");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Contains("toast: CVV is required.", s.Device.Screen());
+            Assert.Empty(numbersSent);
+            s.Device.Type("cardCVVCodeTextBox", "456");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Equal(new[] { "5105105105105100" }, numbersSent);
         }
 
         [Fact]

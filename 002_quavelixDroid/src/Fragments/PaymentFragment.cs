@@ -44,10 +44,30 @@ namespace quavelix.Droid.Fragments
 
         private readonly string CardNumberRegexPattern = "^(?:4[0-9]{12}(?:[0-9]{3})?|5[1-5][0-9]{14})$";
 
-        public PaymentFragment(CardViewModel cardViewModel)
+        public PaymentFragment(CardViewModel cardViewModel) : this()
+        {
+            _cardViewModel = cardViewModel;
+        }
+
+        /// <summary>
+        /// Used when the system recreates the fragment; OnCreate reads the card's id back.
+        /// </summary>
+        public PaymentFragment()
         {
             _cardFormatService = new CardFormatService();
-            _cardViewModel = cardViewModel;
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+                _cardViewModel = new CardViewModel { Id = savedInstanceState.GetLong("cardId") };
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutLong("cardId", _cardViewModel.Id);
+            base.OnSaveInstanceState(outState);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -124,7 +144,7 @@ namespace quavelix.Droid.Fragments
 
             _cardModel.AdvertiserId = CymerioSettings.AdvertiserId;
 
-            // Dashes are removed only for the regex check; a space separator, if that is what the
+            // Dashes are removed before the regex check; a space separator, if that is what the
             // formatter inserts, stays and makes the check fail.
             var cardNumber = _cardNumber.Text.Replace("-", "");
 
@@ -147,14 +167,23 @@ namespace quavelix.Droid.Fragments
             }
 
             _cardModel.AdvertiserId = CymerioSettings.AdvertiserId;
-            // Overwrites the stripped number with the raw field text, so the service receives the
-            // number as displayed, separators included.
-            _cardModel.Number = _cardNumber.Text;
+            // The number goes to the service as validated, without the formatter's separators.
+            _cardModel.Number = cardNumber;
             _cardModel.CvvCode = _cardCVVCode.Text;
 
-            // If the date has no separator, the expiry month and year are left unset and the save
-            // still goes ahead.
+            // If the date has no separator, the expiry month and year are left unset, and without
+            // them or a CVV the card is not sent.
             ParseDate(_cardModel);
+            if (string.IsNullOrEmpty(_cardModel.CvvCode))
+            {
+                this.GetMain().ShowToast(Strings.Validation_CardCvvNumber_Required);
+                return;
+            }
+            if (string.IsNullOrEmpty(_cardModel.ExpirationDateMonth) || string.IsNullOrEmpty(_cardModel.ExpirationDateYear))
+            {
+                this.GetMain().ShowToast("Card expiration date is in wrong format, please check it");
+                return;
+            }
             
             SavedCardService _savedCardService = new SavedCardService();
 
