@@ -52,12 +52,29 @@ namespace quavelix.Droid.Fragments
 
         /// <summary>
         /// Used when navigating here; the parameterless and JNI constructors leave AdId at zero and
-        /// Email null.
+        /// Email null until OnCreate reads them back from the saved state.
         /// </summary>
         public BankTransferFragment(long adId, string email)
         {
             AdId = adId;
             Email = email;
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+            {
+                AdId = savedInstanceState.GetLong("adId");
+                Email = savedInstanceState.GetString("email");
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutLong("adId", AdId);
+            outState.PutString("email", Email);
+            base.OnSaveInstanceState(outState);
         }
 
         public override void OnResume()

@@ -40,6 +40,23 @@ namespace quavelix.Droid.Fragments
             InvoiceId = invoiceId;
         }
 
+        /// <summary>
+        /// After the system recreates the fragment through the parameterless constructor, the
+        /// invoice is read back from the saved state.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+                InvoiceId = savedInstanceState.GetLong("invoiceId");
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutLong("invoiceId", InvoiceId);
+            base.OnSaveInstanceState(outState);
+        }
+
         public override void OnResume()
         {
             this.GetMain().SetToolbarTitle(Strings.Fragment_BankTransferInvoiceDone_Title);

@@ -39,6 +39,29 @@ namespace quavelix.Droid.Fragments
         public long PaymentId { get; set; }
         public string SmsType { get; set; }
 
+        /// <summary>
+        /// After the system recreates the fragment through the parameterless constructor, the ids
+        /// are read back from the saved state.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+            {
+                AdId = savedInstanceState.GetLong("adId");
+                PaymentId = savedInstanceState.GetLong("paymentId");
+                SmsType = savedInstanceState.GetString("smsType");
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutLong("adId", AdId);
+            outState.PutLong("paymentId", PaymentId);
+            outState.PutString("smsType", SmsType);
+            base.OnSaveInstanceState(outState);
+        }
+
         public override void OnResume()
         {
             base.OnResume();
@@ -48,7 +71,9 @@ namespace quavelix.Droid.Fragments
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)
         {
             // Inflated without a parent and without caching, so every view creation rebuilds the
-            // WebView and reloads the payment page.
+            // WebView and reloads the payment page; the old WebView is dropped so LocalWebView
+            // finds the new one.
+            _localWebView = null;
             var view = inflater.Inflate(Resource.Layout.Fragment_CardPayment, null);
             return view;
         }

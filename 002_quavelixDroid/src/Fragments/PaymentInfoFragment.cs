@@ -67,17 +67,55 @@ namespace quavelix.Droid.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // Keeps this instance and its fields alive across configuration changes, so the cached
-            // root view and the payment values survive a rotation.
+            // Keeps this instance and its fields alive across configuration changes, so the
+            // payment values survive a rotation.
             RetainInstance = true;
+            // After the process was ended, the system recreates the fragment through the
+            // parameterless constructor, and the values are read back from the saved state.
+            if (savedInstanceState != null)
+            {
+                Phone = savedInstanceState.GetString("phone");
+                CallGeneratedId = savedInstanceState.GetString("callGeneratedId");
+                Price = savedInstanceState.GetString("price");
+                Reason = (PaymentReason)savedInstanceState.GetInt("reason");
+                PaymentType = (AdPaymentType)savedInstanceState.GetInt("paymentType");
+                Email = savedInstanceState.GetString("email");
+                AmountWithTax = savedInstanceState.GetString("amountWithTax");
+                TaxAmount = savedInstanceState.GetString("taxAmount");
+            }
+        }
+
+        /// <inheritdoc />
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutString("phone", Phone);
+            outState.PutString("callGeneratedId", CallGeneratedId);
+            outState.PutString("price", Price);
+            outState.PutInt("reason", (int)Reason);
+            outState.PutInt("paymentType", (int)PaymentType);
+            outState.PutString("email", Email);
+            outState.PutString("amountWithTax", AmountWithTax);
+            outState.PutString("taxAmount", TaxAmount);
+            base.OnSaveInstanceState(outState);
         }
 
         /// <summary>
-        /// Cached across view re-creation so the layout is inflated only once; it then keeps the
-        /// bound texts and the single click handler.
+        /// Cached while the view lives; OnDestroyView drops it and the child views, which belong to
+        /// the activity that inflated them, so a rotation inflates and binds a new layout.
         /// </summary>
         View _rootView;
         bool isFirstLoad;
+
+        /// <inheritdoc />
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            _rootView = null;
+            _labelTitle = _labelPaymentInfo = _txtPhone = _txtEmail = _txtCode = _txtTax = _txtPrice = _txtTotal = null;
+            _txtStep1 = _txtStep2 = _txtStep3 = _txtStep4 = _txtStep5 = _txtStep6 = null;
+            _phoneRow = _emailRow = _codeRow = _taxRow = _priceRow = _totalRow = null;
+            _btnCall = null;
+        }
 
         /// <inheritdoc />
         public override void OnResume()
@@ -103,8 +141,8 @@ namespace quavelix.Droid.Fragments
         /// <inheritdoc />
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            // Returns the retained view instead of inflating again, so the already-bound state is
-            // reused and BindView is not repeated.
+            // Returns the view still held instead of inflating again, so the already-bound state
+            // is reused and BindView is not repeated.
             if (_rootView != null) return _rootView;
 
             _rootView = inflater.Inflate(Resource.Layout.Fragment_PaymentInfo, container, false);
@@ -273,8 +311,8 @@ namespace quavelix.Droid.Fragments
         }
 
         /// <summary>
-        /// Each view is looked up once on first access and then cached. This only works because the
-        /// root view is retained and never re-inflated.
+        /// Each view is looked up once on first access and then cached until OnDestroyView drops
+        /// it with the root view.
         /// </summary>
         public TextView labelTitle => _labelTitle ?? (_labelTitle = this.FindViewById<TextView>(Resource.Id.labelTitle));
 
