@@ -57,6 +57,8 @@ namespace quavelix.Tests
             Assert.Contains("title: Invoice created", s.Device.Screen());
             s.Device.Tap("btnDownload");
             s.Device.Wait();
+            // The viewer is given a content URI of the app's FileProvider, not a file:// one.
+            Assert.Contains("dat=content://al.galladex.fileprovider/", s.Device.Screen());
             var created = Directory.GetFiles(s.DataDir, "Invoice" + invoice.Id + ".pdf", SearchOption.AllDirectories).Single();
             Assert.Contains("(250 ALL)", File.ReadAllText(created));
             Assert.Contains("(Arben Hoxha)", File.ReadAllText(created));
@@ -102,6 +104,60 @@ namespace quavelix.Tests
                 Assert.Equal(1600m, s.Server.State.FindAdvertiser(1).Balance);
                 Assert.False(adPayment.IsPaid || s.Server.State.FindAd(126).IsPublished);
             }
+
+            // The top-up settings fail to load: Add funds opens with the box unchecked, nothing thrown.
+            s.Server.Handlers.Query<Data.Queries.GetRecurentAddFundsInfoQuery, Data.Queries.GetRecurentAddFundsInfoQuery.Response>((context, query) =>
+                throw new Server.Api.ApiException("Unavailable"));
+            Open(s, "Add funds");
+            var funds = s.Device.Screen();
+            Assert.Contains("switch_On_Auto_Pay__check_box  CheckBox  \"[ ] Turn on automatic top-up\"", funds);
+            Assert.DoesNotContain("crashlytics", funds);
+
+            // VIP by saved card with no card yet, on a bank whose cards are typed in the form.
+            var cardsSent = 0;
+            s.Server.Handlers.Command<Data.Commands.AddCardSecureCommand, string>((context, command) =>
+            {
+                cardsSent++;
+                return Server.Handlers.Funds.AddCardSecure(context, command);
+            });
+            lock (s.Server.State.Sync)
+                s.Server.State.SystemSettings["PaymentProvider"] = "Halkbank";
+            Open(s, "Upgrade to VIP");
+            s.Device.Tap("\"6 months\"");
+            s.Device.Tap("upgrateToVipButton");
+            s.Device.Wait();
+            s.Device.Tap("\"Saved card\"");
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            // A slash typed twice is dropped; without a CVV the card is not sent.
+            s.Device.Type("cardnumber", "4111111111111111");
+            s.Device.Type("carddate", "12//29");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            var form = s.Device.Screen();
+            Assert.Contains("carddate  EditText  \"12/29\"", form);
+            Assert.Contains("[error: CVV is required.]", form);
+            Assert.Equal(0, cardsSent);
+            s.Device.Type("cvv", "123");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            // The card saved, the choice of payment goes on with the plan's price.
+            Assert.Contains("pricetopay  TextView  \"900 ALL\"", s.Device.Screen());
+            // Back on the form, a second card is sent once.
+            s.Device.Back();
+            s.Device.Wait();
+            s.Device.Type("cardnumber", "5555555555554444");
+            s.Device.Type("cvv", "321");
+            s.Device.Type("carddate", "0130");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Equal(2, cardsSent);
+            s.Device.Tap("#" + (int)AdPaymentType.SavedCard);
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            Assert.Contains("toast: Your account updated to VIP", s.Device.Screen());
+            lock (s.Server.State.Sync)
+                Assert.Equal((true, (Data.Models.VipPlans?)Data.Models.VipPlans.SixMonths), (s.Server.State.FindAdvertiser(1).IsVip, s.Server.State.FindAdvertiser(1).VipPlan));
         }
 
         [Fact]
@@ -185,6 +241,28 @@ namespace quavelix.Tests
             s.Device.Back();
             s.Device.Wait();
             Assert.Contains("**** **** **** 5100 Set as default card", s.Device.Screen());
+
+            // Declined again, its number typed anew: without a CVV nothing is sent, then the number goes without the form's dashes.
+            var numbersSent = new List<string>();
+            s.Server.Handlers.Command<Data.Commands.UpdateCardCommand, string>((context, command) =>
+            {
+                numbersSent.Add(command.Card?.Number);
+                return Server.Handlers.Funds.UpdateCard(context, command);
+            });
+            lock (state.Sync)
+                state.SavedCards.Single(c => c.Id == 9).IsFailed = true;
+            Open(s, "Saved cards");
+            s.Device.Tap("\"Edit card\"");
+            s.Device.Wait();
+            s.Device.Type("cardNumberTextBox", "5105105105105100");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Contains("toast: CVV is required.", s.Device.Screen());
+            Assert.Empty(numbersSent);
+            s.Device.Type("cardCVVCodeTextBox", "456");
+            s.Device.Tap("saveCardBtn");
+            s.Device.Wait();
+            Assert.Equal(new[] { "5105105105105100" }, numbersSent);
         }
 
         [Fact]

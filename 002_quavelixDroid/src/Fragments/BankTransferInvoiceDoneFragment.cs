@@ -40,6 +40,23 @@ namespace quavelix.Droid.Fragments
             InvoiceId = invoiceId;
         }
 
+        /// <summary>
+        /// After the system recreates the fragment through the parameterless constructor, the
+        /// invoice is read back from the saved state.
+        /// </summary>
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+                InvoiceId = savedInstanceState.GetLong("invoiceId");
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutLong("invoiceId", InvoiceId);
+            base.OnSaveInstanceState(outState);
+        }
+
         public override void OnResume()
         {
             this.GetMain().SetToolbarTitle(Strings.Fragment_BankTransferInvoiceDone_Title);
@@ -122,8 +139,10 @@ namespace quavelix.Droid.Fragments
             }.Execute().ConfigureAwait(false);
 
             var pdfOpenintent = new Android.Content.Intent(Intent.ActionView);
-            pdfOpenintent.SetFlags(pdfOpenintent.Flags | ActivityFlags.ClearTop);
-            Android.Net.Uri uri = Android.Net.Uri.FromFile(file);
+            pdfOpenintent.SetFlags(pdfOpenintent.Flags | ActivityFlags.ClearTop | ActivityFlags.GrantReadUriPermission);
+            // From Android 7 a file:// URI may not leave the app, so the viewer gets a content URI
+            // of the app's FileProvider, with read access granted.
+            Android.Net.Uri uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Activity, Activity.PackageName + ".fileprovider", file);
             pdfOpenintent.SetDataAndType(uri, "application/pdf");
             ComponentName appToOpenPDF = pdfOpenintent.ResolveActivity(Activity.PackageManager);
 
