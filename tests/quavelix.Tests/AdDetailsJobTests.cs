@@ -58,13 +58,29 @@ namespace quavelix.Tests
             Assert.Contains("toast: Your message has been sent.", s.Device.Screen());
             Assert.Equal(4, s.Server.State.Mails.Single(m => m.Text == "Is it still for sale?").ToAdvertiserId);
 
+            // Back from another screen, the report form still shows the ad and sends.
             s.Device.Tap("btn_ad_security_alert");
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Back();
+            Assert.Contains("txtAdId  TextView  \"101\"", s.Device.Screen());
             s.Device.Type("txtName", "Ana");
             s.Device.Type("txtEmail", "ana@example.com");
             s.Device.Type("txtMessage", "The price is too low.");
             s.Device.Tap("btnSendReport");
-            Assert.Contains("title: Volkswagen Golf 7 1.6 TDI", s.Device.Screen());
+            var back = s.Device.Screen();
+            Assert.Contains("title: Volkswagen Golf 7 1.6 TDI", back);
+            Assert.Contains("selectedAd_title  TextView  \"Volkswagen Golf 7 1.6 TDI\"", back);
             Assert.EndsWith("/Ad/101/volkswagen-golf-7-1-6-tdi", s.Server.State.FraudReports.Single().AdUrl);
+
+            // Another ad of the store opens on its own page; back from its report form, its
+            // properties are still listed.
+            s.Device.Tap("\"Toyota Yaris Hybrid\"");
+            s.Device.Wait();
+            s.Device.Tap("BtnSecurityNotes");
+            s.Device.Back();
+            Assert.Contains("[2] Fuel Hybrid", s.Device.Screen());
+            s.Device.Back();
 
             // Saving needs a signed-in advertiser.
             s.Device.Back();

@@ -57,6 +57,11 @@ namespace quavelix.Tests
 
             s.Device.Tap("BtnMap");
             Assert.Contains("url https://www.google.com/maps?q=41.3275,19.8187", s.Device.Screen());
+            // Back from another screen, the map is loaded again.
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Back();
+            Assert.Contains("url https://www.google.com/maps?q=41.3275,19.8187", s.Device.Screen());
         }
 
         [Fact]

@@ -179,8 +179,9 @@ namespace quavelix.Droid.Fragments
 
         /// <summary>
         /// Detaching the properties adapter and dropping _rootView lets the next OnCreateView
-        /// inflate a fresh layout. Resetting _isFirstLoading makes OnViewCreated bind the ad again
-        /// for that new layout.
+        /// inflate a fresh layout. The views cached from the old layout are dropped with it, so the
+        /// properties look them up in the new one. Resetting _isFirstLoading makes OnViewCreated
+        /// bind the ad again for that new layout.
         /// </summary>
         public override void OnDestroyView()
         {
@@ -188,6 +189,13 @@ namespace quavelix.Droid.Fragments
             this.PropertiesRecyclerView.SetAdapter(null);
 
             _rootView = null;
+            _gallery = null; _galleryIndicatorTable = null; _galleryTableRow = null; _txtTitle = null; _txtPriceNew = null;
+            _txtPriceOld = null; _txtPrice = null; _onlineLayout = null; _chatImage = null; _txtStatus = null; _goMogoBtn = null;
+            _propertiesRecyclerView = null; _txtDescription = null; _companyInfo = null; _txtCompanyDescription = null;
+            _imgCompanyLogo = null; _separator = null; _txtAdvertisementBy = null; _txtAdvertiserName = null; _onlineLayout2 = null;
+            _chatImage2 = null; _txtStatus2 = null; _adsListViewItems = null; _tableLayout2 = null; _tableRow2 = null; _btnEdit = null;
+            _imageView4 = null; _textView9 = null; _btnSecurityNotes = null; _imageView6 = null; _textView11 = null; _btnCall = null;
+            _btnSMS = null; _btnEmail = null;
 
             _isFirstLoading = true;
         }
@@ -801,15 +809,15 @@ namespace quavelix.Droid.Fragments
         }
 
         /// <summary>
-        /// Fetches the monthly quote before opening the dialog. If the quote fails, the price text
-        /// stays empty and the dialog still opens.
+        /// Fetches the monthly quote before opening the dialog. If the quote fails or holds no
+        /// figures, the price text stays empty and the dialog still opens.
         /// </summary>
         private async Task OpenMogoPopUpView()
         {
             var adCarPrice = await new GetMogoMonthlyPriceQuery { AdId = _ad.Ad.Id }.Execute().ConfigureAwait(false);
 
             string recommededPrice = string.Empty;
-            if (adCarPrice.Success)
+            if (adCarPrice.Success && adCarPrice.Data?.Data?.Length > 0)
             {
                 var currency = adCarPrice?.Data?.Data[0]?.Currency ?? string.Empty;
                 // When the quote has no monthly figure, "1000" is used so that the parse below
@@ -901,7 +909,8 @@ namespace quavelix.Droid.Fragments
                     this.GetMain().ShowToast(Strings.MogoSuccesMessage);
                 }
 
-                popupDialog.Hide();
+                // The command resumed off the UI thread, so the dialog is dismissed there.
+                this.RunOnUi(popupDialog.Dismiss);
             }
             else
             {

@@ -143,9 +143,9 @@ namespace quavelix.Droid.Fragments
             {
                 this.RunOnUi(() =>
                 {
-                    // Pages are built from this fragment's FragmentManager, not
-                    // ChildFragmentManager.
-                    AdDetailsFragmentPagerAdapter = new AdDetailsFragmentPagerAdapter(FragmentManager);
+                    // Pages are built from ChildFragmentManager, so they are kept, stopped and
+                    // destroyed with this fragment.
+                    AdDetailsFragmentPagerAdapter = new AdDetailsFragmentPagerAdapter(ChildFragmentManager);
                     if (AddItems.Any())
                         AdDetailsFragmentPagerAdapter.AddItems(AddItems);
                     AdPager.PageSelected += (sender, args) =>

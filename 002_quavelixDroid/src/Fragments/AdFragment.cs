@@ -122,6 +122,11 @@ namespace quavelix.Droid.Fragments
                 BindView();
                 TaskExt.RunSafe(BindAdView);
             }
+            else
+            {
+                // The kept view gets back the properties adapter that OnDestroyView detached.
+                PropertiesRecyclerView.SetAdapter(_propAdapter);
+            }
         }
 
         private void BindView()
@@ -374,9 +379,9 @@ namespace quavelix.Droid.Fragments
                           PropertyName = Strings.Fragment_AdDetail_Label_VehicleColor
                       });
                   }
-                  var propAdapter = new AdDetailsPropertiesAdapter(Activity);
-                  propAdapter.SetProps(adProps);
-                  PropertiesRecyclerView.SetAdapter(propAdapter);
+                  _propAdapter = new AdDetailsPropertiesAdapter(Activity);
+                  _propAdapter.SetProps(adProps);
+                  PropertiesRecyclerView.SetAdapter(_propAdapter);
                   PropertiesRecyclerView.CallNestedScrollingEnabled(false);
                   var wrapLayoutManager = new WrapLayoutManager(Activity);
                   wrapLayoutManager.SetChildSize(50);
@@ -480,6 +485,8 @@ namespace quavelix.Droid.Fragments
                   // still open an existing chat instead of the email form.
                   BtnEmail.Visibility = !string.IsNullOrWhiteSpace(_ad.Ad.Email) ? ViewStates.Visible : ViewStates.Invisible;
                   BtnEmail.Click += (sender, args) => TaskExt.RunSafe(GoToMessage);
+                  // The menu built before the ad loaded shares nothing; it is built again now.
+                  Activity.InvalidateOptionsMenu();
               }
             );
 
@@ -619,7 +626,7 @@ namespace quavelix.Droid.Fragments
             _shareActionProvider = (AndroidX.AppCompat.Widget.ShareActionProvider)MenuItemCompat.GetActionProvider(shareItem);
 
             // The menu may be built before the ad has loaded; then the title and URL are null and
-            // the share intent carries no text.
+            // the share intent carries no text until BindAdView has the menu built again.
             var adTitle = AdIndex.Result?.Ad?.Title;
             var adUrl = AdIndex.Result?.Url;
             var shareIntent = ShareCompat.IntentBuilder.From(Activity)
@@ -722,7 +729,7 @@ namespace quavelix.Droid.Fragments
         {
             base.OnDestroyView();
             // Detaching the adapter lets the RecyclerView drop its rows while the root view itself
-            // is kept for reuse.
+            // is kept for reuse; OnViewCreated attaches it again.
             PropertiesRecyclerView.SetAdapter(null);
         }
 
@@ -815,5 +822,6 @@ namespace quavelix.Droid.Fragments
         private GetAdIndexQuery.AdDetailContainer _ad;
         private bool IsAdSaved;
         private AdDetailsStoreAdsListViewAdapter _AdListViewAdapter;
+        private AdDetailsPropertiesAdapter _propAdapter;
     }
 }

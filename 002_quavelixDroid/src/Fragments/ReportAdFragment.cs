@@ -63,7 +63,7 @@ namespace quavelix.Droid.Fragments
         {
             // The root view is inflated only once per fragment instance and reused when the view
             // is created again, so a retained fragment keeps the user's typed text.
-            if (View == null)
+            if (_rootView == null)
             {
                 _rootView = inflater.Inflate(Resource.Layout.ReportAd, null);
                 isFirstLoad = true;
