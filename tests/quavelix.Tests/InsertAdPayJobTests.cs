@@ -134,6 +134,10 @@ namespace quavelix.Tests
             s.Device.Tap("SpnType");
             s.Device.Dialog("Car");
             Assert.Contains("SpnType  Spinner  \"selected: Car (1 items)\"", s.Device.Screen());
+            // Back from another screen, the form still lists the car's properties.
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Back();
 
             // Corrected, with one fuel of the check-box list ticked: only that one is kept.
             s.Device.Tap("VehicleMakeSpinner");
@@ -147,6 +151,15 @@ namespace quavelix.Tests
             s.Device.Tap("#2002");
             FillGuestContact(s);
             s.Device.Check("SwitchHidePhone");
+            // Offline, the photo's upload fails: its message is shown and the form is usable again.
+            s.PickGalleryPhoto("#1005");
+            s.Device.Online = false;
+            s.Device.Tap("BtnReview");
+            s.Device.Wait();
+            var offline = s.Device.Screen();
+            Assert.Contains("toast: Could not upload the photo.", offline);
+            Assert.DoesNotContain("progress_text", offline);
+            s.Device.Online = true;
             s.Device.Tap("BtnReview");
             s.Device.Wait();
             lock (s.Server.State.Sync)

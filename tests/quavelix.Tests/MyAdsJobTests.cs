@@ -69,6 +69,12 @@ namespace quavelix.Tests
             s.Device.Type("TxtUserPhone", "0692223344");
             // The ad's two photos fill the first slots; a third comes from the gallery.
             s.PickGalleryPhoto("#3015");
+            // Offline, the photo's upload fails and the form is usable again.
+            s.Device.Online = false;
+            s.Device.Tap("BtnReview");
+            s.Device.Wait();
+            Assert.DoesNotContain("progress_text", s.Device.Screen());
+            s.Device.Online = true;
             s.Device.Tap("BtnReview");
             s.Device.Wait();
             lock (s.Server.State.Sync)

@@ -116,7 +116,7 @@ namespace quavelix.Droid.Fragments
         {
             base.OnDestroyView();
             // The adapter is detached so the RecyclerView no longer holds on to it after the view
-            // is destroyed.
+            // is destroyed; OnViewCreated attaches it again to the kept view.
             CategoryPropertiesRecyclerView.SetAdapter(null);
         }
 
@@ -130,6 +130,10 @@ namespace quavelix.Droid.Fragments
                 // The load runs off the UI thread. Every view change inside it goes through
                 // RunOnUi.
                 TaskExt.RunSafe(BindCreateAd);
+            }
+            else
+            {
+                CategoryPropertiesRecyclerView.SetAdapter(_CategoryPropertiesAdapter);
             }
         }
 
@@ -196,10 +200,11 @@ namespace quavelix.Droid.Fragments
             var currencyRepo = new Repository<Currencies>();
             var currencies = currencyRepo.GetAll();
 
-            // Currency is cleared before the buttons are built, so the highlight test below and
-            // the check at the end of the loop only match when there is exactly one currency. With
-            // several currencies, none is selected until the user taps one.
-            StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency = default(string);
+            // A currency that is not among the buttons is cleared, so the highlight test below and
+            // the check at the end of the loop match the ad's saved currency, or the only one. A
+            // new ad has none, so with several currencies none is selected until the user taps one.
+            if (currencies.All(c => c.Currency != StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency))
+                StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency = default(string);
             var index = 0;
             int[] currencyButtons = new int[currencies.Count];
             foreach (var currency in currencies)
@@ -299,7 +304,7 @@ namespace quavelix.Droid.Fragments
                        }
 
                        // Id 0 is the top-level choice. It hides the type picker and clears the
-                       // vehicle fields. Property loading then stops early, because the type is
+                       // vehicle fields. The properties are then emptied, because the type is
                        // None.
                        if (item.Id != 0)
                        {
@@ -412,7 +417,7 @@ namespace quavelix.Droid.Fragments
                               settings.OnSelect = (adType) =>
                               {
                                   // Clearing the selection sets the type back to None, which hides
-                                  // the vehicle fields and skips loading properties.
+                                  // the vehicle fields and empties the properties.
                                   StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = adType?.Id ?? AdCategoryType.All;
 
                                   _TriggerVehicleOptions();
@@ -652,6 +657,7 @@ namespace quavelix.Droid.Fragments
                     });
                     alert.Show();
                 });
+                return;
             }
 
             using (var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions()).ConfigureAwait(false))
@@ -782,6 +788,7 @@ namespace quavelix.Droid.Fragments
                     });
                     alert.Show();
                 });
+                return;
             }
 
             using (var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
@@ -952,6 +959,8 @@ namespace quavelix.Droid.Fragments
                         // code to the toast text.
                         var message = $"{Strings.Error_UploadImage}, Msg: {errorMsg}, code: {fresult?.error}";
                         Activity.ShowToast(Strings.Error_UploadImage);
+                        // The throw skips the end of _Review, so the submitting progress is hidden here.
+                        this.GetMain().HideProgress();
                         throw new Exception(message);
                     }
 
@@ -1398,8 +1407,13 @@ namespace quavelix.Droid.Fragments
         private void _LoadNewCategoryProperties()
         {
             var categoryType = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum;
-            // When the type is None, the properties list is left as it was.
-            if (categoryType == AdCategoryType.All) return;
+            // When the type is None, the properties list is emptied, so no properties of an
+            // earlier category stay on the form.
+            if (categoryType == AdCategoryType.All)
+            {
+                UpdateCategoryProperties(new List<GetRegistrationPropertiesByCategoryQuery.Response.Property>());
+                return;
+            }
             var isCarOrMotorbike = categoryType == AdCategoryType.Motorbike_Scooter || categoryType == AdCategoryType.Car;
             var isRoomMate = categoryType == AdCategoryType.RoomMate;
             var isRoomRent = new GetLocalRoomMateCategoryId().Execute() == StaticPersistance.Instance.CreateAd.ChangeAdCategoryCmd.CategoryId;

@@ -523,6 +523,7 @@ namespace quavelix.Droid.Fragments
 
                     alert.Show();
                 });
+                return;
             }
 
             using (var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions())
@@ -657,6 +658,7 @@ namespace quavelix.Droid.Fragments
 
                     alert.Show();
                 });
+                return;
             }
 
             using (var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
@@ -820,6 +822,9 @@ namespace quavelix.Droid.Fragments
                     {
                         var errorMsgFull = $"{Strings.Error_UploadImage}, Msg: {errorMsg}, code: {response?.error}";
                         Activity.ShowToast(Strings.Error_UploadImage);
+                        // The throw skips the end of _RenewReview, so the submitting progress is
+                        // hidden here.
+                        this.GetMain().HideProgress();
                         throw new Exception(errorMsgFull);
                     }
 
