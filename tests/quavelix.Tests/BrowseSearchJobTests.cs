@@ -129,7 +129,7 @@ namespace quavelix.Tests
             s.Server.Handlers.Query<GetAppListingSearchQuery, GetAppListingSearchQuery.Response>((context, query) =>
             {
                 pages.Add(query.Page);
-                if (pages.Count == 2)
+                if (pages.Count == 2 || pages.Count == 5)
                     throw new ApiException("Page failed");
                 return Listings.Search(context, query);
             });
@@ -142,6 +142,13 @@ namespace quavelix.Tests
             s.Device.Scroll("ads_lv");
             Assert.Equal(new[] { 1, 2, 2, 3 }, pages);
             Assert.Equal(25, Rows(s.Device.Screen()));
+
+            // A failed refresh stops its spinner and keeps the list.
+            s.Device.Refresh("ads_srl");
+            var refreshed = s.Device.Screen();
+            Assert.Contains("Page failed", refreshed);
+            Assert.DoesNotContain("refreshing", refreshed);
+            Assert.Equal(25, Rows(refreshed));
         }
 
         [Fact]

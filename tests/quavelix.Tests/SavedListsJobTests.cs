@@ -78,10 +78,27 @@ namespace quavelix.Tests
             Assert.Contains("AdsListNoResult", cleared);
             Assert.Contains("title: Saved ads", cleared);
             Assert.DoesNotContain(s.Server.State.SavedAds, a => !a.IsVisited);
+
+            // Signed out, the empty list shown again after another screen is asked from page 1.
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Sign out\"");
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Saved ads\"");
+            var pages = new List<int>();
+            s.Server.Handlers.Query<GetSavedAdsQuery, PagingResult2<ListingSearchAdVm>>((context, query) =>
+            {
+                pages.Add(query.Page);
+                return SavedLists.SavedAds(context, query);
+            });
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Back();
+            Assert.Contains("AdsListNoResult", s.Device.Screen());
+            Assert.Equal(new[] { 1 }, pages);
         }
 
         [Fact]
-        public async Task AFailedPageOfASavedSearchIsAskedAgain()
+        public async Task AFailedPageOfASavedSearchOrOfTheSavedAdsIsAskedAgain()
         {
             await using var s = await SignedInAsync();
             lock (s.Server.State.Sync)
@@ -90,18 +107,59 @@ namespace quavelix.Tests
             s.Server.Handlers.Query<GetAdvertiserSearchResultExecuteQuery, PagingResult2<ListingSearchAdVm>>((context, query) =>
             {
                 pages.Add(query.Page);
-                if (pages.Count == 2)
+                if (pages.Count == 2 || pages.Count == 4)
                     throw new ApiException("Page failed");
                 return SavedLists.ExecuteSearchResult(context, query);
             });
+            var lists = 0;
+            s.Server.Handlers.Query<GetAdvertiserSearchResultsQuery, List<GetAdvertiserSearchResultsQuery.Response>>((context, query) =>
+            {
+                if (++lists == 1)
+                    throw new ApiException("List failed");
+                return SavedLists.SearchResults(context, query);
+            });
 
+            // A failed list, page or refresh hides the progress and the refresh spinner.
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Saved searches\"");
+            var failedList = s.Device.Screen();
+            Assert.Contains("List failed", failedList);
+            Assert.DoesNotContain("progress_overlay", failedList);
             s.Device.Drawer("left");
             s.Device.Tap("\"Saved searches\"");
             s.Device.Scroll("adsListView");
-            Assert.Contains("Page failed", s.Device.Screen());
+            var failedPage = s.Device.Screen();
+            Assert.Contains("Page failed", failedPage);
+            Assert.DoesNotContain("progress_overlay", failedPage);
             s.Device.Scroll("adsListView");
             Assert.Equal(new[] { 1, 2, 2 }, pages);
             Assert.Contains("[24] ", s.Device.Screen());
+            s.Device.Refresh("adsSwipeRefreshLayout");
+            var failedRefresh = s.Device.Screen();
+            Assert.Contains("Page failed", failedRefresh);
+            Assert.DoesNotContain("refreshing", failedRefresh);
+            Assert.DoesNotContain("progress_overlay", failedRefresh);
+
+            // A failed page of the saved ads shows no page again, and is asked again.
+            lock (s.Server.State.Sync)
+                s.Server.State.SavedAds.AddRange(s.Server.State.Ads.Where(a => a.IsPublished)
+                    .Select(a => new SavedAd { AdId = a.Id, AdvertiserId = 1, Date = s.Server.State.Now }));
+            var savedPages = new List<int>();
+            s.Server.Handlers.Query<GetSavedAdsQuery, PagingResult2<ListingSearchAdVm>>((context, query) =>
+            {
+                savedPages.Add(query.Page);
+                if (savedPages.Count == 2)
+                    throw new ApiException("Page failed");
+                return SavedLists.SavedAds(context, query);
+            });
+            int Rows() => s.Device.Screen().Split('\n').Count(l => l.TrimStart().StartsWith("["));
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Saved ads\"");
+            s.Device.Scroll("AdsListView");
+            Assert.Equal(20, Rows());
+            s.Device.Scroll("AdsListView");
+            Assert.Equal(new[] { 1, 2, 2 }, savedPages);
+            Assert.Equal(25, Rows());
         }
 
         /// <summary>

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using quavelix.Data.Bindings;
 using quavelix.Data.Queries;
+using quavelix.Server.Api;
+using quavelix.Server.Handlers;
 using quavelix.Server.State;
 using Xunit;
 
@@ -49,14 +52,30 @@ namespace quavelix.Tests
             Assert.DoesNotContain("Mercedes-Benz E 220d", store);
             Assert.DoesNotContain("Apartament", store);
 
-            // Page 2 holds the store's eleventh ad; page 1 is not loaded again.
+            // Page 2 holds the store's eleventh ad; a failed page 2 is asked again, page 1 is not loaded again.
+            var pages = new List<int>();
+            s.Server.Handlers.Query<GetAppListingSearchQuery, GetAppListingSearchQuery.Response>((context, query) =>
+            {
+                pages.Add(query.Page);
+                if (pages.Count == 1)
+                    throw new ApiException("Page failed");
+                return Listings.Search(context, query);
+            });
+            s.Device.Scroll("AdsGrid");
+            Assert.Contains("Page failed", s.Device.Screen());
             s.Device.Scroll("AdsGrid");
             store = s.Device.Screen();
+            Assert.Equal(new[] { 2, 2 }, pages.GetRange(0, 2));
             Assert.Contains("Mercedes-Benz E 220d", store);
             Assert.Single(Regex.Matches(store, "Store car 1 "));
 
             s.Device.Tap("BtnMap");
             Assert.Contains("url https://www.google.com/maps?q=41.3275,19.8187", s.Device.Screen());
+
+            // The last ad of the list opens too.
+            s.Device.Back();
+            s.Device.Tap("\"Mercedes-Benz E 220d\"");
+            Assert.Contains("title: Mercedes-Benz E 220d", s.Device.Screen());
         }
 
         [Fact]

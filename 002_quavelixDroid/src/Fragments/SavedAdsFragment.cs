@@ -55,10 +55,9 @@ namespace quavelix.Droid.Fragments
         {
             base.OnResume();
             this.GetMain().SetToolbarTitle(Strings.Fragment_SavedAds_Title);
-            // Passes _Page rather than 0, so when the list is empty after a previous load, the
-            // next page number is requested, not page 1.
+            // An empty list, also after a previous load, is asked again from page 1.
             if (AdListViewAdapter.Count == 0)
-                TaskExt.RunSafe(() => Search(_Page));
+                TaskExt.RunSafe(() => Search(0));
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -86,8 +85,8 @@ namespace quavelix.Droid.Fragments
             AdListViewAdapter = new AdListViewAdapter(Activity);
 
             bool isCarfaxEnabled = false;
-            // Wait() blocks the UI thread until the setting query finishes, so the adapter gets
-            // its flag before it is attached. If the query fails, the flag stays false.
+            // The setting query is not waited for on the UI thread: when it finishes the adapter
+            // takes its flag and redraws its rows. If the query fails, the flag stays false.
             TaskExt.RunSafe(async () =>
             {
                 ResultData<string> result = await new GetSystemSettingQuery()
@@ -100,8 +99,9 @@ namespace quavelix.Droid.Fragments
                     // Convert.ToBoolean accepts only "True" or "False" (case-insensitive) and
                     // null; any other text throws.
                     isCarfaxEnabled = Convert.ToBoolean(result.Data);
+                    this.RunOnUi(() => { AdListViewAdapter.IsCarfaxEnabled = isCarfaxEnabled; AdListViewAdapter.NotifyDataSetChanged(); });
                 }
-            }).Wait();
+            });
 
             AdListViewAdapter.IsCarfaxEnabled = isCarfaxEnabled;
 
@@ -172,9 +172,12 @@ namespace quavelix.Droid.Fragments
             _Page = page + 1;
             this.GetMain().ShowProgressLoading();
             StaticPersistance.Instance.SavedAds.Page = _Page;
-            await StaticPersistance.Instance.SavedAds
+            var result = await StaticPersistance.Instance.SavedAds
                 .Execute()
                 .ConfigureAwait(false);
+            // A failed page leaves the previous page in Result; it is not shown again, and the
+            // failed page is asked again by the next scroll.
+            if (!result.Success) { _Page = page; this.GetMain().HideProgress(); _isLoading = false; return; }
             this.RunOnUi(() =>
             {
                 isEmptyResult = (StaticPersistance.Instance.SavedAds.Result.Items.Count == 0);

@@ -101,9 +101,9 @@ namespace quavelix.Droid.Fragments
             this.GetMain().SetToolbarTitle(Strings.Fragment_SavedSearches_Title);
 
             // The adapter is created only in BindView, so this relies on OnViewCreated having run
-            // first; it reloads only when a search is selected but nothing is shown yet.
+            // first; it reloads page 1 only when a search is selected but nothing is shown yet.
             if (_AdListViewAdapter.Count == 0 && SelectedId.HasValue)
-                TaskExt.RunSafe(() => Search(_Page));
+                TaskExt.RunSafe(() => Search(0));
 
         }
 
@@ -140,16 +140,17 @@ namespace quavelix.Droid.Fragments
 
 
             var isCarfaxEnabled = false;
-            // Wait() blocks the calling thread until the setting arrives, so the adapter is built
-            // with the final flag; when the query fails the flag stays false.
+            // The setting is not waited for on the UI thread: when it arrives the adapter takes the
+            // flag and redraws its rows; when the query fails the flag stays false.
             TaskExt.RunSafe(async () =>
             {
                 var result = await new GetSystemSettingQuery() { Name = "IsCarfaxEnabled" }.Execute().ConfigureAwait(false);
                 if (result.Success)
                 {
                     isCarfaxEnabled = Convert.ToBoolean(result.Data);
+                    this.RunOnUi(() => { _AdListViewAdapter.IsCarfaxEnabled = isCarfaxEnabled; _AdListViewAdapter.NotifyDataSetChanged(); });
                 }
-            }).Wait();
+            });
 
             _AdListViewAdapter = new AdListViewAdapter(Activity);
             _AdListViewAdapter.IsCarfaxEnabled = isCarfaxEnabled;
@@ -199,9 +200,9 @@ namespace quavelix.Droid.Fragments
 
             var result = await new GetAdvertiserSearchResultsQuery().Execute(error => this.ProceedValidations(error)).ConfigureAwait(false);
 
-            // On failure the progress indicator shown above is left visible; validation errors are
+            // On failure the progress indicator shown above is hidden; validation errors are
             // passed to ProceedValidations.
-            if (!result.Success) return;
+            if (!result.Success) { this.GetMain().HideProgress(); return; }
 
 
             // With no saved searches the picker is hidden and only the refreshable empty view is
@@ -294,7 +295,15 @@ namespace quavelix.Droid.Fragments
                 Page = _Page
             }.Execute(error => this.ProceedValidations(error)).ConfigureAwait(false);
 
-            if (!result.Success) { _Page = page; _isLoading = false; return; }
+            if (!result.Success)
+            {
+                _Page = page;
+                _isLoading = false;
+                this.GetMain().HideProgress();
+                if (swipeDown)
+                    this.RunOnUi(() => { NoResultsSwipeRefreshLayout.Refreshing = false; AdsSwipeRefreshLayout.Refreshing = false; });
+                return;
+            }
 
 
             this.RunOnUi(() =>

@@ -86,9 +86,9 @@ namespace quavelix.Droid.Fragments
             }
             else
             {
-                // An empty adapter means nothing has loaded yet, so resuming triggers a fetch of
-                // the next page.
-                Data.Extensions.TaskExt.RunSafe(() => Search(_Page));
+                // An empty adapter means nothing has loaded yet, or page 1 came back empty, so
+                // resuming fetches page 1.
+                Data.Extensions.TaskExt.RunSafe(() => Search(0));
             }
         }
 
@@ -151,9 +151,8 @@ namespace quavelix.Droid.Fragments
             AdsSwipeRefreshLayout.SetOnRefreshListener(this);
             NoResultsSwipeRefreshLayout.SetOnRefreshListener(this);
             bool isCarfaxEnabled = false;
-            // Wait blocks the calling (UI) thread until the setting query finishes, because the
-            // adapter needs the flag at construction. isCarfaxEnabled stays false if the query
-            // fails.
+            // The setting query is not waited for on the UI thread: when it finishes the adapter
+            // takes the flag and redraws its rows. isCarfaxEnabled stays false if the query fails.
             Data.Extensions.TaskExt.RunSafe(async () =>
             {
                 var result = await new GetSystemSettingQuery
@@ -163,8 +162,9 @@ namespace quavelix.Droid.Fragments
                 if (result.Success)
                 {
                     isCarfaxEnabled = Convert.ToBoolean(result.Data);
+                    this.RunOnUi(() => { _AdListViewAdapter.IsCarfaxEnabled = isCarfaxEnabled; _AdListViewAdapter.NotifyDataSetChanged(); });
                 }
-            }).Wait();
+            });
             _AdListViewAdapter = new AdListViewAdapter(Activity)
             {
                 IsStatic = true,
@@ -286,11 +286,16 @@ namespace quavelix.Droid.Fragments
             var queryResult = await StaticPersistance.Instance.SearchListing.Execute(error => this.ProceedValidations(error))
                 .ConfigureAwait(false);
             var result = queryResult;
+            // This request's own page and items: a refresh or load-more started meanwhile changes
+            // _Page and the shared query's Result.
+            var resultPage = page + 1;
             if (!result.Success)
             {
                 this.GetMain().HideProgress();
                 _Page = page;
                 this._isLoading = false;
+                if (swipeDown)
+                    this.RunOnUi(() => { NoResultsSwipeRefreshLayout.Refreshing = false; AdsSwipeRefreshLayout.Refreshing = false; });
                 return;
             }
             this.RunOnUi(() =>
@@ -303,10 +308,14 @@ namespace quavelix.Droid.Fragments
                 // dropped, so a hidden list is never updated.
                 if (this.GetMain().GetCurrentFragment() != this)
                     return;
+                // So is a further page once a later search has started: the list it was asked for
+                // is being replaced.
+                if (resultPage > 1 && _Page != resultPage)
+                    return;
                 UpdateSearchBreadCrumbsText();
                 // An empty page marks the end of the results and stops further load-more requests.
-                isEmptyResult = StaticPersistance.Instance.SearchListing.Result.Items.Count == 0;
-                this._AdListViewAdapter.SetItems(StaticPersistance.Instance.SearchListing.Result.Items, _Page == 1);
+                isEmptyResult = result.Data.Items.Count == 0;
+                this._AdListViewAdapter.SetItems(result.Data.Items, resultPage == 1);
                 if (swipeDown)
                 {
                     if (NoResultsSwipeRefreshLayout.Visibility == ViewStates.Visible)
@@ -317,11 +326,11 @@ namespace quavelix.Droid.Fragments
                 bool haveAds = _AdListViewAdapter.Count != 0;
                 NoResultsSwipeRefreshLayout.Visibility = haveAds ? ViewStates.Gone : ViewStates.Visible;
                 AdsSwipeRefreshLayout.Visibility = haveAds ? ViewStates.Visible : ViewStates.Gone;
-                if (_Page == 1)
+                if (resultPage == 1)
                     AdsListView.SetSelection(0);
             });
             // This runs after posting to the UI thread, not after the callback completes.
-            if (_Page == 1)
+            if (resultPage == 1)
                 this.GetMain().HideProgress();
             this._isLoading = false;
         }

@@ -74,10 +74,10 @@ namespace quavelix.Droid.Fragments
             base.OnResume();
             this.GetMain().SetToolbarTitle(_storeName);
 
-            // Reloads ads when the fragment comes back with an empty list, but only after
-            // BindDetailsView has set StoreId; before that the search would have no advertiser.
+            // Reloads page 1 of the ads when the fragment comes back with an empty list, but only
+            // after BindDetailsView has set StoreId; before that the search would have no advertiser.
             if (_AdListViewAdapter.Count == 0 && StoreId != 0)
-                TaskExt.RunSafe(() => Search(_Page));
+                TaskExt.RunSafe(() => Search(0));
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -497,9 +497,12 @@ namespace quavelix.Droid.Fragments
                         AdsListView.SetSelection(0);
                 });
             }
+            else
+                _Page = page;
 
             this.GetMain().HideProgress();
-            // Cleared even when the query fails, so scrolling can retry.
+            // Cleared even when the query fails, and the failed page is asked again, so scrolling
+            // can retry.
             _isLoading = false;
         }
 
