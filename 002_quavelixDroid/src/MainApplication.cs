@@ -355,7 +355,9 @@ namespace quavelix.Droid
             // This uses the same key as the FCM data field, so MainActivity reads one JSON format
             // from either source.
             intent.PutExtra("pzmessage", extra);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            // Every notification asks for request code 0, so the system hands back a pending one
+            // still untapped; UpdateCurrent gives it this message's extra.
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var defaultSoundUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
 
@@ -398,9 +400,10 @@ namespace quavelix.Droid
 
         void AndroidEnvironmentOnUnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs raiseThrowableEventArgs)
         {
-            // Marking the throwable as handled keeps the runtime from rethrowing it and ending the
-            // process; the exception is not logged here.
-            raiseThrowableEventArgs.Handled = true;
+            // Logged, then left unhandled, so the runtime ends the process as for any crash
+            // instead of running on in a broken state.
+            Crashlytics.Crashlytics.LogException(new Java.Lang.Throwable("Unhandled Android Ex: " + raiseThrowableEventArgs.Exception.Message));
+            raiseThrowableEventArgs.Handled = false;
         }
 
         public override void OnTrimMemory(TrimMemory level)

@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using quavelix.Data.Commands;
 using quavelix.Data.Shared;
+using quavelix.Server.Handlers;
 using Xunit;
 
 namespace quavelix.Tests
@@ -99,6 +102,12 @@ namespace quavelix.Tests
             s.Device.Tap("BtnLogin");
             Assert.Contains("[error: Confirm the account with the code sent by SMS first.]", s.Device.Screen());
             Assert.False(PazarSettings.IsLoggedIn);
+
+            // Facebook's answer to a fresh login comes before its profile has loaded.
+            s.Device.Tap("BtnFacebook");
+            s.Device.Drawer("left");
+            Assert.Contains("left_menu_header  TextView  \"Test\"", s.Device.Screen());
+            Assert.True(PazarSettings.IsLoggedIn);
         }
 
         [Fact]
@@ -110,9 +119,20 @@ namespace quavelix.Tests
 
             s.Device.Type("email", "drita@example.com");
             s.Device.Tap("btnCreateAccount");
+            // Back on the code screen from another one, OK still sends the code once.
+            var confirms = 0;
+            s.Server.Handlers.Command<ConfirmSmsAccountCommand, string>((context, command) =>
+            {
+                Interlocked.Increment(ref confirms);
+                return Accounts.ConfirmSms(context, command);
+            });
+            s.Device.Drawer("left");
+            s.Device.Tap("\"Log in\"");
+            s.Device.Back();
             s.Device.Type("confirmationCode", "000000");
             s.Device.Tap("confirm");
             Assert.Contains("confirmationCode  EditText  \"000000\"", s.Device.Screen());
+            Assert.Equal(1, confirms);
             lock (s.Server.State.Sync)
                 Assert.NotNull(s.Server.State.Advertisers.Single(a => a.Email == "drita@example.com").SmsCode);
 

@@ -203,6 +203,14 @@ namespace quavelix.Tests
             var chat = s.Device.Screen();
             Assert.Contains("title: Elira Kola", chat);
             Assert.Contains("Still for sale?", chat);
+
+            // With the app closed, pushes become notifications; the last one opens its own ad.
+            for (int i = 0; i < 10 && s.Device.Back() != "the app has ended"; i++) { }
+            foreach (var (id, title) in new[] { (102, "Price lowered"), (101, "Golf price lowered") })
+                s.Device.Push(JsonConvert.SerializeObject(new { pzmessage = JsonConvert.SerializeObject(new { Type = 2, Data = new { AdId = id, Title = title } }) }));
+            s.Device.Wait();
+            s.Device.Notification();
+            Assert.Contains("Volkswagen Golf 7 1.6 TDI", s.Device.Screen());
         }
 
         [Fact]

@@ -38,6 +38,12 @@ namespace quavelix.Tests
             var page = session.Device.Screen();
             Assert.Contains("navigationWebView", page);
             Assert.Contains("url " + session.Server.Url + "EWallet | PayNet e-wallet", page);
+
+            // Back from another screen, the page shows in the web view made anew.
+            session.Device.Drawer("left");
+            session.Device.Tap("\"Log in\"");
+            session.Device.Back();
+            Assert.Contains("url " + session.Server.Url + "EWallet | PayNet e-wallet", session.Device.Screen());
         }
 
         [Fact]

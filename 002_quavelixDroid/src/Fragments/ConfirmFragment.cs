@@ -20,6 +20,7 @@ namespace quavelix.Droid.Fragments
         private View _rootView;
         private Button _submitBtn;
         private EditText _confirmationCode;
+        private bool isFirstLoad;
 
         public string PhoneNumber { get; set; }
 
@@ -28,7 +29,13 @@ namespace quavelix.Droid.Fragments
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
-            BindView();
+            // The root view is kept when the fragment comes back from the back stack, so its click
+            // handler is attached once per inflated view.
+            if (isFirstLoad)
+            {
+                isFirstLoad = false;
+                BindView();
+            }
         }
 
         /// <summary>
@@ -70,6 +77,7 @@ namespace quavelix.Droid.Fragments
             if (_rootView == null)
             {
                 _rootView = inflater.Inflate(Resource.Layout.AccountConfirm, container, false);
+                isFirstLoad = true;
             }
             return _rootView;
         }

@@ -548,7 +548,7 @@ namespace quavelix.Droid.Fragments
                                     // main activity.
                                     if (s.HasResolution && Activity.Intent.Extras != null)
                                     {
-                                        Activity.Intent.Extras.PutParcelable("pz.cridentials", cridential);
+                                        Activity.Intent.PutExtra("pz.cridentials", cridential);
                                         // The credential is stashed in the activity's intent
                                         // extras so that the result handler for RC_RESOLUTION_ASK
                                         // can recover it. This only happens when extras already

@@ -16,7 +16,8 @@ namespace quavelix.Droid.Fragments
         WebView _localWebView;
         public String Url { get; set; }
         /// <summary>
-        /// Found lazily and cached on first use, which happens after the view exists.
+        /// Found lazily and cached on first use after each inflate, which happens after the view
+        /// exists.
         /// </summary>
         public WebView LocalWebView => _localWebView ?? (_localWebView = this.FindViewById<WebView>(Resource.Id.navigationWebView));
 
@@ -34,6 +35,8 @@ namespace quavelix.Droid.Fragments
             var res = base.OnCreateView(inflater, container, savedInstanceState);
 
             View _view = inflater.Inflate(Resource.Layout.WebFragmentLayout, null);
+            // A view recreated from the back stack has a new WebView; the old one is detached.
+            _localWebView = null;
             return _view;
         }
 

@@ -99,15 +99,38 @@ namespace Android.App
         }
     }
 
+    /// <summary>
+    /// As the system keeps them: asking again with the same request code and an equal intent (extras aside) gives back
+    /// the live one, which takes the new extras only with UpdateCurrent; a OneShot one is gone once sent.
+    /// </summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Intent intent) { Intent = intent; }
-        internal Intent Intent { get; }
+        private static readonly List<PendingIntent> Live = new List<PendingIntent>();
+        private readonly int _requestCode;
+        private readonly PendingIntentFlags _flags;
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+        private PendingIntent(int requestCode, Intent intent, PendingIntentFlags flags) { _requestCode = requestCode; Intent = intent; _flags = flags; }
+        internal Intent Intent { get; private set; }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (Live)
+            {
+                var live = Live.Find(p => p._requestCode == requestCode && p.Intent.FilterEquals(intent));
+                if (live == null) Live.Add(live = new PendingIntent(requestCode, intent, flags));
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0) live.Intent = intent;
+                return live;
+            }
+        }
 
         /// <summary>Runs the pending intent as the system would when the notification is tapped.</summary>
-        internal void Send() => Activity.Launch(null, Intent, -1, null);
+        internal void Send()
+        {
+            if ((_flags & PendingIntentFlags.OneShot) != 0) lock (Live) Live.Remove(this);
+            Activity.Launch(null, Intent, -1, null);
+        }
+
+        internal static void Reset() { lock (Live) Live.Clear(); }
     }
 
     public class Notification : Java.Lang.Object

@@ -64,6 +64,7 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
+        UpdateCurrent = 134217728,
         OneShot = 1073741824,
     }
 

@@ -50,8 +50,11 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent PutExtra(string name, string value) { EnsureExtras().PutString(name, value); return this; }
+        public Intent PutExtra(string name, IParcelable value) { EnsureExtras().PutParcelable(name, value); return this; }
         public string GetStringExtra(string name) => _extras?.GetString(name);
         public void RemoveExtra(string name) => _extras?.Remove(name);
+        /// <summary>The same action, data, type and class; extras aside.</summary>
+        internal bool FilterEquals(Intent other) => Action == other.Action && Data?.ToString() == other.Data?.ToString() && MimeType == other.MimeType && ComponentType == other.ComponentType;
         public Intent SetData(Android.Net.Uri data) { Data = data; MimeType = null; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; MimeType = type; return this; }
         internal Intent SetType(string type) { MimeType = type; return this; }

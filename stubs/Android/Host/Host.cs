@@ -121,6 +121,7 @@ namespace AndroidStandIn
             Application = null;
             AppAssembly = null;
             Android.Runtime.AndroidEnvironment.Reset();
+            Android.App.PendingIntent.Reset();
         }
 
         /// <summary>The app's type for a Java-style or .NET class name (case-insensitive), or null.</summary>

@@ -124,7 +124,7 @@ namespace Xamarin.Facebook.Login
 
         public virtual void RegisterCallback(ICallbackManager callbackManager, IFacebookCallback callback) => _callback = callback;
 
-        /// <summary>Answers on the main thread: success with Device.FacebookAccount, or cancel when it is null.</summary>
+        /// <summary>Answers on the main thread: success with Device.FacebookAccount (its profile loaded after), or cancel when it is null.</summary>
         public virtual void LogInWithReadPermissions(Activity activity, ICollection<string> permissions)
         {
             var a = Device.FacebookAccount;
@@ -133,8 +133,9 @@ namespace Xamarin.Facebook.Login
                 if (a == null) { _callback?.OnCancel(); return; }
                 var token = new AccessToken("fb-token-" + a.UserId, a.UserId, new Java.Util.Date(DateTimeOffset.UtcNow.AddDays(60).ToUnixTimeMilliseconds()));
                 AccessToken.CurrentAccessToken = token;
-                Profile.CurrentProfile = new Profile(a.FirstName, a.LastName);
                 _callback?.OnSuccess(new LoginResult(token));
+                // As the SDK does, the profile of a fresh login is loaded afterwards by a request of its own.
+                Host.Post(() => Profile.CurrentProfile = new Profile(a.FirstName, a.LastName));
             });
         }
 

@@ -57,14 +57,19 @@ namespace quavelix.Droid.Extensions.SocialMediaService
             _completionSource = new TaskCompletionSource<SocialMediaHelper.LoginResult>();
             try
             {
-                // If starting the login throws, the error is only logged, and the returned task
-                // stays pending until a callback arrives.
+                // If starting the login throws, the error is logged and the returned task completes
+                // with it, as OnError does.
                 LoginManager.Instance.LogInWithReadPermissions(CrossCurrentActivity.Current.Activity, _permissions);
             }
             catch (Exception e)
             {
                 Crashlytics.Crashlytics.Log(3, "Facebook sdk login service issue", e.Message.ToString());
                 Crashlytics.Crashlytics.SetString("Facebook sdk login service issue", e.Message.ToString());
+                _completionSource.TrySetResult(new SocialMediaHelper.LoginResult
+                {
+                    LoginState = SocialMediaHelper.LoginState.Error,
+                    ErrorString = e.Message
+                });
             }
             
 
@@ -97,12 +102,13 @@ namespace quavelix.Droid.Extensions.SocialMediaService
                 });
             else
             {
-                // Names come from the cached profile and the token from the current access token,
-                // not from this response. Email is empty when not granted.
+                // Names come from the cached profile, or from this response while the profile of a
+                // fresh login is still loading; the token from the current access token. Email is
+                // empty when not granted.
                 _loginResult = new SocialMediaHelper.LoginResult
                 {
-                    FirstName = Profile.CurrentProfile.FirstName,
-                    LastName = Profile.CurrentProfile.LastName,
+                    FirstName = Profile.CurrentProfile?.FirstName ?? (response.JSONObject.Has("first_name") ? response.JSONObject.GetString("first_name") : null),
+                    LastName = Profile.CurrentProfile?.LastName ?? (response.JSONObject.Has("last_name") ? response.JSONObject.GetString("last_name") : null),
                     Email = response.JSONObject.Has("email") ? response.JSONObject.GetString("email") : string.Empty,
                     Token = AccessToken.CurrentAccessToken.Token,
                     UserId = AccessToken.CurrentAccessToken.UserId,
@@ -140,7 +146,7 @@ namespace quavelix.Droid.Extensions.SocialMediaService
             if (loginResult == null) return;
 
             var parameters = new Bundle();
-            parameters.PutString("fields", "id,email");
+            parameters.PutString("fields", "id,email,first_name,last_name");
 
             var request = GraphRequest.NewMeRequest(loginResult.AccessToken, this);
             request.Parameters = parameters;
