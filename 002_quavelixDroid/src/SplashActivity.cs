@@ -181,11 +181,17 @@ namespace quavelix.Droid
                 }
                 catch (Exception exception)
                 {
-                    AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
-                    dialogNoMarket.SetTitle(exception.Message);
-                    dialogNoMarket.SetCancelable(false);
-                    dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
-                    dialogNoMarket.Show();
+                    // The awaits above may leave this on a pool thread, so the dialog is built on
+                    // the UI thread; its only button quits, so startup stops here.
+                    this.RunOnUi(() =>
+                    {
+                        AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
+                        dialogNoMarket.SetTitle(exception.Message);
+                        dialogNoMarket.SetCancelable(false);
+                        dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
+                        dialogNoMarket.Show();
+                    });
+                    return;
                 }
 
                 var selectedLanguage = LocalDb.Language;
@@ -322,11 +328,14 @@ namespace quavelix.Droid
             }
             catch (Java.Lang.Exception exception)
             {
-                AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
-                dialogNoMarket.SetTitle(exception.Message);
-                dialogNoMarket.SetCancelable(false);
-                dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
-                dialogNoMarket.Show();
+                this.RunOnUi(() =>
+                {
+                    AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
+                    dialogNoMarket.SetTitle(exception.Message);
+                    dialogNoMarket.SetCancelable(false);
+                    dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
+                    dialogNoMarket.Show();
+                });
             }
 
         }

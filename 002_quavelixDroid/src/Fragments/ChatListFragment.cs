@@ -283,7 +283,8 @@ namespace quavelix.Droid.Fragments
                 this.GetMain().ShowProgressSubmitting();
             });
 
-            // Conversations are hidden one by one; a failure on one does not stop the rest.
+            // Conversations are hidden one by one; a failure on one does not stop the rest. This
+            // screen stays, and its list is reloaded once below after all of them.
             foreach (var conversationId in _ListViewAdapter.GetSelections())
             {
                 await new HideChatConversationCommand()
@@ -293,16 +294,6 @@ namespace quavelix.Droid.Fragments
                 .Execute(error =>
                 {
                     this.ProceedValidations(error);
-                },
-                s =>
-                {
-
-                    // Each successful hide navigates to the chat list again, so several selections
-                    // trigger several navigations.
-                    if (Activity.IsFinishing)
-                        return;
-
-                    this.GetMain().GotoChatList(true);
                 })
                 .ConfigureAwait(false);
             }

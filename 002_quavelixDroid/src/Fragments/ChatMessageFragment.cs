@@ -206,7 +206,8 @@ namespace quavelix.Droid.Fragments
                 this.RunOnUi(() =>
                 {
                     _ListViewAdapter.AppendItems(message.Messages, uid, false);
-                    ConversationListView.SetSelection(_ListViewAdapter.Count - 1);
+                    // The spacer header takes position 0, so the last message is at Count.
+                    ConversationListView.SetSelection(_ListViewAdapter.Count);
                 });
             }
         }
