@@ -283,8 +283,8 @@ namespace quavelix.Droid.Fragments
                 this.GetMain().ShowProgressSubmitting();
             });
 
-            // Conversations are hidden one by one; a failure on one does not stop the rest. This
-            // screen stays, and its list is reloaded once below after all of them.
+            // Conversations are hidden one by one; a failure on one does not stop the rest.
+            var lastConversationId = _ListViewAdapter.GetSelections().LastOrDefault();
             foreach (var conversationId in _ListViewAdapter.GetSelections())
             {
                 await new HideChatConversationCommand()
@@ -294,6 +294,16 @@ namespace quavelix.Droid.Fragments
                 .Execute(error =>
                 {
                     this.ProceedValidations(error);
+                },
+                s =>
+                {
+
+                    // Only the last successful hide navigates to the chat list, once the others
+                    // are hidden too; this screen is still attached then.
+                    if (conversationId != lastConversationId || Activity == null || Activity.IsFinishing)
+                        return;
+
+                    this.GetMain().GotoChatList(true);
                 })
                 .ConfigureAwait(false);
             }
