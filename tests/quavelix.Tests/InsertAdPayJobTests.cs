@@ -211,16 +211,22 @@ namespace quavelix.Tests
             Assert.Contains("toast: Payment failed.", declined);
             Assert.Contains("title: Review your ad", declined);
 
+            // The review paid by card once more, its number typed anew.
+            void PayByCardAgain()
+            {
+                s.Device.Tap("BtnPaymentSelect");
+                s.Device.Wait();
+                s.Device.Tap("\"Card\"");
+                s.Device.Wait();
+                s.Device.Type("cardNumberTextBox", "4111111111111111");
+                s.Device.Tap("saveCardBtn");
+                s.Device.Wait();
+            }
+
             // A gateway that cannot be reached fails the payment too, and the failure is reported.
             var gateway = PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"];
             PCLAppConfig.ConfigurationManager.AppSettings["PaymentApiUrl"] = "http://127.0.0.1:9/fim/api";
-            s.Device.Tap("BtnPaymentSelect");
-            s.Device.Wait();
-            s.Device.Tap("\"Card\"");
-            s.Device.Wait();
-            s.Device.Type("cardNumberTextBox", "4111111111111111");
-            s.Device.Tap("saveCardBtn");
-            s.Device.Wait();
+            PayByCardAgain();
             var unreachable = s.Device.Screen();
             Assert.Contains("toast: Payment failed.", unreachable);
             Assert.Contains("crashlytics: On TaskExt Error:  + Ex: Connection refused", unreachable);
@@ -235,13 +241,7 @@ namespace quavelix.Tests
             Assert.Contains("title: Review your ad", paypal);
 
             s.Server.State.BillingApproves = true;
-            s.Device.Tap("BtnPaymentSelect");
-            s.Device.Wait();
-            s.Device.Tap("\"Card\"");
-            s.Device.Wait();
-            s.Device.Type("cardNumberTextBox", "4111111111111111");
-            s.Device.Tap("saveCardBtn");
-            s.Device.Wait();
+            PayByCardAgain();
             var approved = s.Device.Screen();
             Assert.Contains("toast: Payment successful.", approved);
             Assert.Contains("title: Ads", approved);
