@@ -137,9 +137,9 @@ namespace quavelix.Data.Extensions
         /// The token only stops the task from starting. An action that is already running is not
         /// cancelled.
         /// </summary>
-        public static Task RunSafe(Action action, CancellationTokenSource cancellationToken)
+        public static Task RunSafe(Action action, CancellationTokenSource cancellationTokenSource)
         {
-            return Task.Run(() => SafeAction(action), cancellationToken.Token);
+            return Task.Run(() => SafeAction(action), cancellationTokenSource.Token);
         }
 
         /// <summary>

@@ -50,17 +50,17 @@ namespace quavelix.Data.Notifications
                 _hubConnection.Closed += () =>
                 {
                     Task.Delay(10000).Wait();
-                    var b = true;
+                    var reconnect = true;
                     try
                     {
                         if (_hubConnection != null && _hubConnection.State != ConnectionState.Disconnected)
-                            b = false;
+                            reconnect = false;
                     }
                     catch (Exception)
                     {
                     }
 
-                    if (b)
+                    if (reconnect)
                         new ChatHubClient().Connect().Wait();
                 };
 

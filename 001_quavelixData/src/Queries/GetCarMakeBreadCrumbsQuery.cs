@@ -34,14 +34,14 @@ namespace quavelix.Data.Queries
             }
 
             // Each step inserts at the front, so the result reads root first. Example: parent A
-            // with child B gives "A / B". A row missing from the table makes category null and
+            // with child B gives "A / B". A row missing from the table leaves make null and
             // throws, and a ParentId cycle never ends. The loop also overwrites MakeId, so a
             // second Execute returns the empty-case text.
             while (MakeId != null && MakeId != 0)
             {
-                var category = new Repository<CarMakes>().Find(r => r.Id == MakeId.Value);
-                breadcrumbList.Insert(0, category.Name);
-                MakeId = category.ParentId;
+                var make = new Repository<CarMakes>().Find(r => r.Id == MakeId.Value);
+                breadcrumbList.Insert(0, make.Name);
+                MakeId = make.ParentId;
             }
 
             return Prefix + string.Join(" / ", breadcrumbList);

@@ -16,19 +16,19 @@ namespace quavelix.Data.Queries
         /// </summary>
         public List<EnumNameModel<T>> Execute<T>() where T : struct
         {
-            var t = typeof(T).GetTypeInfo().Name;
-            var r = new List<EnumNameModel<T>>();
+            var typeName = typeof(T).GetTypeInfo().Name;
+            var values = new List<EnumNameModel<T>>();
 
-            foreach (var r1 in Enum.GetValues(typeof(T)))
+            foreach (var value in Enum.GetValues(typeof(T)))
             {
-                r.Add(new EnumNameModel<T>
+                values.Add(new EnumNameModel<T>
                 {
-                    Id = (T) r1,
-                    Name = ($"Option_{t}_{(T) r1}").ToResource()??""
+                    Id = (T) value,
+                    Name = ($"Option_{typeName}_{(T) value}").ToResource()??""
                 });
             }
 
-            return r;
+            return values;
         }
     }
 }

@@ -27,9 +27,9 @@ namespace quavelix.Data.Queries
             // throws. Execute clears LocationId.
             while (LocationId != null && LocationId != 0)
             {
-                var category = new Repository<Locations>().Find(r => r.Id == LocationId.Value);
-                breadcrumbList.Insert(0, category.Name);
-                LocationId = category.ParentId;
+                var location = new Repository<Locations>().Find(r => r.Id == LocationId.Value);
+                breadcrumbList.Insert(0, location.Name);
+                LocationId = location.ParentId;
             }
 
             return string.Join(" / ", breadcrumbList);

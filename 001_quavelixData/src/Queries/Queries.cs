@@ -166,12 +166,12 @@ namespace quavelix.Data.Queries
             // Recomputes the same squared distance as the ordering above, so it is in squared
             // degrees, not kilometres. The coordinates are known to be present here, so
             // GetValueOrDefault never substitutes 0.
-            double location = (nearestLocation.Latitude.GetValueOrDefault() - _latitude) * (nearestLocation.Latitude.GetValueOrDefault() - _latitude) + (nearestLocation.Longitude.GetValueOrDefault() - _longitude) * (nearestLocation.Longitude.GetValueOrDefault() - _longitude);
+            double squaredDistance = (nearestLocation.Latitude.GetValueOrDefault() - _latitude) * (nearestLocation.Latitude.GetValueOrDefault() - _latitude) + (nearestLocation.Longitude.GetValueOrDefault() - _longitude) * (nearestLocation.Longitude.GetValueOrDefault() - _longitude);
             // The threshold is compared against a squared value, so it accepts points within about
             // 0.707 degrees (the square root of 0.5) in combined latitude and longitude. For
             // example, offsets of 0.5 and 0.4 give 0.25 + 0.16 = 0.41 and match, while 0.6 and 0.5
             // give 0.36 + 0.25 = 0.61 and fall through.
-            if (location < 0.5)
+            if (squaredDistance < 0.5)
                 return nearestLocation.Id;
             // A position too far from every known location maps to the locally stored default
             // location rather than to the nearest distant one.

@@ -14,8 +14,7 @@ namespace quavelix.Data.Helpers.CryptoHelper
         {
             // The salt comes from the platform random generator, so each call returns different
             // bytes. The caller must keep the salt in order to decrypt later.
-            var salt = WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
-            return salt;
+            return WinRTCrypto.CryptographicBuffer.GenerateRandom(lengthInBytes);
         }
 
         /// <summary>
@@ -24,9 +23,8 @@ namespace quavelix.Data.Helpers.CryptoHelper
         /// </summary>
         byte[] CreateDerivedKey(string password, byte[] salt, int keyLengthInBytes = 32, int iterations = 1000)
         {
-            var derivedKey = NetFxCrypto.DeriveBytes.GetBytes(
+            return NetFxCrypto.DeriveBytes.GetBytes(
                 password, salt, iterations, keyLengthInBytes);
-            return derivedKey;
         }
 
         public string EncryptAes(string data, string password, byte[] salt)
@@ -40,8 +38,7 @@ namespace quavelix.Data.Helpers.CryptoHelper
             var encrypted = WinRTCrypto.CryptographicEngine.Encrypt(
                 symkey, Encoding.UTF8.GetBytes(data));
             // The ciphertext is returned as Base64 so it can be stored as text.
-            string result = Convert.ToBase64String(encrypted);
-            return result;
+            return Convert.ToBase64String(encrypted);
         }
 
         public string DecryptAes(string data, string password, byte[] salt)
@@ -53,9 +50,8 @@ namespace quavelix.Data.Helpers.CryptoHelper
             var provider = WinRTCrypto.SymmetricKeyAlgorithmProvider.OpenAlgorithm(
                 SymmetricAlgorithm.AesCbcPkcs7);
             var symkey = provider.CreateSymmetricKey(key);
-            var encrypted = WinRTCrypto.CryptographicEngine.Decrypt(symkey, encryptDataBytes);
-            var decryptedResult = Encoding.UTF8.GetString(encrypted, 0, encrypted.Length);
-            return decryptedResult;
+            var decrypted = WinRTCrypto.CryptographicEngine.Decrypt(symkey, encryptDataBytes);
+            return Encoding.UTF8.GetString(decrypted, 0, decrypted.Length);
         }
     }
 }
