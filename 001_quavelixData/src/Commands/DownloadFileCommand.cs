@@ -16,11 +16,10 @@ namespace quavelix.Data.Commands
         /// </summary>
         public async Task Execute()
         {
-            var bytes = (byte[])null;
+            byte[] bytes = null;
             // Each call gets a fresh cookie container, so no cookies carry between downloads.
-            var handler = new HttpClientHandler() { CookieContainer = new CookieContainer() };
-            using (var h = handler)
-            using (var client = new HttpClient(h))
+            using (var handler = new HttpClientHandler() { CookieContainer = new CookieContainer() })
+            using (var client = new HttpClient(handler))
             {
                 try
                 {

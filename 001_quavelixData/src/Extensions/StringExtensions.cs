@@ -70,11 +70,9 @@ namespace quavelix.Data.Extensions
 
         public static string ReplaceHtmlSigns(this string str)
         {
-            var result = str
+            return str
                 .Replace("&euro;", "€")
                 .Replace("&#x00B2", "2");
-
-            return result;
         }
 
         public static string GetFormat()

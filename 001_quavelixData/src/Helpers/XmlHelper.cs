@@ -22,8 +22,7 @@ namespace quavelix.Data.Helpers
                 var serializer = new XmlSerializer(typeof(T));
                 serializer.Serialize(writer, dataToSerialize, namespaces);
 
-                var res = stringwriter.ToString();
-                return res;
+                return stringwriter.ToString();
             }
             catch (Exception e)
             {

@@ -25,9 +25,7 @@ namespace quavelix.Data.Queries
         {
 
             var name = $"Option_{_val.GetType().GetTypeInfo().Name}_{_val}";
-            var res = Strings.ResourceManager.GetString(name);
-
-            return res;
+            return Strings.ResourceManager.GetString(name);
         }
 
     }

@@ -50,9 +50,7 @@ namespace quavelix.Data.Queries
             var parts = Width != null && Height != null ? new[] {Guid, Date, "false", IsVideo?? "false", Width.GetValueOrDefault(80).ToString(), Height.GetValueOrDefault(60).ToString()} : new[] {Guid, Date, "false", IsVideo ?? "false" };
             // An empty Title becomes "noname". The query always carries noLogo=true, whatever
             // NoLogo holds.
-            var url = $@"{Helpers.SettingsHelper.SiteUrl}Image/{parts.AsString("/")}/{(string.IsNullOrWhiteSpace(Title) ? "noname" : Title.UrlEncode())}.jpeg?noLogo=true";
-
-            return url;
+            return $@"{Helpers.SettingsHelper.SiteUrl}Image/{parts.AsString("/")}/{(string.IsNullOrWhiteSpace(Title) ? "noname" : Title.UrlEncode())}.jpeg?noLogo=true";
         }
 
     }

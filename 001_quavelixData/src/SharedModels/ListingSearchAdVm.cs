@@ -60,8 +60,7 @@ namespace quavelix.Data.SharedModels
                     Guid = ImageTitle,
                     IsVideo = ImageIsVideo.ToString(),
                 };
-                var result = q.Execute();
-                return result;
+                return q.Execute();
             }
             return null;
         }
@@ -81,8 +80,7 @@ namespace quavelix.Data.SharedModels
                     Guid = StoreLogoTitle,
                     IsVideo = false.ToString(),
                 };
-                var result = q.Execute();
-                return result;
+                return q.Execute();
             }
             return null;
         }

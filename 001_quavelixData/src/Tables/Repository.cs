@@ -14,14 +14,12 @@ namespace quavelix.Data.Tables
         /// </summary>
         public T Get(long id)
         {
-            var t = Connection.Get<T>(id);
-            return t;
+            return Connection.Get<T>(id);
         }
 
         public List<T> GetAll()
         {
-            var list = Connection.Table<T>().ToList();
-            return list;
+            return Connection.Table<T>().ToList();
         }
 
         public void Insert(T item)
