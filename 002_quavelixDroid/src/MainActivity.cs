@@ -674,13 +674,13 @@ namespace quavelix.Droid
             this.RunOnUi(() =>
             {
                 if (clearBackStack)
-                    SupportFragmentManager.PopBackStackImmediate(null, (int)AndroidX.Fragment.App.FragmentManager.PopBackStackInclusive);
+                    SupportFragmentManager.PopBackStackImmediate(null, AndroidX.Fragment.App.FragmentManager.PopBackStackInclusive);
 
                 var transaction = SupportFragmentManager.BeginTransaction();
                 if (transition.HasValue)
                 {
                     if (Resources.GetResourceTypeName(transition.Value) == "transition")
-                        fragment.EnterTransition = AndroidX.Transition.TransitionInflater.From(this).InflateTransition(transition.Value);
+                        fragment.EnterTransition = AndroidX.Transitions.TransitionInflater.From(this).InflateTransition(transition.Value);
                     else
                         transaction.SetCustomAnimations(transition.Value, 0, 0, 0);
                 }

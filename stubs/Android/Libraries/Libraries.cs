@@ -337,7 +337,7 @@ namespace Plugin.Permissions
     }
 }
 
-namespace AndroidX.Transition
+namespace AndroidX.Transitions
 {
     public class Transition : Java.Lang.Object
     {
