@@ -23,10 +23,10 @@ namespace quavelix.Droid
             // during boot.
             try
             {
-                var intent1 = new Intent(context, typeof(BackgroundService));
-                if (intent1 != null)
+                var serviceIntent = new Intent(context, typeof(BackgroundService));
+                if (serviceIntent != null)
                 {
-                    context.StartService(intent1);
+                    context.StartService(serviceIntent);
                 }
 
             }

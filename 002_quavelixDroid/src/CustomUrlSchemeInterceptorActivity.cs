@@ -30,7 +30,7 @@ namespace quavelix.Droid
             var uri = new System.Uri(Intent.Data.ToString());
 
             // Load redirectUrl page
-            ((WebAuthenticator)Persistance.Authenticator).OnPageLoading(uri);
+            Persistance.Authenticator.OnPageLoading(uri);
             // Closes at once; this activity only relays the URL.
             Finish();
 		}

@@ -30,16 +30,16 @@ namespace quavelix.Droid
         public ImageView CloseIcon { get { return _closeIcon ?? (_closeIcon = FindViewById<ImageView>(Resource.Id.CloseIcon)); } }
 
         /// <summary>
-        /// Static, so the caller sets them before starting the activity and they are shared across
-        /// instances.
-        /// </summary>
-        /// <summary>
         /// The ids of the pager and its indicator row, shared with the ad page's inline gallery.
         /// </summary>
         public static int GalleryViewPagerId => Resource.Id.Gallery;
 
         public static int GalleryIndicatorTableId => Resource.Id.GalleryIndicatorTable;
 
+        /// <summary>
+        /// Static, so the caller sets them before starting the activity and they are shared across
+        /// instances.
+        /// </summary>
         public static int CurrentItem { get; set; }
         public static List<SimpleMediaModel> Images { get; set; }
 
@@ -57,15 +57,15 @@ namespace quavelix.Droid
             Window.SetFlags(Android.Views.WindowManagerFlags.Fullscreen, Android.Views.WindowManagerFlags.Fullscreen);
             SetContentView(Resource.Layout.activity_gallery);
 
-            var Gallery = FindViewById<CymerioViewPager>(Resource.Id.Gallery);
+            var gallery = FindViewById<CymerioViewPager>(Resource.Id.Gallery);
 
             ImageAdapter = new ImagesPagerAdapter(this, null);
             ImageAdapter.SetImages(Images);
-            Gallery.Adapter = ImageAdapter;
+            gallery.Adapter = ImageAdapter;
             // Set after the adapter, so the saved position is applied to loaded pages.
-            Gallery.CurrentItem = CurrentItem;
+            gallery.CurrentItem = CurrentItem;
             // Writing back keeps the last viewed photo for the next open.
-            Gallery.PageSelected += (sender, args) => { CurrentItem = args.Position; };
+            gallery.PageSelected += (sender, args) => { CurrentItem = args.Position; };
 
             CloseButton.Click += (sender, args) =>
             {

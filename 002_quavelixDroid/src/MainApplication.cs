@@ -53,7 +53,7 @@ namespace quavelix.Droid
         /// <summary>
         /// Xamarin needs this constructor to wrap the Java-created Application instance.
         /// </summary>
-        public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer){}
+        public MainApplication(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer){}
         public MainApplication() {}
 
         public static Action ShowToastAction { get; set; } = null;
@@ -183,7 +183,7 @@ namespace quavelix.Droid
                 {
                     // This is read before posting. The popup is always queued; a system
                     // notification is added only when the app is not running.
-                    var notChat = !this.IsAppRunning();
+                    var appNotRunning = !this.IsAppRunning();
 
                     var pushData = new NotificationData.PushMessage<NotificationPriceLoweredData>
                     {
@@ -194,11 +194,11 @@ namespace quavelix.Droid
 
                     var json = JsonConvert.SerializeObject(pushData);
 
-                    var mainLooper = new Handler(Looper.MainLooper);
+                    var mainHandler = new Handler(Looper.MainLooper);
 
                     // Posting to the main looper keeps all access to the static, unsynchronized
                     // popup queue on the UI thread.
-                    mainLooper.Post(() =>
+                    mainHandler.Post(() =>
                     {
                         EnqueueToast(new PopupData
                         {
@@ -208,7 +208,7 @@ namespace quavelix.Droid
                         });
                     });
 
-                    if (notChat)
+                    if (appNotRunning)
                     {
                         ShowNotification("", data.Title, json);
                     }
@@ -219,7 +219,7 @@ namespace quavelix.Droid
             {
                 TaskExt.SafeAction(() =>
                 {
-                    var notChat = !this.IsAppRunning();
+                    var appNotRunning = !this.IsAppRunning();
 
                     var pushData = new NotificationData.PushMessage<NotificationSavedSearchData>
                     {
@@ -230,9 +230,9 @@ namespace quavelix.Droid
 
                     var json = JsonConvert.SerializeObject(pushData);
 
-                    var mainLooper = new Handler(Looper.MainLooper);
+                    var mainHandler = new Handler(Looper.MainLooper);
 
-                    mainLooper.Post(() =>
+                    mainHandler.Post(() =>
                     {
                         EnqueueToast(new PopupData
                         {
@@ -242,7 +242,7 @@ namespace quavelix.Droid
                         });
                     });
 
-                    if (notChat)
+                    if (appNotRunning)
                     {
                         ShowNotification("", data.Title, json);
                     }
@@ -258,7 +258,7 @@ namespace quavelix.Droid
                     if (silent)
                         return;
 
-                    var notChat = !this.IsAppRunning();
+                    var appNotRunning = !this.IsAppRunning();
 
                     var pushData = new NotificationData.PushMessage<NotificationTestData>
                     {
@@ -269,9 +269,9 @@ namespace quavelix.Droid
 
                     var json = JsonConvert.SerializeObject(pushData);
 
-                    var mainLooper = new Handler(Looper.MainLooper);
+                    var mainHandler = new Handler(Looper.MainLooper);
 
-                    mainLooper.Post(() =>
+                    mainHandler.Post(() =>
                     {
                         EnqueueToast(new PopupData
                         {
@@ -281,7 +281,7 @@ namespace quavelix.Droid
                         });
                     });
 
-                    if (notChat)
+                    if (appNotRunning)
                     {
                         ShowNotification("Test", data.Title, json);
                     }
@@ -298,7 +298,7 @@ namespace quavelix.Droid
 
                     MainActivity.FlagCheckUnreadCount = true;
 
-                    var notChat = !this.IsAppRunning();
+                    var appNotRunning = !this.IsAppRunning();
 
                     var pushData = new NotificationData.PushMessage<NotificationChatData>
                     {
@@ -316,9 +316,9 @@ namespace quavelix.Droid
 
                     var json = JsonConvert.SerializeObject(pushData);
 
-                    var mainLooper = new Handler(Looper.MainLooper);
+                    var mainHandler = new Handler(Looper.MainLooper);
 
-                    mainLooper.Post(() =>
+                    mainHandler.Post(() =>
                     {
                         EnqueueToast(new PopupData
                         {
@@ -328,7 +328,7 @@ namespace quavelix.Droid
                         });
                     });
 
-                    if (notChat)
+                    if (appNotRunning)
                     {
                         ShowNotification(from, text, json);
                     }
@@ -354,7 +354,7 @@ namespace quavelix.Droid
             intent.AddFlags(ActivityFlags.ClearTop);
             // This uses the same key as the FCM data field, so MainActivity reads one JSON format
             // from either source.
-            intent.PutExtra("pzmessage", extra);
+            intent.PutExtra(NotificationData.DataKey, extra);
             // Every notification asks for request code 0, so the system hands back a pending one
             // still untapped; UpdateCurrent gives it this message's extra.
             PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
@@ -451,7 +451,6 @@ namespace quavelix.Droid
                     var md = MessageDigest.GetInstance("SHA");
                     md.Update(signature.ToByteArray());
                     Log.Debug("KeyHash:", Base64.EncodeToString(md.Digest(), Base64Flags.Default));
-                    string something = Base64.EncodeToString(md.Digest(), Base64Flags.Default);
                 }
             }
             catch (PackageManager.NameNotFoundException e)
@@ -519,7 +518,7 @@ namespace quavelix.Droid
             title = title ?? "";
             body = body ?? "";
 
-            message.Data.TryGetValue("pzmessage", out string extra);
+            message.Data.TryGetValue(NotificationData.DataKey, out string extra);
 
             // Pushes without a pzmessage payload are ignored, even if they carry a title and body.
             if (string.IsNullOrWhiteSpace(extra))
@@ -527,27 +526,27 @@ namespace quavelix.Droid
 
             // The payload is read twice: once untyped only to learn Type, then again into the
             // typed PushMessage for that type. Types outside the switch are dropped.
-            var data = JsonConvert.DeserializeObject<NotificationData.PushMessage>(message.Data["pzmessage"]);
+            var data = JsonConvert.DeserializeObject<NotificationData.PushMessage>(message.Data[NotificationData.DataKey]);
 
             switch (data.Type)
             {
                 case NotificationData.MessageType.Chat:
-                    var chatData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationChatData>>(message.Data["pzmessage"]);
+                    var chatData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationChatData>>(message.Data[NotificationData.DataKey]);
 
                     TaskExt.RunSafe(() => ProceedChatMessage(chatData.Data, isSilent));
                     break;
                 case NotificationData.MessageType.Watch:
-                    var watchData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationSavedSearchData>>(message.Data["pzmessage"]);
+                    var watchData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationSavedSearchData>>(message.Data[NotificationData.DataKey]);
 
                     TaskExt.RunSafe(() => ProceedWatchData(watchData.Data, isSilent));
                     break;
                 case NotificationData.MessageType.PriceLowered:
-                    var priceReduceData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationPriceLoweredData>>(message.Data["pzmessage"]);
+                    var priceReduceData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationPriceLoweredData>>(message.Data[NotificationData.DataKey]);
 
                     TaskExt.RunSafe(() => ProceedPriceReduceData(priceReduceData.Data, isSilent));
                     break;
                 case NotificationData.MessageType.Test:
-                    var testData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationTestData>>(message.Data["pzmessage"]);
+                    var testData = JsonConvert.DeserializeObject<NotificationData.PushMessage<NotificationTestData>>(message.Data[NotificationData.DataKey]);
 
                     TaskExt.RunSafe(() => ProceedTestData(testData.Data, isSilent));
                     break;

@@ -63,7 +63,7 @@ namespace quavelix.Droid
             base.OnCreate(savedInstanceState);
             Fabric.Fabric.With(this, new Crashlytics.Crashlytics());
             Window.ClearFlags(WindowManagerFlags.TranslucentStatus);
-            if ((int) Build.VERSION.SdkInt >= 21) // greater than or = 5.0 set the windows color
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop) // greater than or = 5.0 set the windows color
                 Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
             StaticPersistance.Density = Resources.DisplayMetrics.Density;
         }
@@ -111,10 +111,10 @@ namespace quavelix.Droid
                         if (IsFinishing)
                             return;
 
-                        AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
-                        dialogNoMarket.SetTitle(Strings.AppVersionOutdated_Title);
-                        dialogNoMarket.SetCancelable(false);
-                        dialogNoMarket.SetPositiveButton(Strings.AppVersionOutdated_UpdateButton, (sender, args) =>
+                        AlertDialog.Builder outdatedDialog = new AlertDialog.Builder(this);
+                        outdatedDialog.SetTitle(Strings.AppVersionOutdated_Title);
+                        outdatedDialog.SetCancelable(false);
+                        outdatedDialog.SetPositiveButton(Strings.AppVersionOutdated_UpdateButton, (sender, args) =>
                             {
                                 try
                                 {
@@ -148,7 +148,7 @@ namespace quavelix.Droid
 
                         if (IsFinishing)
                             return;
-                        dialogNoMarket.Show();
+                        outdatedDialog.Show();
                     });
                     // An outdated app stops here and never reaches the data checks or the main
                     // screen.
@@ -185,11 +185,11 @@ namespace quavelix.Droid
                     // the UI thread; its only button quits, so startup stops here.
                     this.RunOnUi(() =>
                     {
-                        AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
-                        dialogNoMarket.SetTitle(exception.Message);
-                        dialogNoMarket.SetCancelable(false);
-                        dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
-                        dialogNoMarket.Show();
+                        AlertDialog.Builder errorDialog = new AlertDialog.Builder(this);
+                        errorDialog.SetTitle(exception.Message);
+                        errorDialog.SetCancelable(false);
+                        errorDialog.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
+                        errorDialog.Show();
                     });
                     return;
                 }
@@ -206,16 +206,16 @@ namespace quavelix.Droid
                 }
 
                 bool runMain = false;
-                var i = await new GetCultureChangeLinksQuery().Execute(onError).ConfigureAwait(false);
-                if (i.Success == false)
+                var languages = await new GetCultureChangeLinksQuery().Execute(onError).ConfigureAwait(false);
+                if (languages.Success == false)
                     return;
 
                 // With exactly one language there is nothing to choose, so it is picked
                 // automatically and the picker is skipped.
-                PazarSettings.LanguagesCount = i.Data.Count;
-                if (i.Data.Count == 1)
+                PazarSettings.LanguagesCount = languages.Data.Count;
+                if (languages.Data.Count == 1)
                 {
-                    selectedLanguage = i.Data.First().CultureValue;
+                    selectedLanguage = languages.Data.First().CultureValue;
                     runMain = true;
                 }
                 
@@ -255,45 +255,45 @@ namespace quavelix.Droid
                     // buttons have room below it.
                     if (Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape)
                     {
-                        var result = imgIcon.LayoutParameters as RelativeLayout.LayoutParams;
-                        if (result != null)
+                        var iconParams = imgIcon.LayoutParameters as RelativeLayout.LayoutParams;
+                        if (iconParams != null)
                         {
-                            result.AddRule(LayoutRules.CenterInParent, 0);
-                            result.AddRule(LayoutRules.AlignParentTop, 1);
-                            result.AddRule(LayoutRules.CenterHorizontal, 1);
-                            imgIcon.LayoutParameters = result;
+                            iconParams.AddRule(LayoutRules.CenterInParent, 0);
+                            iconParams.AddRule(LayoutRules.AlignParentTop, 1);
+                            iconParams.AddRule(LayoutRules.CenterHorizontal, 1);
+                            imgIcon.LayoutParameters = iconParams;
                         }
                     }
 
                     // One button and one 4-pixel divider are added per language, in server order.
-                    for (int language = 0; language < i.Data.Count; language++)
+                    for (int index = 0; index < languages.Data.Count; index++)
                     {
-                        Button btnTag = new Button(this, null, Resource.Style.RoundCornerMaterialButtonStyle)
+                        Button languageButton = new Button(this, null, Resource.Style.RoundCornerMaterialButtonStyle)
                         {
                             LayoutParameters = new LinearLayout.LayoutParams(
                                 LinearLayout.LayoutParams.MatchParent,
                                 LinearLayout.LayoutParams.WrapContent){ TopMargin = 25},
                         };
-                        btnTag.SetPadding(10, 20, 10, 10);
-                        btnTag.SetTextSize(ComplexUnitType.Sp, 20);
-                        btnTag.SetTypeface(Android.Graphics.Typeface.Create("sans-serif-light", Android.Graphics.TypefaceStyle.Normal), Android.Graphics.TypefaceStyle.Normal);
-                        btnTag.Gravity = GravityFlags.CenterHorizontal;
+                        languageButton.SetPadding(10, 20, 10, 10);
+                        languageButton.SetTextSize(ComplexUnitType.Sp, 20);
+                        languageButton.SetTypeface(Android.Graphics.Typeface.Create("sans-serif-light", Android.Graphics.TypefaceStyle.Normal), Android.Graphics.TypefaceStyle.Normal);
+                        languageButton.Gravity = GravityFlags.CenterHorizontal;
 
-                        btnTag.SetText(i.Data[language].CultureDisplay, TextView.BufferType.Normal);
-                        btnTag.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(this, Resource.Color.secondaryLightTextColor)));
-                        btnTag.SetBackgroundColor(Android.Graphics.Color.White);
+                        languageButton.SetText(languages.Data[index].CultureDisplay, TextView.BufferType.Normal);
+                        languageButton.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(this, Resource.Color.secondaryLightTextColor)));
+                        languageButton.SetBackgroundColor(Android.Graphics.Color.White);
                         // The view id is the list index, so it is unique only among these buttons.
-                        btnTag.Id = language;
+                        languageButton.Id = index;
                         // Copied per iteration so each click handler keeps its own language; the
                         // for-loop variable itself is shared across iterations.
-                        var lang = i.Data[language].CultureValue;
+                        var lang = languages.Data[index].CultureValue;
 
                         void OnClick(object sender, EventArgs args)
                         {
                             // Hiding the list after the first tap blocks a second language from
                             // being picked while loading.
                             layout.Visibility = ViewStates.Invisible;
-                            btnTag.SetBackgroundColor(Android.Graphics.Color.LightGray);
+                            languageButton.SetBackgroundColor(Android.Graphics.Color.LightGray);
                             TaskExt.RunSafe(async () =>
                             {
                                 await SetLanguage(lang, onError).ConfigureAwait(false);
@@ -301,24 +301,23 @@ namespace quavelix.Droid
                             });
                         }
 
-                        btnTag.Click += OnClick;
+                        languageButton.Click += OnClick;
                         
-                        layout.AddView(btnTag);
-                        var view11 = new View(this)
+                        layout.AddView(languageButton);
+                        var divider = new View(this)
                         {
                             LayoutParameters = new LinearLayout.LayoutParams(
                                 LinearLayout.LayoutParams.MatchParent,
                                 4)
                         };
-                        view11.SetBackgroundColor(new Android.Graphics.Color(ContextCompat.GetColor(this, Resource.Color.dividerLightColor)));
-                        layout.AddView(view11);
+                        divider.SetBackgroundColor(new Android.Graphics.Color(ContextCompat.GetColor(this, Resource.Color.dividerLightColor)));
+                        layout.AddView(divider);
                     }
 
 
-                    var animation = AnimationUtils.LoadAnimation(ApplicationContext, Android.Resource.Animation.FadeOut);
-                    var animation2 = AnimationUtils.LoadAnimation(ApplicationContext, Android.Resource.Animation.FadeIn);
-                    animation2.Duration = 1000;
-                    layout.Animation = animation2;
+                    var fadeIn = AnimationUtils.LoadAnimation(ApplicationContext, Android.Resource.Animation.FadeIn);
+                    fadeIn.Duration = 1000;
+                    layout.Animation = fadeIn;
                     layout.Visibility = ViewStates.Visible;
                 }
 
@@ -330,11 +329,11 @@ namespace quavelix.Droid
             {
                 this.RunOnUi(() =>
                 {
-                    AlertDialog.Builder dialogNoMarket = new AlertDialog.Builder(this);
-                    dialogNoMarket.SetTitle(exception.Message);
-                    dialogNoMarket.SetCancelable(false);
-                    dialogNoMarket.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
-                    dialogNoMarket.Show();
+                    AlertDialog.Builder errorDialog = new AlertDialog.Builder(this);
+                    errorDialog.SetTitle(exception.Message);
+                    errorDialog.SetCancelable(false);
+                    errorDialog.SetNegativeButton(Strings.AppVersionOutdated_QuitButton, (o, eventArgs) => { Finish(); });
+                    errorDialog.Show();
                 });
             }
 

@@ -31,10 +31,10 @@ namespace quavelix.Droid.Extensions
             activity.RunOnUi(() =>
             {
                 // With no focused view there is no window token, so nothing is hidden.
-                if (((Context)activity).GetSystemService(Context.InputMethodService) is InputMethodManager inputMethodManager
+                if (activity.GetSystemService(Context.InputMethodService) is InputMethodManager inputMethodManager
                     && activity.CurrentFocus is View currentFocus)
                 {
-                    inputMethodManager.HideSoftInputFromWindow(currentFocus.WindowToken, 0);
+                    inputMethodManager.HideSoftInputFromWindow(currentFocus.WindowToken, HideSoftInputFlags.None);
                 }
             });
         }
@@ -46,9 +46,8 @@ namespace quavelix.Droid.Extensions
 
         public static int GetAppVersion(this Activity activity)
         {
-            var info = ((Context)activity).PackageManager.GetPackageInfo(((Context)activity).PackageName, 0);
-            var version = info.VersionCode;
-            return version;
+            var info = activity.PackageManager.GetPackageInfo(activity.PackageName, 0);
+            return info.VersionCode;
         }
 
         public static void CallNestedScrollingEnabled(this RecyclerView view, bool enabled)
@@ -122,8 +121,7 @@ namespace quavelix.Droid.Extensions
             var runningTask = runningTasks.FirstOrDefault();
             // The match depends on the top activity's text containing this package fragment, so a
             // rename makes the result false.
-            var isAppRunning = runningTask?.TopActivity?.ToString().Contains("al.galladex") ?? false;
-            return isAppRunning;
+            return runningTask?.TopActivity?.ToString().Contains("al.galladex") ?? false;
         }
 
         /// <summary>
@@ -133,7 +131,6 @@ namespace quavelix.Droid.Extensions
         /// </summary>
         public static void RunOnUi(this Activity activity, Action action, string fragmentName = null)
         {
-            var fName = fragmentName;
             // Already on the screen thread, the action runs at once with no fragment check.
             if (Looper.MyLooper() == Looper.MainLooper)
             {
@@ -166,7 +163,7 @@ namespace quavelix.Droid.Extensions
                             var currentFragmentName = currentFragment?.GetType().GetTypeInfo().Name;
                             // A null name always runs the action. AdDetailFragment and AdFragment
                             // are also accepted while AdDetailHolderFragment is current.
-                            isActiveFragment = fName == null || fName == currentFragmentName || (fName == "AdDetailFragment" || fName == "AdFragment") && currentFragmentName == "AdDetailHolderFragment";
+                            isActiveFragment = fragmentName == null || fragmentName == currentFragmentName || (fragmentName == "AdDetailFragment" || fragmentName == "AdFragment") && currentFragmentName == "AdDetailHolderFragment";
                         }
                         catch (Exception)
                         {
@@ -248,13 +245,13 @@ namespace quavelix.Droid.Extensions
                 {
                     Crashlytics.Crashlytics.SetString("ActivityExtensions-GetRealScreenSize issue", ex.Message.ToString());
                 }
-                catch (Java.Lang.Reflect.InvocationTargetException ex1)
+                catch (Java.Lang.Reflect.InvocationTargetException ex)
                 {
-                    Crashlytics.Crashlytics.SetString("ActivityExtensions-GetRealScreenSize issue", ex1.Message.ToString());
+                    Crashlytics.Crashlytics.SetString("ActivityExtensions-GetRealScreenSize issue", ex.Message.ToString());
                 }
-                catch (NoSuchMethodException ex2)
+                catch (NoSuchMethodException ex)
                 {
-                    Crashlytics.Crashlytics.SetString("ActivityExtensions-GetRealScreenSize issue", ex2.Message.ToString());
+                    Crashlytics.Crashlytics.SetString("ActivityExtensions-GetRealScreenSize issue", ex.Message.ToString());
                 }
             }
 

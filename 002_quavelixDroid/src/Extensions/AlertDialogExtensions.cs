@@ -13,10 +13,10 @@ namespace quavelix.Droid.Extensions
         /// </summary>
         public static AlertDialog StyleDialog(this AlertDialog dialog, Context context)
         {
-            var yellow = context.Resources.GetColor(Resource.Color.accent_color);
+            var accentColor = context.Resources.GetColor(Resource.Color.accent_color);
             int dividerId = context.Resources.GetIdentifier("titleDivider", "id", "android");
             View divider = dialog.Window.DecorView.FindViewById(dividerId);
-            divider?.SetBackgroundColor(yellow);
+            divider?.SetBackgroundColor(accentColor);
             return dialog;
         }
     }

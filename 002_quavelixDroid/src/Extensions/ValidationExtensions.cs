@@ -44,7 +44,7 @@ namespace quavelix.Droid.Extensions
             System.Action<Notfounds> notFound = null)
         {
             if (fragment.Activity == null || fragment.Activity.IsFinishing) return;
-            ProceedValidations((Activity)fragment.Activity, fragment.View, error, notFound);
+            ProceedValidations(fragment.Activity, fragment.View, error, notFound);
         }
 
         /// <summary>

@@ -159,10 +159,10 @@ namespace quavelix.Droid.Extensions.SocialMediaService
         /// </summary>
         private static DateTimeOffset FromJavaDateTime(long? longTimeMillis)
         {
-            var offset = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             return longTimeMillis == null
                 ? DateTimeOffset.MinValue
-                : offset.AddMilliseconds(longTimeMillis.Value);
+                : epoch.AddMilliseconds(longTimeMillis.Value);
         }
     }
 }
