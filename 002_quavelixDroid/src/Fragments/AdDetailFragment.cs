@@ -498,7 +498,7 @@ namespace quavelix.Droid.Fragments
                 {
                     //company
                     TxtAdvertiserName.Click += (sender, args) => this.GetMain()
-                        .LoadMainFragment(new StoreDetailFragment(_ad.Store.Login, _ad.Ad.AdvertiserName), false, 17760263, true);
+                        .LoadMainFragment(new StoreDetailFragment(_ad.Store.Login, _ad.Ad.AdvertiserName), false, Android.Resource.Transition.SlideLeft, true);
 
                     companyInfo.Visibility = ViewStates.Visible;
 
@@ -525,7 +525,7 @@ namespace quavelix.Droid.Fragments
                         // Tapping the logo opens the same store screen as tapping the advertiser
                         // name.
                         imgCompanyLogo.Click += (sender, args) => this.GetMain()
-                            .LoadMainFragment(new StoreDetailFragment(_ad.Store.Login, _ad.Ad.AdvertiserName), false, 17760263, true);
+                            .LoadMainFragment(new StoreDetailFragment(_ad.Store.Login, _ad.Ad.AdvertiserName), false, Android.Resource.Transition.SlideLeft, true);
                     }
                     else
                     {
@@ -703,7 +703,7 @@ namespace quavelix.Droid.Fragments
                 BtnEdit.Click += (sender, args) => this.GetMain().GotoEditAd(AdId);
 
                 BtnSecurityNotes.Click += (sender, args) => this.GetMain()
-                    .LoadMainFragment(new ReportAdFragment(AdId, _ad.Ad.Title, _ad.Url), false, 17760263, true);
+                    .LoadMainFragment(new ReportAdFragment(AdId, _ad.Ad.Title, _ad.Url), false, Android.Resource.Transition.SlideLeft, true);
 
                 // Invisible rather than Gone keeps the button row's layout the same whether or not
                 // an email exists.

@@ -129,7 +129,7 @@ namespace quavelix.Droid.Fragments
                 {
                     var adVm = AdListViewAdapter[args.Position];
                     // The third argument is passed through unchanged to GoToAdDetails.
-                    this.GetMain().GoToAdDetails(adVm.Id, adVm.Title, 17760263, true);
+                    this.GetMain().GoToAdDetails(adVm.Id, adVm.Title, Android.Resource.Transition.SlideLeft, true);
                 }
             };
             AdsListView.ItemLongClick += (sender, args) =>

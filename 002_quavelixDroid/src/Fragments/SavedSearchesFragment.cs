@@ -180,7 +180,7 @@ namespace quavelix.Droid.Fragments
             AdsListView.ItemClick += (sender, args) =>
             {
                 var item = _AdListViewAdapter[args.Position];
-                this.GetMain().GoToAdDetails(item.Id, item.Title, 17760263, true);
+                this.GetMain().GoToAdDetails(item.Id, item.Title, Android.Resource.Transition.SlideLeft, true);
             };
         }
 

@@ -143,7 +143,7 @@ namespace quavelix.Droid.Helpers
                     var vh = (sender as View).Tag as MyAdViewHolder;
                     var ad = Items[vh.Position];
 
-                    ((MainActivity)context).GoToAdDetails(ad.Id, ad.Title, 17760263, true);
+                    ((MainActivity)context).GoToAdDetails(ad.Id, ad.Title, Android.Resource.Transition.SlideLeft, true);
                 };
             }
             else
