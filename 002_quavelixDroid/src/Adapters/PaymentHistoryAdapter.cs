@@ -14,13 +14,13 @@ namespace quavelix.Droid.Adapters
 {
     public class PaymentHistoryAdapter : BaseAdapter<StoreInvoiceVm>
     {
-        Context sContext;
+        Context _context;
         List<StoreInvoiceVm> _storeInvoices;
         private Func<string, string, Task> _action;
 
         public PaymentHistoryAdapter(Context context, List<StoreInvoiceVm> storeInvoices, Func<string, string, Task> action)
         {
-            this.sContext = context;
+            this._context = context;
             this._storeInvoices = storeInvoices;
             this._action = action;
         }
@@ -43,7 +43,7 @@ namespace quavelix.Droid.Adapters
             {
                 if (row == null)
                 {
-                    row = LayoutInflater.From(sContext).Inflate(Resource.Layout.paymentTemplate, null, false);
+                    row = LayoutInflater.From(_context).Inflate(Resource.Layout.paymentTemplate, null, false);
                     // The handler is added once per inflated row and reads the row's current
                     // position from its Tag, so a recycled row downloads its own invoice only.
                     row.FindViewById<TextView>(Resource.Id.txt_downloadinvoice).Click += async (s, e) =>

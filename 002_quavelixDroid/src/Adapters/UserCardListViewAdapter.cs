@@ -19,14 +19,14 @@ namespace quavelix.Droid.Adapters
     /// </summary>
     public class UserCardListViewAdapter : BaseAdapter<CardViewModel>
     {
-        Context _sContext;
+        Context _context;
         List<CardViewModel> _cardViewModels;
         Action<string> _showToast;
         AlertDialog.Builder builder;
         Action<CardViewModel> _redirectAction;
         public UserCardListViewAdapter(Context context, List<CardViewModel> cardViewModels, Action<string> showToast, Action<CardViewModel> redirectAction)
         {
-            this._sContext = context;
+            this._context = context;
             this._cardViewModels = cardViewModels;
             _showToast = showToast;
             _redirectAction = redirectAction;
@@ -52,7 +52,7 @@ namespace quavelix.Droid.Adapters
             {
                 if (row == null)
                 {
-                    row = LayoutInflater.From(_sContext).Inflate(Resource.Layout.CardView, null, false);
+                    row = LayoutInflater.From(_context).Inflate(Resource.Layout.CardView, null, false);
                     // Click handlers are added once per inflated row. They read the row's current
                     // position from its Tag, so a recycled row acts on the card it shows.
                     var actionBtn = row.FindViewById<Button>(Resource.Id.setdefaultCardBtn);
@@ -109,15 +109,13 @@ namespace quavelix.Droid.Adapters
 
         private void AlertMessage(int position)
         {
-            builder = new AlertDialog.Builder(_sContext);
+            builder = new AlertDialog.Builder(_context);
             builder.SetTitle("Confirm");
             builder.SetMessage("Are you sure?");
             builder.SetNegativeButton("No", delegate { });
             builder.SetPositiveButton("Yes", async delegate
             {
-                long cardId;
-                // The id is turned to text and parsed back. cardId is left at 0 if parsing fails.
-                long.TryParse(_cardViewModels[position].Id.ToString(), out cardId);
+                long cardId = _cardViewModels[position].Id;
                 ResultData<string> result = await new RemoveCardCommand()
                 {
                     CardId = cardId,

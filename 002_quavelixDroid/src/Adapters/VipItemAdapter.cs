@@ -18,7 +18,7 @@ namespace quavelix.Droid.Adapters
 
         private List<VipItemModel> _vipItemModels;
 
-        private Context _sContext;
+        private Context _context;
 
         private List<SelectedItemModel<VipItemModel>> _selectedItems;
 
@@ -26,7 +26,7 @@ namespace quavelix.Droid.Adapters
 
         public VipItemAdapter(Context context, List<VipItemModel> vipItemModels, Action<VipItemModel, bool> checkListener, List<SelectedItemModel<VipItemModel>> selectedItems, string currency)
         {
-            _sContext = context;
+            _context = context;
 
             _vipItemModels = vipItemModels;
 
@@ -67,7 +67,7 @@ namespace quavelix.Droid.Adapters
                 // included, sets the row's texts, checked state and the position in its Tag.
                 if (itemView == null)
                 {
-                    itemView = LayoutInflater.From(_sContext).Inflate(Resource.Layout.vip_item_list_row, null);
+                    itemView = LayoutInflater.From(_context).Inflate(Resource.Layout.vip_item_list_row, null);
                     var row = itemView;
 
                     // The handler reports the plan the row shows and its new state. While the row

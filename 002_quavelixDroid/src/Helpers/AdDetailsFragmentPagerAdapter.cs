@@ -70,15 +70,13 @@ namespace quavelix.Droid.Helpers
 
             if (result.Success)
             {
-                var items = result.Data.Items.Select((r) => new AdData()
+                return result.Data.Items.Select((r) => new AdData()
                 {
                     Id = r.Id,
                     Title = r.Title,
                     HasImages = r.HasImage(),
                     Url = Constants.FRONTEND_URL.TrimEnd('/') + r.AdUrl
                 }).ToList();
-
-                return items;
             }
             return null;
         }

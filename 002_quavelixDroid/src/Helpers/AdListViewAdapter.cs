@@ -119,7 +119,6 @@ namespace quavelix.Droid.Helpers
             var item = SoItems[position];
 
             ViewHolder viewHolder;
-            CultureInfo currentDateformat = Thread.CurrentThread.CurrentUICulture;
             if (convertView == null)
             {
                 viewHolder = new ViewHolder();
@@ -151,7 +150,6 @@ namespace quavelix.Droid.Helpers
 
                 var onlineView = _layoutInflater.Inflate(Resource.Layout.rowOnlineView, null);
 
-                var showCarfaxLink = false;
                 // The link opens the Carfax URL of the ad bound last, so a recycled row follows its
                 // new ad.
                 viewHolder.CarfaxLayout.Click += (s, e) =>
@@ -196,7 +194,6 @@ namespace quavelix.Droid.Helpers
                 viewHolder.Chat.SetImageDrawable(ResourcesCompat.GetDrawable(context.Resources, drawableId, null));
             }
 
-            var hasPriceEmptySpace = false;
             viewHolder.Title.Text = item.Title;
 
             viewHolder.Date.Text = item.CreateDate;

@@ -186,8 +186,8 @@ namespace quavelix.Droid.Helpers
                     ViewGroup.LayoutParams.MatchParent,
                     ViewGroup.LayoutParams.WrapContent)
                 {
-                    Height = (int)LinearLayout.LayoutParams.WrapContent,
-                    Width = (int)LinearLayout.LayoutParams.WrapContent,
+                    Height = LinearLayout.LayoutParams.WrapContent,
+                    Width = LinearLayout.LayoutParams.WrapContent,
                     Gravity = GravityFlags.Center,
                     RightMargin = isLast ? 0 : (int)context.Resources.GetDimension(Resource.Dimension.margin_small)
                 };

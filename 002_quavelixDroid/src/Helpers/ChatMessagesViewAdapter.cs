@@ -109,26 +109,26 @@ namespace quavelix.Droid.Helpers
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             MessageItem item = Items[position];
-            ChatMessageViewHolder view;
+            ChatMessageViewHolder holder;
 
             if (convertView == null)
             {
-                view = new ChatMessageViewHolder();
+                holder = new ChatMessageViewHolder();
                 convertView = activity.LayoutInflater.Inflate(Resource.Layout.inflater_message, null);
-                view.Image = convertView.FindViewById<ImageView>(Resource.Id.user_image);
-                view.txtMessage = convertView.FindViewById<TextView>(Resource.Id.txtMessage);
-                view.txtSendDate = convertView.FindViewById<TextView>(Resource.Id.txtSendDate);
-                view.messageHolder = convertView.FindViewById<LinearLayout>(Resource.Id.messageHolder);
-                view.messageHolderInner = convertView.FindViewById<LinearLayout>(Resource.Id.messageHolderInner);
-                view.messageContainer = convertView.FindViewById<RelativeLayout>(Resource.Id.messageContainer);
+                holder.Image = convertView.FindViewById<ImageView>(Resource.Id.user_image);
+                holder.txtMessage = convertView.FindViewById<TextView>(Resource.Id.txtMessage);
+                holder.txtSendDate = convertView.FindViewById<TextView>(Resource.Id.txtSendDate);
+                holder.messageHolder = convertView.FindViewById<LinearLayout>(Resource.Id.messageHolder);
+                holder.messageHolderInner = convertView.FindViewById<LinearLayout>(Resource.Id.messageHolderInner);
+                holder.messageContainer = convertView.FindViewById<RelativeLayout>(Resource.Id.messageContainer);
                 // The screen width is read once per inflated view and cached. Bubble width is
                 // computed from it below.
-                view.TotalWidth = this.activity.GetRealScreenSize().X;
-                convertView.Tag = view;
+                holder.TotalWidth = this.activity.GetRealScreenSize().X;
+                convertView.Tag = holder;
             }
             else
             {
-                view = convertView.Tag as ChatMessageViewHolder;
+                holder = convertView.Tag as ChatMessageViewHolder;
             }
 
             // This can run on every redraw until the server call succeeds and sets IsReaded, so it
@@ -139,7 +139,7 @@ namespace quavelix.Droid.Helpers
             }
 
             // Hide the image first, so a recycled view does not keep the previous row's image.
-            view.Image.Visibility = ViewStates.Gone;
+            holder.Image.Visibility = ViewStates.Gone;
             if (item.ImageGuid != null)
             {
                 var imgUrl = new GetImageUrlQuery
@@ -152,55 +152,55 @@ namespace quavelix.Droid.Helpers
                     Date = item.SendDateValue.ToString("yyyyMMdd")
                 }
                 .Execute();
-                view.Image.Visibility = ViewStates.Visible;
+                holder.Image.Visibility = ViewStates.Visible;
 
                 try
                 {
                     // Any pending load for this recycled ImageView is cancelled, so an image from
                     // an older row cannot land in this one.
                     Picasso3Http.With(this.activity)
-                    .CancelRequest(view.Image);
+                    .CancelRequest(holder.Image);
                     Picasso3Http.With(this.activity)
                         .Load(imgUrl)
                         .Error(Resource.Drawable.users_img)
-                        .Resize(view.Image.Width, view.Image.Height)
-                        .Into(view.Image);
+                        .Resize(holder.Image.Width, holder.Image.Height)
+                        .Into(holder.Image);
                 }
                 catch (Exception)
                 {
-                    view.Image.Visibility = ViewStates.Gone;
+                    holder.Image.Visibility = ViewStates.Gone;
                 }
             }
 
 
             var bubbleColor = ContextCompat.GetColor(activity, item.IsYour ? Resource.Color.holo_me : Resource.Color.holo_ur);
-            view.messageHolderInner.SetBackgroundColor(new Color(bubbleColor));
+            holder.messageHolderInner.SetBackgroundColor(new Color(bubbleColor));
 
             var textColor = ContextCompat.GetColor(activity, item.StillSending ? Resource.Color.holo_ur_text : Resource.Color.holo_me_text);
-            view.txtMessage.SetTextColor(new Color(textColor));
+            holder.txtMessage.SetTextColor(new Color(textColor));
 
 
-            view.messageContainer.SetGravity(item.IsYour ? GravityFlags.Right
+            holder.messageContainer.SetGravity(item.IsYour ? GravityFlags.Right
                 : GravityFlags.Left);
 
 
 
 
-            var LayoutParms =
-                new LinearLayout.LayoutParams(-2, -2);
+            var dateLayoutParams =
+                new LinearLayout.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 
             // A bubble is three fifths of the screen width. For example, a 1080 px screen gives
             // 1080 * 3 / 5 = 648 px.
-            view.messageHolder.LayoutParameters = new RelativeLayout.LayoutParams(
-                view.TotalWidth * 3 / 5,
+            holder.messageHolder.LayoutParameters = new RelativeLayout.LayoutParams(
+                holder.TotalWidth * 3 / 5,
                 LayoutParams.WrapContent);
 
             if (item.IsYour)
             {
-                view.messageHolder.SetGravity(GravityFlags.Right);
-                LayoutParms.Gravity = GravityFlags.Right;
-                view.txtSendDate.LayoutParameters = LayoutParms;
-                view.txtMessage.LayoutParameters = new LinearLayout.LayoutParams(
+                holder.messageHolder.SetGravity(GravityFlags.Right);
+                dateLayoutParams.Gravity = GravityFlags.Right;
+                holder.txtSendDate.LayoutParameters = dateLayoutParams;
+                holder.txtMessage.LayoutParameters = new LinearLayout.LayoutParams(
                     LayoutParams.WrapContent,
                     LayoutParams.WrapContent)
                 {
@@ -209,12 +209,12 @@ namespace quavelix.Droid.Helpers
             }
             else
             {
-                view.messageHolder.SetGravity(GravityFlags.Left);
+                holder.messageHolder.SetGravity(GravityFlags.Left);
                 // The date gets the same params object that is now set to Left. Its gravity is
                 // applied when the layout runs.
-                view.txtSendDate.LayoutParameters = LayoutParms;
-                LayoutParms.Gravity = GravityFlags.Left;
-                view.txtMessage.LayoutParameters = new LinearLayout.LayoutParams(
+                holder.txtSendDate.LayoutParameters = dateLayoutParams;
+                dateLayoutParams.Gravity = GravityFlags.Left;
+                holder.txtMessage.LayoutParameters = new LinearLayout.LayoutParams(
                     LayoutParams.WrapContent,
                     LayoutParams.WrapContent)
                 {
@@ -222,11 +222,11 @@ namespace quavelix.Droid.Helpers
                 };
             }
 
-            view.txtMessage.Text = item.Text;
+            holder.txtMessage.Text = item.Text;
 
             var date = item.SendDateValue.ToLocalTime();
-            view.txtSendDate.Text = date.ToReadableDateTime();
-            view.txtSendDate.Visibility = item.StillSending ? ViewStates.Gone : ViewStates.Visible;
+            holder.txtSendDate.Text = date.ToReadableDateTime();
+            holder.txtSendDate.Visibility = item.StillSending ? ViewStates.Gone : ViewStates.Visible;
             return convertView;
         }
 

@@ -66,8 +66,7 @@ namespace quavelix.Droid.Helpers
         /// </summary>
         public override bool IsViewFromObject(View view, Java.Lang.Object objectValue)
         {
-            bool result = view.Equals(objectValue);
-            return result;
+            return view.Equals(objectValue);
         }
 
         public void SetImages(List<SimpleMediaModel> images)

@@ -7,7 +7,7 @@ namespace quavelix.Droid.Helpers
     /// </summary>
     public class PicassoListener : Java.Lang.Object, Picasso.IListener
     {
-        public void OnImageLoadFailed(Picasso p0, Android.Net.Uri p1, Java.Lang.Exception p2)
+        public void OnImageLoadFailed(Picasso picasso, Android.Net.Uri uri, Java.Lang.Exception exception)
         {
         }
     }

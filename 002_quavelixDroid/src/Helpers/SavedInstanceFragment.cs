@@ -64,7 +64,7 @@ namespace quavelix.Droid.Helpers
                     {
                         // Commit is asynchronous, so FindFragmentByTag may miss the new fragment
                         // until the transaction runs.
-                        int i = transaction.Commit();
+                        transaction.Commit();
                     }
                     catch (Exception)
                     {

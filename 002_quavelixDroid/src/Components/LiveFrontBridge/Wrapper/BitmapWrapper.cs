@@ -27,9 +27,9 @@ namespace quavelix.Droid.Components.LiveFrontBridge.Wrapper
         /// Reads back the byte array that WriteToParcel writes, so the two must keep the same
         /// format.
         /// </summary>
-        protected BitmapWrapper(Parcel in1)
+        protected BitmapWrapper(Parcel source)
         {
-            byte[] bytes = in1.CreateByteArray();
+            byte[] bytes = source.CreateByteArray();
             mBitmap = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
         }
         public BitmapWrapper()
@@ -89,7 +89,7 @@ namespace quavelix.Droid.Components.LiveFrontBridge.Wrapper
                 if (bundle.Get(key) is Bitmap)
                 {
                     var bitmap = (Bitmap)bundle.Get(key);
-                    bool isSmallerBitmap = bitmap.Compress(Bitmap.CompressFormat.Jpeg, 70, new MemoryStream());
+                    bitmap.Compress(Bitmap.CompressFormat.Jpeg, 70, new MemoryStream());
                     bundle.PutParcelable(key, new BitmapWrapper(bitmap));
                 }
             }
