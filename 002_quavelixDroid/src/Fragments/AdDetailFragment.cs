@@ -207,7 +207,6 @@ namespace quavelix.Droid.Fragments
         /// </summary>
         public AdDetailFragment(AdData adData)
         {
-            var args = new Bundle();
             AdId = adData.Id;
             Title = adData.Title;
             AdUrl = adData.Url;
@@ -336,11 +335,11 @@ namespace quavelix.Droid.Fragments
 
             this.RunOnUi(() =>
             {
-                var i = this.GetMain();
-                if (i != null)
+                var main = this.GetMain();
+                if (main != null)
                 {
-                    i.SetToolbarTitle(AdDetailHolderFragment.AdTitle ?? "");
-                    i.InvalidateOptionsMenu();
+                    main.SetToolbarTitle(AdDetailHolderFragment.AdTitle ?? "");
+                    main.InvalidateOptionsMenu();
                 }
             });
 
@@ -404,9 +403,9 @@ namespace quavelix.Droid.Fragments
                 // The chat indicators are shown only when the ad is online and a status text
                 // exists. Both the top and bottom indicators share the same icon: green only for
                 // the class "online", red for any other value.
-                var chatVisibility = _ad.Ad.IsChatOnline && _ad.Ad.ChatStatus != null;
+                var hasChatStatus = _ad.Ad.IsChatOnline && _ad.Ad.ChatStatus != null;
 
-                if (chatVisibility)
+                if (hasChatStatus)
                 {
                     OnlineLayout.Visibility = ViewStates.Visible;
                     TxtStatus.Text = _ad.Ad.ChatStatus;
@@ -574,8 +573,8 @@ namespace quavelix.Droid.Fragments
 
                 // This changes the ad's own property list in place. The posted date is inserted
                 // first, and vehicle make, model, body and color are appended only when present.
-                var result1 = _ad.Ad.AdProperties;
-                result1.Insert(0, new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
+                var adProps = _ad.Ad.AdProperties;
+                adProps.Insert(0, new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
                 {
                     Value = _ad.Ad.PostedDateTime,
                     PropertyName = Strings.Fragment_AdDetail_Label_Posted
@@ -583,7 +582,7 @@ namespace quavelix.Droid.Fragments
 
                 if (!string.IsNullOrEmpty(_ad.Ad.AdCarMake))
                 {
-                    result1.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
+                    adProps.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
                     {
                         Value = _ad.Ad.AdCarMake,
                         PropertyName = Strings.Fragment_AdDetail_Label_VehicleMake
@@ -592,7 +591,7 @@ namespace quavelix.Droid.Fragments
 
                 if (!string.IsNullOrEmpty(_ad.Ad.AdCarModel))
                 {
-                    result1.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
+                    adProps.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm
                     {
                         Value = _ad.Ad.AdCarModel,
                         PropertyName = Strings.Fragment_AdDetail_Label_VehicleModel
@@ -601,7 +600,7 @@ namespace quavelix.Droid.Fragments
 
                 if (_ad.Ad.CarBody != null)
                 {
-                    result1.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm // Car Body
+                    adProps.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm // Car Body
                     {
                         Value = _ad.Ad.CarBodyString,
                         PropertyName = Strings.Fragment_AdDetail_Label_VehicleBody
@@ -610,14 +609,14 @@ namespace quavelix.Droid.Fragments
 
                 if (_ad.Ad.CarColor != null)
                 {
-                    result1.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm // Car Color
+                    adProps.Add(new GetAdIndexQuery.AdDetailContainer.AdDetailModel.AdPropertyVm // Car Color
                     {
                         Value = _ad.Ad.CarColorString,
                         PropertyName = Strings.Fragment_AdDetail_Label_VehicleColor
                     });
                 }
                 var adapterDetails = new AdDetailsPropertiesAdapter(Activity);
-                adapterDetails.SetProps(result1);
+                adapterDetails.SetProps(adProps);
 
                 PropertiesRecyclerView.SetAdapter(adapterDetails);
                 // Nested scrolling is turned off and a wrapping layout manager is used, so the
@@ -794,7 +793,7 @@ namespace quavelix.Droid.Fragments
 
                 if (carfaxUrl.Success)
                 {
-                    carFaxBtn.Click += (e, o) =>
+                    carFaxBtn.Click += (sender, args) =>
                     {
                         var intent = new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(carfaxUrl.Data));
                         StartActivity(intent);
@@ -825,12 +824,12 @@ namespace quavelix.Droid.Fragments
                 var monthlyPrice = adCarPrice?.Data?.Data[0]?.Monthly ?? "1000";
 
                 // Parsed with a fixed culture so that a dot is not taken as a thousands separator
-                var quotedPrice = new CultureInfo("en");
+                var parseCulture = new CultureInfo("en");
                 // The quoted monthly amount is parsed with a fixed culture, so "1234.5" reads as
                 // one thousand two hundred thirty-four and a half on any device locale. "{0:n0}"
                 // then formats it with the device's grouping and no decimals, e.g. 1234.5 becomes
                 // "1,235" on an English device.
-                decimal priceActual = decimal.Parse(monthlyPrice, quotedPrice);
+                decimal priceActual = decimal.Parse(monthlyPrice, parseCulture);
                 monthlyPrice = string.Format("{0:n0}", priceActual);
 
                 recommededPrice = $"{monthlyPrice} {currency}";

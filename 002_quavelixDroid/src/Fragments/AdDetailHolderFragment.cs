@@ -44,17 +44,17 @@ namespace quavelix.Droid.Fragments
 
         private View _rootView;
 
-        public IList<AdData> AddItems { get; private set; }
+        public IList<AdData> AdItems { get; private set; }
         public AdDetailsFragmentPagerAdapter AdDetailsFragmentPagerAdapter;
 
         public AdDetailHolderFragment()
         {
 
         }
-        public AdDetailHolderFragment(IList<AdData> addItems, int position)
+        public AdDetailHolderFragment(IList<AdData> adItems, int position)
         {
             Position = position;
-            AddItems = addItems;
+            AdItems = adItems;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -64,7 +64,7 @@ namespace quavelix.Droid.Fragments
             if (savedInstanceState != null)
             {
                 Position = savedInstanceState.GetInt("position");
-                AddItems = JsonConvert.DeserializeObject<List<AdData>>(savedInstanceState.GetString("addItems"));
+                AdItems = JsonConvert.DeserializeObject<List<AdData>>(savedInstanceState.GetString("addItems"));
             }
             HasOptionsMenu = true;
         }
@@ -83,10 +83,10 @@ namespace quavelix.Droid.Fragments
                                                            this.GetMain().DrawerLayout.FindViewById(Resource.Id.left_drawer));
 
             // Guards against a position restored from state that no longer fits the list, for
-            // example when AddItems came back empty; the title is then left unchanged.
-            if (Position < AddItems.Count() && Position >= 0)
+            // example when AdItems came back empty; the title is then left unchanged.
+            if (Position < AdItems.Count() && Position >= 0)
             {
-                string title = AddItems[Position].Title;
+                string title = AdItems[Position].Title;
                 this.GetMain().SetToolbarTitle(title != null ? title : Strings.Fragment_AdsList_Title);
             }
         }
@@ -146,8 +146,8 @@ namespace quavelix.Droid.Fragments
                     // Pages are built from ChildFragmentManager, so they are kept, stopped and
                     // destroyed with this fragment.
                     AdDetailsFragmentPagerAdapter = new AdDetailsFragmentPagerAdapter(ChildFragmentManager);
-                    if (AddItems.Any())
-                        AdDetailsFragmentPagerAdapter.AddItems(AddItems);
+                    if (AdItems.Any())
+                        AdDetailsFragmentPagerAdapter.AddItems(AdItems);
                     AdPager.PageSelected += (sender, args) =>
                     {
                         Position = args.Position;
@@ -177,9 +177,8 @@ namespace quavelix.Droid.Fragments
         {
             // ConfigureAwait(false) means the rest of this method may run off the UI thread, so
             // adapter changes are posted back through RunOnUi.
-            var data = await AdDetailsFragmentPagerAdapter.PopulateNextAds()
+            var ads = await AdDetailsFragmentPagerAdapter.PopulateNextAds()
                                                           .ConfigureAwait(false);
-            var ads = data;
             // A null result adds nothing. IsLoading is not reset in this method.
             if (ads != null)
             {
@@ -235,7 +234,7 @@ namespace quavelix.Droid.Fragments
         {
             outState.PutInt("position", Position);
             // The whole ad list is stored in the bundle as JSON so it can be rebuilt in OnCreate.
-            outState.PutString("addItems", JsonConvert.SerializeObject(AddItems));
+            outState.PutString("addItems", JsonConvert.SerializeObject(AdItems));
             // Writes the bundle to a parcel only to measure its size; anything over 400000 bytes
             // is reported to Crashlytics so large saved states can be seen.
             using (Parcel p = Parcel.Obtain())

@@ -51,8 +51,6 @@ namespace quavelix.Droid.Fragments
         {
             AdId = adId;
             AdTitle = title;
-            AdId = adId;
-            AdTitle = title;
             AdIndex.AdId = adId;
         }
 
@@ -184,15 +182,15 @@ namespace quavelix.Droid.Fragments
                       OnlineLayout.Visibility = ViewStates.Visible;
                       TxtStatus.Text = _ad.Ad.ChatStatus;
                       // Any status class other than exactly "online" gets the away icon.
-                      var img = _ad.Ad.ChatStatusClass == "online"
+                      var chatImageId = _ad.Ad.ChatStatusClass == "online"
                           ? Resource.Drawable.ChatUserStatusOnline
                           : Resource.Drawable.ChatUserStatusAway;
-                      ChatImage.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, img, null));
+                      ChatImage.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, chatImageId, null));
 
 
                       OnlineLayout2.Visibility = ViewStates.Visible;
                       TxtStatus2.Text = _ad.Ad.ChatStatus;
-                      ChatImage2.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, img, null));
+                      ChatImage2.SetImageDrawable(ResourcesCompat.GetDrawable(Resources, chatImageId, null));
                       OnlineLayout.LayoutDirection = LayoutDirection.Rtl;
                   }
                   TxtTitle.Text = _ad.Ad.Title;
@@ -266,7 +264,7 @@ namespace quavelix.Droid.Fragments
                       TxtCompanyDescription.Text = _ad.Store.Slogan;
                       if (_ad.Store.Logo != null)
                       {
-                          var img = new GetImageUrlQuery(_ad.Store.Logo)
+                          var logoUrl = new GetImageUrlQuery(_ad.Store.Logo)
                           {
                               Width = 200,
                               Height = 100
@@ -276,7 +274,7 @@ namespace quavelix.Droid.Fragments
                               // Cancelling any pending request first stops an earlier load from
                               // finishing later and overwriting this logo.
                               Picasso3Http.With(Activity).CancelRequest(imgCompanyLogo);
-                              Picasso3Http.With(Activity).Load(img).Error(Resource.Drawable.Button_Next).Resize(200, 100).Into(imgCompanyLogo);
+                              Picasso3Http.With(Activity).Load(logoUrl).Error(Resource.Drawable.Button_Next).Resize(200, 100).Into(imgCompanyLogo);
                           }
                           catch (Exception)
                           {
@@ -588,11 +586,11 @@ namespace quavelix.Droid.Fragments
 
             // ActionCall dials immediately, unlike ActionDial, which is why the permission check
             // above must pass first.
-            Android.Content.Intent pdfOpenintent = new Android.Content.Intent(Android.Content.Intent.ActionCall);
+            Android.Content.Intent callIntent = new Android.Content.Intent(Android.Content.Intent.ActionCall);
 
             Android.Net.Uri uri = Android.Net.Uri.Parse("tel:" + phone);
-            pdfOpenintent.SetData(uri);
-            var componentName = pdfOpenintent.ResolveActivity(Activity.PackageManager);
+            callIntent.SetData(uri);
+            var componentName = callIntent.ResolveActivity(Activity.PackageManager);
             if (componentName != null)
             {
                 // Because of ConfigureAwait(false) above, this method may be on a worker thread,
@@ -601,7 +599,7 @@ namespace quavelix.Droid.Fragments
                 {
                     try
                     {
-                        StartActivityForResult(pdfOpenintent, 0);
+                        StartActivityForResult(callIntent, 0);
                     }
                     catch (ActivityNotFoundException e)
                     {

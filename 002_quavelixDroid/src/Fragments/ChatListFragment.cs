@@ -211,9 +211,9 @@ namespace quavelix.Droid.Fragments
                 // Empty results show the no-result panel and hide the list; any items reverse
                 // that.
                 _ListViewAdapter.SetItems(StaticPersistance.Instance.ChatConversations.Result, true);
-                var hide = _ListViewAdapter.Count > 0;
-                ConversationListNoResult.Visibility = hide ? ViewStates.Gone : ViewStates.Visible;
-                ConversationListView.Visibility = hide ? ViewStates.Visible : ViewStates.Gone;
+                var hasItems = _ListViewAdapter.Count > 0;
+                ConversationListNoResult.Visibility = hasItems ? ViewStates.Gone : ViewStates.Visible;
+                ConversationListView.Visibility = hasItems ? ViewStates.Visible : ViewStates.Gone;
             });
 
             this.GetMain().HideProgress();

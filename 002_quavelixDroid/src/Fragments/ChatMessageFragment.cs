@@ -151,9 +151,9 @@ namespace quavelix.Droid.Fragments
                 {
                     try
                     {
-                        Android.Views.Animations.Animation a = new TopMarginAnimation(_chatDetailInfo, false);
-                        a.Duration = 200;
-                        _chatDetailInfo.StartAnimation(a);
+                        Android.Views.Animations.Animation animation = new TopMarginAnimation(_chatDetailInfo, false);
+                        animation.Duration = 200;
+                        _chatDetailInfo.StartAnimation(animation);
                     }
                     catch (Java.Lang.InterruptedException err)
                     {
@@ -171,9 +171,9 @@ namespace quavelix.Droid.Fragments
                     try
                     {
 
-                        Android.Views.Animations.Animation a = new TopMarginAnimation(_chatDetailInfo, true);
-                        a.Duration = 200;
-                        _chatDetailInfo.StartAnimation(a);
+                        Android.Views.Animations.Animation animation = new TopMarginAnimation(_chatDetailInfo, true);
+                        animation.Duration = 200;
+                        _chatDetailInfo.StartAnimation(animation);
                     }
                     catch (Java.Lang.InterruptedException err)
                     {
@@ -297,9 +297,6 @@ namespace quavelix.Droid.Fragments
                 var txtPrice = _chatDetailInfo.FindViewById<TextView>(Resource.Id.txtPrice);
                 var lytFromUserData = _chatDetailInfo.FindViewById<LinearLayout>(Resource.Id.lytFromUserData);
 
-                Android.Widget.RelativeLayout.LayoutParams llp = new Android.Widget.RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                llp.LeftMargin = 0; llp.TopMargin = 0;
-
                 chatMessageRoot.AddView(_chatDetailInfo);
 
                 txtPrice.Text = result.Data.AdPrice;
@@ -384,11 +381,11 @@ namespace quavelix.Droid.Fragments
                 // The status row shows only when there is both a status value and text for it.
                 // StatusVisited picks the visited icon, and every other status gets the
                 // non-visited one.
-                bool value = result.Data.StatusValue != ChatStatusType.Undefined && result.Data.StatusText != null;
-                additionalRootView.Visibility = value ? ViewStates.Visible : ViewStates.Gone;
+                bool hasStatus = result.Data.StatusValue != ChatStatusType.Undefined && result.Data.StatusText != null;
+                additionalRootView.Visibility = hasStatus ? ViewStates.Visible : ViewStates.Gone;
                 additionalRootView.SetBackgroundColor(Color.Transparent);
 
-                if (value)
+                if (hasStatus)
                 {
                     additionalTxtTitle.SetTextColor(new Android.Graphics.Color(ContextCompat.GetColor(Activity, Resource.Color.dot_dark_screen1)));
                     additionalTxtTitle.Text = result.Data.StatusText;
@@ -427,8 +424,8 @@ namespace quavelix.Droid.Fragments
             // Spacer header sized to adjustHeight. It keeps the first message clear of the chat
             // detail header, which BindChatDetails lays over the list root.
             View header = new View(Activity);
-            int Top = (int)Resources.GetDimension(Resource.Dimension.adjustHeight);
-            header.SetMinimumHeight(Top);
+            int headerHeight = (int)Resources.GetDimension(Resource.Dimension.adjustHeight);
+            header.SetMinimumHeight(headerHeight);
             ConversationListView.AddHeaderView(header);
 
             this._ListViewAdapter = new ChatMessagesViewAdapter(Activity);
@@ -584,9 +581,9 @@ namespace quavelix.Droid.Fragments
                     // paging window.
                     EarliestDate = this._ListViewAdapter.GetEarliestDate();
 
-                    var value = _ListViewAdapter.Count > 0;
-                    ConversationListNoResult.Visibility = value ? ViewStates.Gone : ViewStates.Visible;
-                    ConversationListView.Visibility = value ? ViewStates.Visible : ViewStates.Gone;
+                    var hasMessages = _ListViewAdapter.Count > 0;
+                    ConversationListNoResult.Visibility = hasMessages ? ViewStates.Gone : ViewStates.Visible;
+                    ConversationListView.Visibility = hasMessages ? ViewStates.Visible : ViewStates.Gone;
                 });
             }
 

@@ -320,11 +320,11 @@ namespace quavelix.Droid.Fragments
 				if (response.IsSuccessStatusCode)
 				{
 					var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-					var obj = JObject.Parse(responseString);
+					var userInfo = JObject.Parse(responseString);
 
-					var name = (string) obj["name"];
-					var email = (string) obj["email"];
-					var userId = (string) obj["id"];
+					var name = (string) userInfo["name"];
+					var email = (string) userInfo["email"];
+					var userId = (string) userInfo["id"];
 
 					var signUpResponse =
 						await new ExternalSignUpAccountCommand

@@ -94,9 +94,9 @@ namespace quavelix.Droid.Fragments
 
         public override void OnSaveInstanceState(Bundle outState)
         {
-            Parcel data = Parcel.Obtain();
-            data.WriteBundle(outState);
-            int bundleSize = data.DataSize();
+            Parcel parcel = Parcel.Obtain();
+            parcel.WriteBundle(outState);
+            int bundleSize = parcel.DataSize();
             // Only the size is recorded, as a Crashlytics key, when the saved state passes about
             // 400 KB. The bundle is still saved.
             if (bundleSize > 400000)
@@ -247,12 +247,11 @@ namespace quavelix.Droid.Fragments
                 });
                 return;
             }
-            var queryResult = await new AppIsSearchExistQuery
+            var result = await new AppIsSearchExistQuery
             {
                 Query = StaticPersistance.Instance.SearchListing
             }.Execute(error => this.ProceedValidations(error))
             .ConfigureAwait(false);
-            var result = queryResult;
             if (result.Success)
             {
                 // The static fields are written inside the UI callback, so they change on the UI
@@ -283,9 +282,8 @@ namespace quavelix.Droid.Fragments
             // so paging and refresh always use the latest filters.
             StaticPersistance.Instance.SearchListing.Prop = this.GetMain().CategoryFilterPropertiesAdapter?.GetProps();
             StaticPersistance.Instance.SearchListing.Page = _Page;
-            var queryResult = await StaticPersistance.Instance.SearchListing.Execute(error => this.ProceedValidations(error))
+            var result = await StaticPersistance.Instance.SearchListing.Execute(error => this.ProceedValidations(error))
                 .ConfigureAwait(false);
-            var result = queryResult;
             // This request's own page and items: a refresh or load-more started meanwhile changes
             // _Page and the shared query's Result.
             var resultPage = page + 1;
@@ -374,7 +372,7 @@ namespace quavelix.Droid.Fragments
 
         async Task SaveWatch()
         {
-            var watchId = await new AppSaveListingSearchCommand
+            var saveResult = await new AppSaveListingSearchCommand
             {
                 Query = StaticPersistance.Instance.SearchListing,
                 IsNew = true
@@ -382,9 +380,9 @@ namespace quavelix.Droid.Fragments
             .ConfigureAwait(false);
             // An unauthorized or failed result reverts the icon to unsaved. TooMany leaves the
             // state unchanged and only shows a toast.
-            if (watchId.Success && watchId.Data.Authorized)
+            if (saveResult.Success && saveResult.Data.Authorized)
             {
-                if (watchId.Data.TooMany)
+                if (saveResult.Data.TooMany)
                 {
                     Activity.ShowToast(Strings.Menu_Listing_SaveWatch_TooMany);
                     return;
@@ -393,7 +391,7 @@ namespace quavelix.Droid.Fragments
                 {
                     BtnSaveWatch.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.ic_saved_search_selected));
                 });
-                SearchSavedId = watchId.Data.WatchId;
+                SearchSavedId = saveResult.Data.WatchId;
                 SearchSaved = true;
             }
             else

@@ -270,11 +270,11 @@ namespace quavelix.Droid.Fragments
                 else
                 {
                     var lists = phones.Select(r => new DropDownExSelectListItem { Id = r, Value = r, Name = r }).ToList();
-                    var reportAdapter = new ArrayAdapter<string>(Context, Resource.Layout.simple_dropdown);
+                    var adapter = new ArrayAdapter<string>(Context, Resource.Layout.simple_dropdown);
                     // With several numbers the click is turned off and a touch listener opens a
                     // chooser dialog listing them instead.
                     BtnCall.Clickable = false;
-                    BtnCall.SetOnTouchListener(new SimpleTouchAdapter<DropDownExSelectListItem, string>(Activity, reportAdapter, lists, settings =>
+                    BtnCall.SetOnTouchListener(new SimpleTouchAdapter<DropDownExSelectListItem, string>(Activity, adapter, lists, settings =>
                     {
                         settings.DialogTitle = Strings.Fragment_AdDetail_Button_Call;
                         settings.IsSelectedNull = true;
@@ -300,9 +300,9 @@ namespace quavelix.Droid.Fragments
                 else
                 {
                     var lists = phones.Select(r => new DropDownExSelectListItem { Id = r, Value = r, Name = r }).ToList();
-                    var reportAdapter = new ArrayAdapter<string>(Context, Resource.Layout.simple_dropdown);
+                    var adapter = new ArrayAdapter<string>(Context, Resource.Layout.simple_dropdown);
                     BtnSms.Clickable = false;
-                    BtnSms.SetOnTouchListener(new SimpleTouchAdapter<DropDownExSelectListItem, string>(Activity, reportAdapter, lists, settings =>
+                    BtnSms.SetOnTouchListener(new SimpleTouchAdapter<DropDownExSelectListItem, string>(Activity, adapter, lists, settings =>
                     {
                         settings.DialogTitle = Strings.Fragment_AdDetail_Button_Sms;
                         settings.IsSelectedNull = true;
@@ -438,11 +438,11 @@ namespace quavelix.Droid.Fragments
                 }
             }
 
-            Intent pdfOpenintent = new Intent(Intent.ActionCall);
+            Intent callIntent = new Intent(Intent.ActionCall);
             Android.Net.Uri uri = Android.Net.Uri.Parse($"tel:{phone}");
-            pdfOpenintent.SetData(uri);
+            callIntent.SetData(uri);
 
-            var resolveActivity = pdfOpenintent.ResolveActivity(Activity.PackageManager);
+            var resolveActivity = callIntent.ResolveActivity(Activity.PackageManager);
             if (resolveActivity != null)
             {
                 // The permission awaits use ConfigureAwait(false), so starting the activity is
@@ -451,7 +451,7 @@ namespace quavelix.Droid.Fragments
                 {
                     try
                     {
-                        StartActivityForResult(pdfOpenintent, 0);
+                        StartActivityForResult(callIntent, 0);
                     }
                     catch (ActivityNotFoundException e)
                     {
@@ -490,9 +490,9 @@ namespace quavelix.Droid.Fragments
                     // Page 1 replaces the adapter contents; any later page is passed with false,
                     // so the adapter receives them as an addition.
                     _AdListViewAdapter.SetItems(result.Data.Items, _Page == 1);
-                    var itemCount = _AdListViewAdapter.Count > 0;
+                    var hasItems = _AdListViewAdapter.Count > 0;
                     // Hides the list when the adapter is empty after this page.
-                    AdsListView.Visibility = itemCount ? ViewStates.Visible : ViewStates.Gone;
+                    AdsListView.Visibility = hasItems ? ViewStates.Visible : ViewStates.Gone;
                     if (_Page == 1)
                         AdsListView.SetSelection(0);
                 });

@@ -166,8 +166,8 @@ namespace quavelix.Droid.Fragments
 
         private void _StoreClicked(int position)
         {
-            var ad = this.StoreListViewAdapter[position];
-            this.GetMain().GoToStoreDetails(ad.Login, ad.Name);
+            var store = this.StoreListViewAdapter[position];
+            this.GetMain().GoToStoreDetails(store.Login, store.Name);
         }
 
         public void OnRefresh()
