@@ -1465,61 +1465,61 @@ namespace quavelix.Droid.Fragments
         /// Each view is looked up once and then cached. Because the root view is reused, the cached
         /// references stay valid when the view is recreated.
         /// </summary>
-        public ScrollView ScrollView => _scrollView ?? (_scrollView = this.FindViewById<ScrollView>(2131296395));
+        public ScrollView ScrollView => _scrollView ?? (_scrollView = this.FindViewById<ScrollView>(Resource.Id.ScrollView));
 
-        public Spinner SpnCategory => _spnCategory ?? (_spnCategory = this.FindViewById<Spinner>(2131296406));
+        public Spinner SpnCategory => _spnCategory ?? (_spnCategory = this.FindViewById<Spinner>(Resource.Id.SpnCategory));
 
-        public EditText TxtUserName => _txtUserName ?? (_txtUserName = this.FindViewById<EditText>(2131296465));
+        public EditText TxtUserName => _txtUserName ?? (_txtUserName = this.FindViewById<EditText>(Resource.Id.TxtUserName));
 
-        public EditText TxtUserEmail => _txtUserEmail ?? (_txtUserEmail = this.FindViewById<EditText>(2131296464));
+        public EditText TxtUserEmail => _txtUserEmail ?? (_txtUserEmail = this.FindViewById<EditText>(Resource.Id.TxtUserEmail));
 
-        public EditText TxtUserPhone => _txtUserPhone ?? (_txtUserPhone = this.FindViewById<EditText>(2131296466));
+        public EditText TxtUserPhone => _txtUserPhone ?? (_txtUserPhone = this.FindViewById<EditText>(Resource.Id.TxtUserPhone));
 
-        public EditText TxtUserViber => _txtUserViber ?? (_txtUserViber = this.FindViewById<EditText>(2131296468));
+        public EditText TxtUserViber => _txtUserViber ?? (_txtUserViber = this.FindViewById<EditText>(Resource.Id.TxtUserViber));
 
-        public EditText TxtUserSkype => _txtUserSkype ?? (_txtUserSkype = this.FindViewById<EditText>(2131296467));
+        public EditText TxtUserSkype => _txtUserSkype ?? (_txtUserSkype = this.FindViewById<EditText>(Resource.Id.TxtUserSkype));
 
-        public EditText TxtUserWhatsApp => _txtUserWhatsApp ?? (_txtUserWhatsApp = this.FindViewById<EditText>(2131296469));
+        public EditText TxtUserWhatsApp => _txtUserWhatsApp ?? (_txtUserWhatsApp = this.FindViewById<EditText>(Resource.Id.TxtUserWhatsApp));
 
-        public CheckBox SwitchHidePhone => _switchHidePhone ?? (_switchHidePhone = this.FindViewById<CheckBox>(2131296417));
+        public CheckBox SwitchHidePhone => _switchHidePhone ?? (_switchHidePhone = this.FindViewById<CheckBox>(Resource.Id.SwitchHidePhone));
 
-        public Spinner SpnLocation => _spnLocation ?? (_spnLocation = this.FindViewById<Spinner>(2131296407));
+        public Spinner SpnLocation => _spnLocation ?? (_spnLocation = this.FindViewById<Spinner>(Resource.Id.SpnLocation));
 
-        public LinearLayout SpnTypeContainer => _spnTypeContainer ?? (_spnTypeContainer = this.FindViewById<LinearLayout>(2131296411));
+        public LinearLayout SpnTypeContainer => _spnTypeContainer ?? (_spnTypeContainer = this.FindViewById<LinearLayout>(Resource.Id.SpnTypeContainer));
 
-        public Spinner SpnType => _spnType ?? (_spnType = this.FindViewById<Spinner>(2131296410));
+        public Spinner SpnType => _spnType ?? (_spnType = this.FindViewById<Spinner>(Resource.Id.SpnType));
 
-        public LinearLayout VehicleAttributesContainer => _vehicleAttributesContainer ?? (_vehicleAttributesContainer = this.FindViewById<LinearLayout>(2131296479));
+        public LinearLayout VehicleAttributesContainer => _vehicleAttributesContainer ?? (_vehicleAttributesContainer = this.FindViewById<LinearLayout>(Resource.Id.VehicleAttributesContainer));
 
-        public Spinner VehicleMakeSpinner => _vehicleMakeSpinner ?? (_vehicleMakeSpinner = this.FindViewById<Spinner>(2131296482));
+        public Spinner VehicleMakeSpinner => _vehicleMakeSpinner ?? (_vehicleMakeSpinner = this.FindViewById<Spinner>(Resource.Id.VehicleMakeSpinner));
 
-        public LinearLayout VehicleModelSelectContainer => _vehicleModelSelectContainer ?? (_vehicleModelSelectContainer = this.FindViewById<LinearLayout>(2131296483));
+        public LinearLayout VehicleModelSelectContainer => _vehicleModelSelectContainer ?? (_vehicleModelSelectContainer = this.FindViewById<LinearLayout>(Resource.Id.VehicleModelSelectContainer));
 
-        public Spinner VehicleModelSpinner => _vehicleModelSpinner ?? (_vehicleModelSpinner = this.FindViewById<Spinner>(2131296484));
+        public Spinner VehicleModelSpinner => _vehicleModelSpinner ?? (_vehicleModelSpinner = this.FindViewById<Spinner>(Resource.Id.VehicleModelSpinner));
 
-        public AutoCompleteTextView VehicleModelText => _vehicleModelText ?? (_vehicleModelText = this.FindViewById<AutoCompleteTextView>(2131296485));
+        public AutoCompleteTextView VehicleModelText => _vehicleModelText ?? (_vehicleModelText = this.FindViewById<AutoCompleteTextView>(Resource.Id.VehicleModelText));
 
-        public LinearLayout colorBodyContainer => _colorBodyContainer ?? (_colorBodyContainer = this.FindViewById<LinearLayout>(2131296611));
+        public LinearLayout colorBodyContainer => _colorBodyContainer ?? (_colorBodyContainer = this.FindViewById<LinearLayout>(Resource.Id.colorBodyContainer));
 
-        public Spinner VehicleColorSpinner => _vehicleColorSpinner ?? (_vehicleColorSpinner = this.FindViewById<Spinner>(2131296481));
+        public Spinner VehicleColorSpinner => _vehicleColorSpinner ?? (_vehicleColorSpinner = this.FindViewById<Spinner>(Resource.Id.VehicleColorSpinner));
 
-        public Spinner VehicleBodySpinner => _vehicleBodySpinner ?? (_vehicleBodySpinner = this.FindViewById<Spinner>(2131296480));
+        public Spinner VehicleBodySpinner => _vehicleBodySpinner ?? (_vehicleBodySpinner = this.FindViewById<Spinner>(Resource.Id.VehicleBodySpinner));
 
-        public RecyclerView CategoryPropertiesRecyclerView => _categoryPropertiesRecyclerView ?? (_categoryPropertiesRecyclerView = this.FindViewById<RecyclerView>(2131296331));
+        public RecyclerView CategoryPropertiesRecyclerView => _categoryPropertiesRecyclerView ?? (_categoryPropertiesRecyclerView = this.FindViewById<RecyclerView>(Resource.Id.CategoryPropertiesRecyclerView));
 
-        public EditText TxtAdTitle => _txtAdTitle ?? (_txtAdTitle = this.FindViewById<EditText>(2131296428));
+        public EditText TxtAdTitle => _txtAdTitle ?? (_txtAdTitle = this.FindViewById<EditText>(Resource.Id.TxtAdTitle));
 
-        public EditText TxtAdDescription => _txtAdDescription ?? (_txtAdDescription = this.FindViewById<EditText>(2131296426));
+        public EditText TxtAdDescription => _txtAdDescription ?? (_txtAdDescription = this.FindViewById<EditText>(Resource.Id.TxtAdDescription));
 
-        public TableLayout priceContainer => _priceContainer ?? (_priceContainer = this.FindViewById<TableLayout>(2131296777));
+        public TableLayout priceContainer => _priceContainer ?? (_priceContainer = this.FindViewById<TableLayout>(Resource.Id.priceContainer));
 
-        public EditText TxtPriceValue => _txtPriceValue ?? (_txtPriceValue = this.FindViewById<EditText>(2131296452));
+        public EditText TxtPriceValue => _txtPriceValue ?? (_txtPriceValue = this.FindViewById<EditText>(Resource.Id.TxtPriceValue));
 
-        public LinearLayout currencyLayout => _currencyLayout ?? (_currencyLayout = this.FindViewById<LinearLayout>(2131296634));
+        public LinearLayout currencyLayout => _currencyLayout ?? (_currencyLayout = this.FindViewById<LinearLayout>(Resource.Id.currencyLayout));
 
-        public TableLayout tablePhotos => _tablePhotos ?? (_tablePhotos = this.FindViewById<TableLayout>(2131296865));
+        public TableLayout tablePhotos => _tablePhotos ?? (_tablePhotos = this.FindViewById<TableLayout>(Resource.Id.tablePhotos));
 
-        public Button BtnReview => _btnReview ?? (_btnReview = this.FindViewById<Button>(2131296310));
+        public Button BtnReview => _btnReview ?? (_btnReview = this.FindViewById<Button>(Resource.Id.BtnReview));
 
         #endregion
     }

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android's resource build step (the task that makes Resource.designer.cs): gives Debian's aapt
-// lower-cased copies of the app's Resources, runs it to make R.java (honouring values/public.xml), and turns R.java into
+// lower-cased copies of the app's Resources, runs it to make R.java, and turns R.java into
 // the C# class {Namespace}.Resource with nested Layout, Id, Drawable, Color, Dimension, String, Style, Menu, Animation...
 // of public const ints, file-based names given back their original case. Compiled by MSBuild's RoslynCodeTaskFactory
 // (see AndroidResources.targets); not part of the stand-in assembly.
