@@ -222,12 +222,12 @@ namespace quavelix.Droid.Fragments
                 };
                 btnCurrency.SetText(currency.Display, TextView.BufferType.Normal);
                 btnCurrency.SetTextSize(ComplexUnitType.Sp, 14);
-                var backColor = (int)ContextCompat.GetColor(context, 
+                var backColor = ContextCompat.GetColor(context, 
                     StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency == currency.Currency 
                     ? Resource.Color.light_green 
                     : Resource.Color.grey);
                 btnCurrency.SetBackgroundColor(new Color(backColor));
-                var textColor = (int)ContextCompat.GetColor(context, Resource.Color.light_grey);
+                var textColor = ContextCompat.GetColor(context, Resource.Color.light_grey);
                 btnCurrency.SetTextColor(new Color(textColor));
                 // Ids are (index + 1) * 1001, so the first button gets 1001 and the third gets
                 // 3003. The ids are kept in currencyButtons so that a click can find every sibling
@@ -246,7 +246,7 @@ namespace quavelix.Droid.Fragments
                     foreach (var btnId in currencyButtons)
                     {
                         var btn = View.FindViewById<Button>(btnId);
-                        backColor = (int)ContextCompat.GetColor(context,
+                        backColor = ContextCompat.GetColor(context,
                             btn.Id == btnCurrency.Id
                             ? Resource.Color.light_green 
                             : Resource.Color.grey);
@@ -258,7 +258,7 @@ namespace quavelix.Droid.Fragments
                 // nothing to choose.
                 if (currencies.Count == 1 || StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency == currencyCode)
                 {
-                    backColor = (int)ContextCompat.GetColor(context, Resource.Color.light_green);
+                    backColor = ContextCompat.GetColor(context, Resource.Color.light_green);
                     btnCurrency.SetBackgroundColor(new Color(backColor));
                     StaticPersistance.Instance.CreateAd.ChangeAdPriceCmd.Currency = currencyCode;
                 }
@@ -292,7 +292,7 @@ namespace quavelix.Droid.Fragments
                    settings.OnSelect = item =>
                    {                       
                        StaticPersistance.Instance.CreateAd.ChangeAdCategoryCmd.CategoryId = item.Id;
-                       // A new category resets the type to None. Until LoadTypes picks a type,
+                       // A new category resets the type to All (no type). Until LoadTypes picks a type,
                        // _LoadNewCategoryProperties does nothing.
                        StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = AdCategoryType.All;
 
@@ -305,7 +305,7 @@ namespace quavelix.Droid.Fragments
 
                        // Id 0 is the top-level choice. It hides the type picker and clears the
                        // vehicle fields. The properties are then emptied, because the type is
-                       // None.
+                       // All.
                        if (item.Id != 0)
                        {
                            SpnTypeContainer.Visibility = ViewStates.Visible;
@@ -392,7 +392,7 @@ namespace quavelix.Droid.Fragments
                 _AdCategoryTypes = response.Data.Types
                         .Select(r => new EnumNameModel<AdCategoryType>() { Id = r, Name = r.ToResourceString() })
                         .ToList();
-                // The first type returned is preselected. An empty list gives None.
+                // The first type returned is preselected. An empty list gives All.
                 StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = (_AdCategoryTypes.FirstOrDefault()?.Id).GetValueOrDefault(AdCategoryType.All);
                 this.RunOnUi(() =>
                 {
@@ -416,7 +416,7 @@ namespace quavelix.Droid.Fragments
                               settings.Selected = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum;
                               settings.OnSelect = (adType) =>
                               {
-                                  // Clearing the selection sets the type back to None, which hides
+                                  // Clearing the selection sets the type back to All, which hides
                                   // the vehicle fields and empties the properties.
                                   StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum = adType?.Id ?? AdCategoryType.All;
 
@@ -461,8 +461,8 @@ namespace quavelix.Droid.Fragments
                         { Gravity = GravityFlags.CenterHorizontal };
                         tablePhotos.AddView(row);
                     }
-                    var img = new LinearLayout(base.Activity);
-                    img.LayoutParameters = new TableRow.LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 1f)
+                    var frame = new LinearLayout(base.Activity);
+                    frame.LayoutParameters = new TableRow.LayoutParams(0, ViewGroup.LayoutParams.MatchParent, 1f)
                         {
                             LeftMargin = (int)Resources.GetDimension(Resource.Dimension.ultra_small_padding),
                             RightMargin = (int)Resources.GetDimension(Resource.Dimension.ultra_small_padding),
@@ -470,7 +470,7 @@ namespace quavelix.Droid.Fragments
                             BottomMargin = (int)Resources.GetDimension(Resource.Dimension.ultra_small_padding)
                         };
 
-                    row.AddView(img);
+                    row.AddView(frame);
 
                     var image = new ImageView(base.Activity);
                     image.LayoutParameters = new LinearLayout.LayoutParams(
@@ -484,7 +484,7 @@ namespace quavelix.Droid.Fragments
                     // Each slot's ImageView gets id 1005 * (i + 1): the first slot is 1005 and the
                     // twelfth is 12060. Later handlers find the slot again by this id.
                     var imageId = image.Id = 1005 * (i + 1);
-                    img.AddView(image);
+                    frame.AddView(image);
                     // After every third slot the row is cleared, so the next slot starts a new
                     // TableRow. Twelve slots make four rows of three.
                     if ((i + 1) % 3 == 0) row = null;
@@ -527,13 +527,13 @@ namespace quavelix.Droid.Fragments
                                     })
                                 .ToList();
 
-                        var regAdapter = new ArrayAdapter<IconText>(base.Activity,
+                        var adapter = new ArrayAdapter<IconText>(base.Activity,
                             Resource.Layout.support_simple_spinner_dropdown_item);
 
                             image.Clickable = false;
                             image.SetOnTouchListener(new SimpleEnumValueTouchAdapter<ImageAction>(
                                 Activity,
-                                regAdapter,
+                                adapter,
                                 items,
                                 settings =>
                                 {
@@ -546,10 +546,10 @@ namespace quavelix.Droid.Fragments
                                         if (action.Id == ImageAction.SetPrimary)
                                         {
                                             var imageViews = EnumerateImageViews();
-                                            foreach (var imagev in imageViews)
+                                            foreach (var item in imageViews)
                                             {
-                                                imagev.EnablePaddings(false);
-                                                imagev.SetPrimary(false);
+                                                item.EnablePaddings(false);
+                                                item.SetPrimary(false);
                                             }
 
                                             image.EnablePaddings(true);
@@ -610,7 +610,7 @@ namespace quavelix.Droid.Fragments
                         })
                     .ToList();
 
-            var regAdapter = new ArrayAdapter<IconText>(base.Activity,
+            var adapter = new ArrayAdapter<IconText>(base.Activity,
                 Resource.Layout.support_simple_spinner_dropdown_item);
             // Empty slots show the no_photo image and a dialog to take a photo or pick one from
             // the gallery.
@@ -618,7 +618,7 @@ namespace quavelix.Droid.Fragments
             image.Clickable = false;
             image.SetOnTouchListener(new SimpleEnumValueTouchAdapter<ImageTakeOrPickAction>(
                 Activity,
-                regAdapter,
+                adapter,
                 items,
                 settings =>
                 {
@@ -703,13 +703,13 @@ namespace quavelix.Droid.Fragments
                             })
                             .ToList();
 
-                    var regAdapter = new ArrayAdapter<IconText>(base.Activity,
+                    var adapter = new ArrayAdapter<IconText>(base.Activity,
                         Resource.Layout.support_simple_spinner_dropdown_item);
 
                     image.Clickable = false;
                     image.SetOnTouchListener(new SimpleEnumValueTouchAdapter<ImageAction>(
                         Activity,
-                        regAdapter,
+                        adapter,
                         items,
                         settings =>
                         {
@@ -720,10 +720,10 @@ namespace quavelix.Droid.Fragments
                                 if (action.Id == ImageAction.SetPrimary)
                                 {
                                     var imageViews = EnumerateImageViews();
-                                    foreach (var imagev in imageViews)
+                                    foreach (var item in imageViews)
                                     {
-                                        imagev.EnablePaddings(false);
-                                        imagev.SetPrimary(false);
+                                        item.EnablePaddings(false);
+                                        item.SetPrimary(false);
                                     }
 
                                     image.EnablePaddings(true);
@@ -833,13 +833,13 @@ namespace quavelix.Droid.Fragments
                             })
                             .ToList();
 
-                    var regAdapter = new ArrayAdapter<IconText>(base.Activity,
+                    var adapter = new ArrayAdapter<IconText>(base.Activity,
                         Resource.Layout.support_simple_spinner_dropdown_item);
 
                     image.Clickable = false;
                     image.SetOnTouchListener(new SimpleEnumValueTouchAdapter<ImageAction>(
                         Activity,
-                        regAdapter,
+                        adapter,
                         items,
                         settings =>
                         {
@@ -849,10 +849,10 @@ namespace quavelix.Droid.Fragments
                                 if(action.Id == ImageAction.SetPrimary)
                                 {
                                     var imageViews = EnumerateImageViews();
-                                    foreach (var imagev in imageViews)
+                                    foreach (var item in imageViews)
                                     {
-                                        imagev.EnablePaddings(false);
-                                        imagev.SetPrimary(false);
+                                        item.EnablePaddings(false);
+                                        item.SetPrimary(false);
                                     }
 
                                     image.EnablePaddings(true);
@@ -940,35 +940,35 @@ namespace quavelix.Droid.Fragments
         {
             var imagesToUpload = new List<MediaInput>();
 
-            foreach (var imageView in EnumerateImages())
+            foreach (var image in EnumerateImages())
             {                
-                var result = new MediaInput { IsPrimary = imageView.IsPrimary };
-                if (imageView.Data != null)
+                var result = new MediaInput { IsPrimary = image.IsPrimary };
+                if (image.Data != null)
                 {
                     var errorMsg = "";
-                    var fresult = await new UploadFileCommand { Blob = imageView.Data }.Execute(error =>
+                    var uploadResult = await new UploadFileCommand { Blob = image.Data }.Execute(error =>
                     {
                         errorMsg = error.Message;
                     }).ConfigureAwait(false);
 
                     // A failed or empty upload shows a toast and throws. This stops the whole
                     // submission before the ad command is sent.
-                    if (fresult == null || fresult.files.Count == 0)
+                    if (uploadResult == null || uploadResult.files.Count == 0)
                     {
                         // The thrown message adds the callback's error text and the server error
                         // code to the toast text.
-                        var message = $"{Strings.Error_UploadImage}, Msg: {errorMsg}, code: {fresult?.error}";
+                        var message = $"{Strings.Error_UploadImage}, Msg: {errorMsg}, code: {uploadResult?.error}";
                         Activity.ShowToast(Strings.Error_UploadImage);
                         // The throw skips the end of _Review, so the submitting progress is hidden here.
                         this.GetMain().HideProgress();
                         throw new Exception(message);
                     }
 
-                    result.Title = fresult.files[0].name;
+                    result.Title = uploadResult.files[0].name;
                 }
-                else if (imageView.Guid != null)
+                else if (image.Guid != null)
                 {
-                    result.Title = imageView.Guid;
+                    result.Title = image.Guid;
                 }
                 else continue;
 
@@ -1118,7 +1118,7 @@ namespace quavelix.Droid.Fragments
 
         private void DisplayError(InsertAdFragment fragment, string message)
         {
-            this.RunOnUi((Action)(() => {
+            this.RunOnUi(() => {
 
                 if (Activity.IsFinishing) return;
 
@@ -1143,7 +1143,7 @@ namespace quavelix.Droid.Fragments
                     Crashlytics.Crashlytics.SetString("InsertAdFragment-DisplayError issue", exc.Message.ToString());
                 }
 
-            }));
+            });
         }
 
         private void OnCreateError(object sender, Data.Base.HttpMessageBase.ResponseError e)
@@ -1164,8 +1164,8 @@ namespace quavelix.Droid.Fragments
             
             this.RunOnUi(() =>
             {
-                var spnAdsType = e.ModelStates.FirstOrDefault(attribute => attribute.Name == "ChangeAdCategoryCmd.CategoryId");
-                if (spnAdsType != null)
+                var categoryError = e.ModelStates.FirstOrDefault(attribute => attribute.Name == "ChangeAdCategoryCmd.CategoryId");
+                if (categoryError != null)
                 {
                     // Spinner errors can only be shown when the selected view is a TextView.
                     // Otherwise the error is skipped and the spinner is not used as a scroll
@@ -1173,7 +1173,7 @@ namespace quavelix.Droid.Fragments
                     var textView = SpnCategory.SelectedView as TextView;
                     if (textView != null)
                     {
-                        textView.Error = spnAdsType.ErrorMessage;
+                        textView.Error = categoryError.ErrorMessage;
                         elementToPutFocusOn = SpnCategory;
                     }
                 }
@@ -1407,7 +1407,7 @@ namespace quavelix.Droid.Fragments
         private void _LoadNewCategoryProperties()
         {
             var categoryType = StaticPersistance.Instance.CreateAd.ChangeAdPropertiesCmd.TypeEnum;
-            // When the type is None, the properties list is emptied, so no properties of an
+            // When the type is All, the properties list is emptied, so no properties of an
             // earlier category stay on the form.
             if (categoryType == AdCategoryType.All)
             {

@@ -281,14 +281,14 @@ namespace quavelix.Droid.Fragments
 
             // ACTION_CALL places the call without going through the dialer, which is why the phone
             // permission is needed first.
-            var pdfOpenintent = new Android.Content.Intent("android.intent.action.CALL");
+            var callIntent = new Android.Content.Intent(Android.Content.Intent.ActionCall);
             var uri = Android.Net.Uri.Parse("tel:" + Phone);
-            pdfOpenintent.SetData(uri);
+            callIntent.SetData(uri);
             // Checks that some app can take the call intent; otherwise the user sees the error
             // with the number so it can be dialled by hand.
-            var activity = pdfOpenintent.ResolveActivity(Activity.PackageManager);
+            var componentName = callIntent.ResolveActivity(Activity.PackageManager);
 
-            if (activity != null)
+            if (componentName != null)
             {
                 this.RunOnUi(() =>
                 {
@@ -296,7 +296,7 @@ namespace quavelix.Droid.Fragments
                     // the activity can still throw.
                     try
                     {
-                        StartActivityForResult(pdfOpenintent, 0);
+                        StartActivityForResult(callIntent, 0);
                     }
                     catch (Android.Content.ActivityNotFoundException e)
                     {

@@ -183,7 +183,6 @@ namespace quavelix.Droid.Fragments
             var list = new Repository<Currencies>().GetAll();
             // Counts added buttons only, not the currencies that were looked at.
             var i = 0;
-            var currenciesIds = new int[list.Count];
 
             foreach (var currency in list)
             {
@@ -214,8 +213,6 @@ namespace quavelix.Droid.Fragments
                 // Ids are spaced by 1001, so the first added button gets 1001 and the second 2002.
                 button.Id = (i + 1) * 1001;
 
-                currenciesIds[i] = button.Id;
-               
                 // OnCreateError finds this button through the tag to attach a currency validation
                 // error.
                 button.Tag = "currency";
@@ -849,7 +846,7 @@ namespace quavelix.Droid.Fragments
 
         /// <summary>
         /// Copies the form back into the shared command, uploads the photos, then executes the
-        /// renewal. On success it goes to review with the RenewAd payment reason.
+        /// renewal. On success it goes to review with the Renew payment reason.
         /// </summary>
         private async Task _RenewReview()
         {
@@ -1059,11 +1056,11 @@ namespace quavelix.Droid.Fragments
 				{
                     // Uses the tag set in BindCurrencies. With no currency button this is null,
                     // and nothing is marked.
-                    var error = currencyLayout.FindViewWithTag("currency");
+                    var currencyView = currencyLayout.FindViewWithTag("currency");
 
-                    if (error is Button currencyButton) currencyButton.Error = currencyError.ErrorMessage;
+                    if (currencyView is Button currencyButton) currencyButton.Error = currencyError.ErrorMessage;
 
-					if (elementToPutFocusOn == null) elementToPutFocusOn = error;
+					if (elementToPutFocusOn == null) elementToPutFocusOn = currencyView;
 				}
 
 				if (elementToPutFocusOn != null)

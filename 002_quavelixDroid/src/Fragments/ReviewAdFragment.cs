@@ -72,7 +72,7 @@ namespace quavelix.Droid.Fragments
             // container each time.
             if (_rootView == null)
             {
-                var root = base.OnCreateView(inflater, container, savedInstanceState);
+                base.OnCreateView(inflater, container, savedInstanceState);
                 _rootView = inflater.Inflate(Resource.Layout.Fragment_ReviewAd, null);
                 isFirstLoad = true;
             }
@@ -115,8 +115,6 @@ namespace quavelix.Droid.Fragments
                 this.AdOptionGallery.Checked = this.AdOptionGallery.Visibility == ViewStates.Visible && args.IsChecked;
             };
 
-            var layoutManager = new WrapLayoutManager(Activity);
-            layoutManager.SetChildSize(200);
             this.BtnPaymentSelect.Click += (o, args) => this._SelectPayment();                        
         }
 
@@ -453,7 +451,7 @@ namespace quavelix.Droid.Fragments
 
             if (!_isUserHasCards)
             {
-                // With no saved cards, the card page is opened with ReviewAd as the return target
+                // With no saved cards, the card page is opened with PayAd as the return target
                 // and this ad's id.
                 this.GetMain().GotoSavedCardPage(RedirectPage.PayAd,null, AdId);
             }

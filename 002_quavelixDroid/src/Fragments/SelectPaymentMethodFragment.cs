@@ -38,7 +38,7 @@ namespace quavelix.Droid.Fragments
     /// </summary>
     public class SelectPaymentMethodFragment : BaseFragment
     {
-        private const string PaymentOprtionsKey = "InvoicePaymentOptions";
+        private const string PaymentOptionsKey = "InvoicePaymentOptions";
         private const string GothamFont = "GothamPro.ttf";
 
         private VipItemModel _vipItemModel;
@@ -96,7 +96,6 @@ namespace quavelix.Droid.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            AssetManager mgr = Activity.Assets;
             // After the system recreates the fragment through the parameterless constructor, the
             // plan is read back from the saved state.
             if (savedInstanceState != null)
@@ -111,7 +110,6 @@ namespace quavelix.Droid.Fragments
 
         void BindView()
         {
-            _radioGroup = new RadioGroup(Context);
             _pricetopaylabel = _rootView.FindViewById<TextView>(Resource.Id.pricetopaylabel);
             _pricetopay = _rootView.FindViewById<TextView>(Resource.Id.pricetopay);
             _radioGroup = _rootView.FindViewById<RadioGroup>(Resource.Id.pay_method_radio_group);
@@ -256,7 +254,7 @@ namespace quavelix.Droid.Fragments
             // using it.
             resultPayments = await new GetPaymentOptionsQuery
             {
-                OptionsName = PaymentOprtionsKey
+                OptionsName = PaymentOptionsKey
             }.Execute();
 
             var defaultCurrency = await new GetDefaultCurrency().Execute();
@@ -278,14 +276,14 @@ namespace quavelix.Droid.Fragments
                 _isUserHasCards = userCards.Data.Count > 0;
             }
 
-            var getUserDefaultCard = await new GetDefaultCardByAdvertiserIdQuery
+            var defaultCardResult = await new GetDefaultCardByAdvertiserIdQuery
             {
                 CurrentAdvertiserId = CymerioSettings.AdvertiserId
             }.Execute();
 
-            if (getUserDefaultCard.Success)
+            if (defaultCardResult.Success)
             {
-                _defaultCard = getUserDefaultCard.Data;
+                _defaultCard = defaultCardResult.Data;
             }
         }
 
@@ -293,24 +291,24 @@ namespace quavelix.Droid.Fragments
         {
             if (resultPayments.Success && resultPayments.Data.Count > 0)
             {
-                foreach (var pymt in resultPayments.Data)
+                foreach (var paymentType in resultPayments.Data)
                 {
                     RadioButton radioButton = new RadioButton(Context);
                     radioButton.SetButtonDrawable(Resource.Drawable.radiobutton);
                     radioButton.SetTypeface(typeFace, TypefaceStyle.Normal);
-                    radioButton.Id = (int)pymt;
+                    radioButton.Id = (int)paymentType;
                     // Drops the first 14 characters of the stored card number to show only its
                     // tail; a number of 14 characters or fewer leaves nothing.
                     var cardNumber = _defaultCard?.Number?.Remove(0,Math.Min(14, _defaultCard.Number.Length)) ?? string.Empty;
                     // The saved-card label with the card tail is used only for a logged-in user
                     // with a default card; any other case shows the enum's resource text.
-                    if(pymt == AdPaymentType.SavedCard && CymerioSettings.IsLoggedIn && !string.IsNullOrEmpty(cardNumber))
+                    if(paymentType == AdPaymentType.SavedCard && CymerioSettings.IsLoggedIn && !string.IsNullOrEmpty(cardNumber))
                     {
                         radioButton.Text = $"{Strings.SavedCardToPay} {cardNumber}";
                     }
                     else
                     {
-                        radioButton.Text = pymt.ToResourceString();
+                        radioButton.Text = paymentType.ToResourceString();
                     }
 
                     // Buttons are added on the UI thread because this can run after an await.
