@@ -11,7 +11,7 @@ namespace quavelix.Data.Queries
         public string Execute()
         {
             // This returns null when the CountryCode setting row is missing.
-            return new Repository<SystemSettings>().Find(r => r.Name == "CountryCode")?.Value;
+            return new Repository<SystemSettings>().Find(r => r.Name == GetSystemSettingQuery.CountryCode)?.Value;
         }
     }
 }

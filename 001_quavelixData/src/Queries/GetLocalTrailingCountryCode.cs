@@ -11,7 +11,7 @@ namespace quavelix.Data.Queries
         public string Execute()
         {
             // This returns null when the TrailingCountryCode setting is missing.
-            return new Repository<SystemSettings>().Find(r => r.Name == "TrailingCountryCode")?.Value;
+            return new Repository<SystemSettings>().Find(r => r.Name == GetSystemSettingQuery.TrailingCountryCode)?.Value;
         }
     }
 }
