@@ -773,7 +773,7 @@ namespace quavelix.Droid.Fragments
 
             var adCarFaxSetting = Task.Run(async () => await new GetSystemSettingQuery
             {
-                Name = "IsCarfaxEnabled"
+                Name = GetSystemSettingQuery.CarfaxEnabled
             }.Execute().ConfigureAwait(false)).Result;
 
             bool isCarfaxEnabled = false;

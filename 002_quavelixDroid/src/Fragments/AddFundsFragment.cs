@@ -295,7 +295,7 @@ namespace quavelix.Droid.Fragments
             if (_recurentAddFundsInfoQuery.Success)
                 _recurentAddFundsInfo = _recurentAddFundsInfoQuery.Data;
 
-            var isEnabledAutoRepayVipResult = await new GetSystemSettingQuery { Name = "IsEnabledAutoRepayVip" }.Execute();
+            var isEnabledAutoRepayVipResult = await new GetSystemSettingQuery { Name = GetSystemSettingQuery.IsEnabledAutoRepayVip }.Execute();
             if (isEnabledAutoRepayVipResult.Success)
             {
                 // A missing or non-boolean setting value leaves auto top-up disabled.

@@ -91,7 +91,7 @@ namespace quavelix.Droid.Fragments
             {
                 ResultData<string> result = await new GetSystemSettingQuery()
                 {
-                    Name = "IsCarfaxEnabled"
+                    Name = GetSystemSettingQuery.CarfaxEnabled
                 }.Execute().ConfigureAwait(false);
 
                 if (result.Success)

@@ -144,7 +144,7 @@ namespace quavelix.Droid.Fragments
             // flag and redraws its rows; when the query fails the flag stays false.
             TaskExt.RunSafe(async () =>
             {
-                var result = await new GetSystemSettingQuery() { Name = "IsCarfaxEnabled" }.Execute().ConfigureAwait(false);
+                var result = await new GetSystemSettingQuery() { Name = GetSystemSettingQuery.CarfaxEnabled }.Execute().ConfigureAwait(false);
                 if (result.Success)
                 {
                     isCarfaxEnabled = Convert.ToBoolean(result.Data);

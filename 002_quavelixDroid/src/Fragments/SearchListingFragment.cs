@@ -157,7 +157,7 @@ namespace quavelix.Droid.Fragments
             {
                 var result = await new GetSystemSettingQuery
                 {
-                    Name = "IsCarfaxEnabled"
+                    Name = GetSystemSettingQuery.CarfaxEnabled
                 }.Execute().ConfigureAwait(false);
                 if (result.Success)
                 {
