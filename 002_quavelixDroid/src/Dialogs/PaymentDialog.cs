@@ -74,9 +74,7 @@ namespace quavelix.Droid.Dialogs
             // The views must be bound before Create. The buttons are added later, once the options
             // arrive in the background.
             BindView();
-            var alertDialog = builder.Create();
-
-            return alertDialog;
+            return builder.Create();
         }
 
         private void BindView()
@@ -149,10 +147,10 @@ namespace quavelix.Droid.Dialogs
                         }
 
 
-                        var _context = Activity;
+                        var context = Activity;
                         if (rowOfButtons == null)
                         {
-                            rowOfButtons = new TableRow(_context);
+                            rowOfButtons = new TableRow(context);
                             rowOfButtons.LayoutParameters = new TableRow.LayoutParams(
                                 ViewGroup.LayoutParams.MatchParent,
                                 ViewGroup.LayoutParams.WrapContent)
@@ -160,7 +158,7 @@ namespace quavelix.Droid.Dialogs
                             _buttonsTable.AddView(rowOfButtons);
                         }
 
-                        var singleButton = new LinearLayout(_context);
+                        var singleButton = new LinearLayout(context);
                         singleButton.Orientation = Orientation.Vertical;
                         // Cells in the left column get 10px of right padding to keep them apart
                         // from the right column.
@@ -173,15 +171,15 @@ namespace quavelix.Droid.Dialogs
                             singleButton.SetPadding(0, 35, 0, 0);
                         }
 
-                        var buttonIcon = new ImageView(_context);
+                        var buttonIcon = new ImageView(context);
                         buttonIcon.Clickable = false;
                         buttonIcon.Focusable = false;
                         // Icons are square, with a side of half the table width minus 10.
                         buttonIcon.LayoutParameters = new LinearLayout.LayoutParams(_buttonsTable.Width / 2 - 10, _buttonsTable.Width / 2 - 10);
                         buttonIcon.SetScaleType(ImageView.ScaleType.CenterInside);
-                        var textColor = ContextCompat.GetColor(_context, Resource.Color.text_black);
+                        var textColor = ContextCompat.GetColor(context, Resource.Color.text_black);
 
-                        var buttonText = new TextView(_context);
+                        var buttonText = new TextView(context);
                         buttonText.SetTextColor(new Android.Graphics.Color(textColor));
                         var text = pType.ToResourceString();
 

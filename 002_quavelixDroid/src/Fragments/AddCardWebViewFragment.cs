@@ -38,12 +38,12 @@ namespace quavelix.Droid.Fragments
 
         private void BindView()
         {
-            BankWebViewFragment bankWebViewFragment = new BankWebViewFragment();
+            BankWebViewClient bankWebViewClient = new BankWebViewClient();
 
             LocalAddCardWebView = view.FindViewById<Android.Webkit.WebView>(Resource.Id.add_card_webview);
 
 
-            LocalAddCardWebView.SetWebViewClient(bankWebViewFragment);
+            LocalAddCardWebView.SetWebViewClient(bankWebViewClient);
             LocalAddCardWebView.Settings.JavaScriptEnabled = true;
 
             try

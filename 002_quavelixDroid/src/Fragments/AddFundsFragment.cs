@@ -145,7 +145,7 @@ namespace quavelix.Droid.Fragments
                 _autoreloadLabel.Text = Strings.Reccurect_AutoReloadAccount;
                 _balanceFallsBelowLabel.Text = Strings.Reccuring_BalanceFallsBelow;
                 _cardinfoLabel.Text = Strings.SavedCardToPay;
-                SetCardSpinnertAdapter(ref _selectReccurentCardDropDown, _cardsList);
+                SetCardSpinnerAdapter(_selectReccurentCardDropDown, _cardsList);
                 _gopaymentsbtn.Text = Strings.FundsAccount_PaymentsList;
                 _userAmountLabel.Text = Strings.FragmentUserAmount;
                 _enterAmountText.Hint = Strings.FundsPage_InvoiceAmount;
@@ -200,8 +200,8 @@ namespace quavelix.Droid.Fragments
 
             // If parsing fails the value becomes 0, which is sent as is. Server-side validation
             // errors come back through ProceedValidations.
-            float.TryParse(_autoroloadEdit.Text, out var autoroloadEdit);
-            float.TryParse(_balanceFallsBelowEdit.Text, out var balanceFallsBelowEdit);
+            float.TryParse(_autoroloadEdit.Text, out var autoReloadAmount);
+            float.TryParse(_balanceFallsBelowEdit.Text, out var minimalBalance);
 
             // The card id is the spinner's SelectedItemId, so it comes from whatever id
             // CardSpinnerAdaper reports for the row.
@@ -210,8 +210,8 @@ namespace quavelix.Droid.Fragments
                 {
                     AdvertiserId = Convert.ToInt32(PazarSettings.AdvertiserId),
                     IsSwitchOnAutoAddFundsEnabled = _switchOnAutoPayCheckBoxValue.Checked,
-                    AutoAddFundsAmount = autoroloadEdit,
-                    AutoAddFundsMinimalBalance = balanceFallsBelowEdit,
+                    AutoAddFundsAmount = autoReloadAmount,
+                    AutoAddFundsMinimalBalance = minimalBalance,
                     AutoAddFundsCardId = _selectReccurentCardDropDown.SelectedItemId
                 };
 
@@ -226,7 +226,7 @@ namespace quavelix.Droid.Fragments
             }
         }
 
-        private void SetCardSpinnertAdapter(ref Spinner spinner, List<CardViewModel> data)
+        private void SetCardSpinnerAdapter(Spinner spinner, List<CardViewModel> data)
         {
             adapter = new CardSpinnerAdaper(Activity, data);
             spinner.Adapter = adapter;
@@ -291,9 +291,9 @@ namespace quavelix.Droid.Fragments
             if (defaultCurrencyResponse.Success)
                 _defaultCurrency = defaultCurrencyResponse.Data;
 
-            var _recurentAddFundsInfoQuery = await new GetRecurentAddFundsInfoQuery { AdvertiserId = PazarSettings.AdvertiserId }.Execute();
-            if (_recurentAddFundsInfoQuery.Success)
-                _recurentAddFundsInfo = _recurentAddFundsInfoQuery.Data;
+            var recurentAddFundsInfoResult = await new GetRecurentAddFundsInfoQuery { AdvertiserId = PazarSettings.AdvertiserId }.Execute();
+            if (recurentAddFundsInfoResult.Success)
+                _recurentAddFundsInfo = recurentAddFundsInfoResult.Data;
 
             var isEnabledAutoRepayVipResult = await new GetSystemSettingQuery { Name = GetSystemSettingQuery.IsEnabledAutoRepayVip }.Execute();
             if (isEnabledAutoRepayVipResult.Success)

@@ -8,9 +8,9 @@ namespace quavelix.Droid.Fragments
     /// <summary>
     /// WebView client for bank payment pages. OnPageFinished only passes through to the base class.
     /// </summary>
-    public class BankWebViewFragment : WebViewClient
+    public class BankWebViewClient : WebViewClient
     {
-        public BankWebViewFragment()
+        public BankWebViewClient()
         {
         }
 

@@ -74,8 +74,7 @@ namespace quavelix.Droid.Fragments
             // WebView and reloads the payment page; the old WebView is dropped so LocalWebView
             // finds the new one.
             _localWebView = null;
-            var view = inflater.Inflate(Resource.Layout.Fragment_CardPayment, null);
-            return view;
+            return inflater.Inflate(Resource.Layout.Fragment_CardPayment, null);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

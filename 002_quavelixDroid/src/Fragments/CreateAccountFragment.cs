@@ -110,12 +110,12 @@ namespace quavelix.Droid.Fragments
             // navigation below goes through RunOnUi.
             ResultData<string> result = await req.Execute
             (
-                new Action<HttpMessageBase.ResponseError>(error =>
+                error =>
                 {
                     // Server validation errors are shown next to the matching fields instead of as
                     // a general message.
                     this.ProceedValidations(error);
-                })
+                }
             ).ConfigureAwait(false);
 
             // Progress is hidden on both success and failure, so the form stays usable after a

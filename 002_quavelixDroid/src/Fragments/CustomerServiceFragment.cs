@@ -30,8 +30,7 @@ namespace quavelix.Droid.Fragments
         {
             // Inflates with no parent, so layout params from the root element are not applied
             // against the container.
-            var view = inflater.Inflate(Resource.Layout.CustomerService, null);
-            return view;
+            return inflater.Inflate(Resource.Layout.CustomerService, null);
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)

@@ -60,13 +60,12 @@ namespace quavelix.Droid.Fragments
         /// <inheritdoc />
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = base.OnCreateView(inflater, container, savedInstanceState);
+            base.OnCreateView(inflater, container, savedInstanceState);
             // Each view is a new layout, so the WebView cached from an earlier one is dropped.
             _localWebView = null;
             // Inflated without a parent, so layout parameters from the container are not applied
             // to the root view.
-            View rootView = inflater.Inflate(Resource.Layout.Fragment_Map, null);
-            return rootView;
+            return inflater.Inflate(Resource.Layout.Fragment_Map, null);
         }
 
         /// <inheritdoc />

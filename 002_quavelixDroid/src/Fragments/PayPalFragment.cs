@@ -34,9 +34,8 @@ namespace quavelix.Droid.Fragments
         /// <inheritdoc />
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = base.OnCreateView(inflater, container, savedInstanceState);
-            var rootView = inflater.Inflate(Resource.Layout.Fragment_Payment_Paypal, null);
-            return rootView;
+            base.OnCreateView(inflater, container, savedInstanceState);
+            return inflater.Inflate(Resource.Layout.Fragment_Payment_Paypal, null);
         }
 
         /// <inheritdoc />

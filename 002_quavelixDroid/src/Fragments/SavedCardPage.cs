@@ -153,8 +153,7 @@ namespace quavelix.Droid.Fragments
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            int gid = item.GroupId;
-            switch (gid)
+            switch (item.GroupId)
             {
                 case 0:
                     this.GetMain().GotoUserSavedCards();

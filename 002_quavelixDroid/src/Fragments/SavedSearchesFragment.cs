@@ -163,10 +163,10 @@ namespace quavelix.Droid.Fragments
             {
                 // Fires only when the last row is visible and more than 10 rows are loaded, so a
                 // short first page never asks for more.
-                var isLastPage = args.FirstVisibleItem + args.VisibleItemCount >= args.TotalItemCount && args.TotalItemCount > 10;
+                var endContent = args.FirstVisibleItem + args.VisibleItemCount >= args.TotalItemCount && args.TotalItemCount > 10;
                 // _isLoading stops repeated scroll events from starting overlapping requests, and
                 // isEmptyResult stops paging once a page comes back empty.
-                if (isLastPage && _isLoading == false && isEmptyResult == false)
+                if (endContent && _isLoading == false && isEmptyResult == false)
                 {
                     _isLoading = true;
                     TaskExt.RunSafe(() => Search(_Page));
@@ -265,9 +265,9 @@ namespace quavelix.Droid.Fragments
 
                     settings.Selected = SelectedId.GetValueOrDefault();
 
-                    settings.OnSelect = (watchId) =>
+                    settings.OnSelect = (search) =>
                     {
-                        SelectedId = watchId?.Id;
+                        SelectedId = search?.Id;
 
                         this.RunOnUi(() => this.GetMain().InvalidateOptionsMenu());
 
@@ -324,13 +324,12 @@ namespace quavelix.Droid.Fragments
                         AdsSwipeRefreshLayout.Refreshing = false;
                 }
 
-                // Despite the name this is true when the adapter holds rows, so the list is shown
-                // and the empty view hidden.
-                var isResultEmpty = _AdListViewAdapter.Count > 0;
+                // With rows in the adapter the list is shown and the empty view hidden.
+                var hasItems = _AdListViewAdapter.Count > 0;
 
-                NoResultsSwipeRefreshLayout.Visibility = isResultEmpty ? ViewStates.Gone : ViewStates.Visible;
+                NoResultsSwipeRefreshLayout.Visibility = hasItems ? ViewStates.Gone : ViewStates.Visible;
 
-                AdsSwipeRefreshLayout.Visibility = isResultEmpty ? ViewStates.Visible : ViewStates.Gone;
+                AdsSwipeRefreshLayout.Visibility = hasItems ? ViewStates.Visible : ViewStates.Gone;
 
 
                 // Scroll to the top only on a fresh first page so that appended pages keep the

@@ -155,16 +155,16 @@ namespace quavelix.Droid.Fragments
             pdfOpenintent.SetDataAndType(uri, "application/pdf");
             pdfOpenintent.SetFlags(pdfOpenintent.Flags | ActivityFlags.ClearTop | ActivityFlags.NewDocument | ActivityFlags.NewTask);
 
-            var canResolveActivity = pdfOpenintent.ResolveActivity(Activity.PackageManager);
+            var appToOpenPdf = pdfOpenintent.ResolveActivity(Activity.PackageManager);
 
             // Falls back to a generic type when no app claims application/pdf.
-            if (canResolveActivity == null)
+            if (appToOpenPdf == null)
             {
                 pdfOpenintent.SetDataAndType(uri, "application/*");
-                canResolveActivity = pdfOpenintent.ResolveActivity(Activity.PackageManager);
+                appToOpenPdf = pdfOpenintent.ResolveActivity(Activity.PackageManager);
             }
 
-            if (canResolveActivity != null)
+            if (appToOpenPdf != null)
                 try
                 {
                     StartActivityForResult(pdfOpenintent, 0);
@@ -196,7 +196,7 @@ namespace quavelix.Droid.Fragments
                 {
                     await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Storage).ConfigureAwait(false);
 
-                    var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage)
+                    await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage)
                                                         .ConfigureAwait(false);
                 }
             }

@@ -25,7 +25,7 @@ namespace quavelix.Droid.Fragments
         TextView _cardListlabel;
         List<CardViewModel> _cards;
         public LinearLayout AdsSwipeRefreshLayout { get; private set; }
-        public LinearLayout NoResultsSwipeRefreshLayout { get; private set; }
+        public LinearLayout NoResultsLayout { get; private set; }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
@@ -79,7 +79,7 @@ namespace quavelix.Droid.Fragments
         public void BindView()
         {
 
-            NoResultsSwipeRefreshLayout = _rootView.FindViewById<LinearLayout>(Resource.Id.cardsNoResultsLayout);
+            NoResultsLayout = _rootView.FindViewById<LinearLayout>(Resource.Id.cardsNoResultsLayout);
             _cardsListView = _rootView.FindViewById<ListView>(Resource.Id.cardsListView);
             _cardListlabel = _rootView.FindViewById<TextView>(Resource.Id.cardList_label);
 
@@ -89,7 +89,7 @@ namespace quavelix.Droid.Fragments
                 this.RunOnUi(() => {
                     _cardListlabel.Visibility = ViewStates.Invisible;
                     _cardsListView.Visibility = ViewStates.Invisible;
-                    NoResultsSwipeRefreshLayout.Visibility = ViewStates.Visible;
+                    NoResultsLayout.Visibility = ViewStates.Visible;
                 });
             }
             else

@@ -272,7 +272,6 @@ namespace quavelix.Droid.Fragments
         public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
         {
             inflater.Inflate(Resource.Menu.user_settings, menu);
-            var picMenuLogout = menu.FindItem(Resource.Id.action_logout);
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

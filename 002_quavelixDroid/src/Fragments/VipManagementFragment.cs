@@ -70,14 +70,14 @@ namespace quavelix.Droid.Fragments
 
         async Task LoadData()
         {
-            var userDefautCard = await new GetDefaultCardByAdvertiserIdQuery
+            var defaultCardResult = await new GetDefaultCardByAdvertiserIdQuery
             {
                 CurrentAdvertiserId = PazarSettings.AdvertiserId
             }.Execute().ConfigureAwait(false);
 
-            if (userDefautCard.Success)
+            if (defaultCardResult.Success)
             {
-                _defaultCard = userDefautCard.Data;
+                _defaultCard = defaultCardResult.Data;
             }
 
             var vipInfoResult = await new GetVipRecurrentPayInfoQuery
@@ -124,7 +124,7 @@ namespace quavelix.Droid.Fragments
                 _saveVipManagenentBtn.Text = Strings.SaveLabel;
                 _expandable_text.Text = Strings.VIPDesctiptionText;
                 // A null card list is passed to the adapter unchanged when the cards query fails.
-                SetCardSpinnertAdapter(ref _cardSelectSpinner, _userSavedCards);
+                SetCardSpinnerAdapter(_cardSelectSpinner, _userSavedCards);
 
             });
 
@@ -137,7 +137,7 @@ namespace quavelix.Droid.Fragments
              };
         }
 
-        void SetCardSpinnertAdapter(ref Spinner spinner, List<CardViewModel> data)
+        void SetCardSpinnerAdapter(Spinner spinner, List<CardViewModel> data)
         {
             adapter = new CardSpinnerAdaper(Activity, data);
             spinner.Adapter = adapter;

@@ -32,12 +32,12 @@ namespace quavelix.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var res = base.OnCreateView(inflater, container, savedInstanceState);
+            base.OnCreateView(inflater, container, savedInstanceState);
 
-            View _view = inflater.Inflate(Resource.Layout.WebFragmentLayout, null);
+            View rootView = inflater.Inflate(Resource.Layout.WebFragmentLayout, null);
             // A view recreated from the back stack has a new WebView; the old one is detached.
             _localWebView = null;
-            return _view;
+            return rootView;
         }
 
         public override void OnViewCreated(View view, Bundle savedInstanceState)
