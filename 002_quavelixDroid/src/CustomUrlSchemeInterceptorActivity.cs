@@ -6,7 +6,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using Android.Content;
-using Xamarin.Auth;
 using Pazar.Business.OAuth;
 
 namespace quavelix.Droid

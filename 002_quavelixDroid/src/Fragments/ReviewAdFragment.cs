@@ -20,7 +20,6 @@ using quavelix.Data.Services.SaveCardService;
 using quavelix.Data.Shared;
 using quavelix.Droid.Dialogs;
 using quavelix.Droid.Extensions;
-using Droid.Helper;
 
 namespace quavelix.Droid.Fragments
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using Android.Content;
 using Android.Graphics.Drawables;
@@ -17,7 +16,6 @@ using ObjectExt = quavelix.Data.Extensions.ObjectExtensions;
 using quavelix.Data.SharedModels;
 using quavelix.Data.Queries;
 using quavelix.Droid.Extensions;
-using System.Threading;
 
 namespace quavelix.Droid.Helpers
 {
