@@ -71,6 +71,13 @@ namespace quavelix.Tests
             var payment = s.Device.Screen();
             Assert.Contains("pricetopay  TextView  \"900 ALL\"", payment);
             Assert.Contains("[ ] Saved card", payment);
+            // PayPal: the PayPal page declines, and the choice of payment shows again.
+            s.Device.Tap("#" + (int)AdPaymentType.PayPal);
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            var paypal = s.Device.Screen();
+            Assert.Contains("toast: Payment failed.", paypal);
+            Assert.Contains("pricetopay  TextView  \"900 ALL\"", paypal);
 
             Open(s, "Add funds");
             s.Device.Tap("gotopayment");

@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
 using quavelix.Data.Bindings;
+using quavelix.Data.Queries;
+using quavelix.Data.Res;
 using quavelix.Data.Shared;
 using quavelix.Server.State;
 using Xunit;
@@ -119,10 +121,20 @@ namespace quavelix.Tests
             lock (s.Server.State.Sync)
                 Assert.NotNull(s.Server.State.FindAd(900));
 
+            // The ad's details answer late, as over a network: after the pages that asked again on
+            // the way home are detached, which then do not report the removed ad's 404.
+            s.Server.Handlers.QueryAsync<GetAdIndexQuery, GetAdIndexQuery.AdDetailContainer>(async (context, query) =>
+            {
+                await Task.Delay(1000);
+                lock (s.Server.State.Sync)
+                    return Server.Handlers.Ads.AdIndex(context, query);
+            });
             s.Device.Type("listingPassword", "ana123");
             s.Device.Tap("btnNext");
             s.Device.Wait();
-            Assert.Contains("toast: Your ad has been removed.", s.Device.Screen());
+            var removed = s.Device.Screen();
+            Assert.Contains("toast: Your ad has been removed.", removed);
+            Assert.DoesNotContain(Strings.Error_Unknown, removed);
             lock (s.Server.State.Sync)
                 Assert.Null(s.Server.State.FindAd(900));
 

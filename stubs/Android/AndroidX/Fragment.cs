@@ -155,6 +155,8 @@ namespace AndroidX.Fragment.App
                 OnDetach();
                 State = Initializing;
                 Activity?.InvalidateOptionsMenu();
+                // A detached fragment has no activity.
+                Activity = null;
             }
         }
 

@@ -35,9 +35,12 @@ namespace quavelix.Server.Handlers
                 Enum.TryParse<SMSType>(context.State.Setting("SMSPaymentType"), out var type) ? type : SMSType.Fortumo);
             registry.Query<GetDisplayPriceWithTaxQuery, string>(DisplayPriceWithTax);
             registry.Query<GetAdForConfirmQuery, GetAdForConfirmQuery.Response>(AdForConfirm);
+            // The VIP screen sends no payment and no plan: a new unpaid VIP payment without an amount.
             registry.Command<AppCreatePayPalPaymentCommand, string>((context, command) =>
                 context.SiteUrl + context.UrlLocale + "Registration/PayPal/Start/"
-                + UnpaidPayment(context, command.PaymentId, nameof(command.PaymentId)).Id.ToString(CultureInfo.InvariantCulture));
+                + (command.Reason == PaymentReason.Vip && command.PaymentId == 0
+                    ? NewPayment(context.State, 0, context.RequireAdvertiser().Id, PaymentReason.Vip, AdPaymentType.PayPal, 0)
+                    : UnpaidPayment(context, command.PaymentId, nameof(command.PaymentId))).Id.ToString(CultureInfo.InvariantCulture));
             registry.Command<CreateBankTransferInvoiceCommand, long?>(CreateBankTransferInvoice);
         }
 
