@@ -299,6 +299,7 @@ namespace quavelix.Droid.Fragments
                 // hiding the progress.
                 paymentDialog.OnComplete += async (password, type) =>
                 {
+                    var main = this.GetMain();
                     this.RunOnUi(() => { this.GetMain().HideSoftInput(); });
 
                     this.GetMain().ShowProgressSubmitting();
@@ -407,7 +408,7 @@ namespace quavelix.Droid.Fragments
                     }
                     finally
                     {
-                        this.GetMain().HideProgress();
+                        main.HideProgress();
                     }
 
                     return true;
