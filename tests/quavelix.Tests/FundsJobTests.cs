@@ -78,6 +78,14 @@ namespace quavelix.Tests
             var paypal = s.Device.Screen();
             Assert.Contains("toast: Payment failed.", paypal);
             Assert.Contains("pricetopay  TextView  \"900 ALL\"", paypal);
+            // Bank transfer: the VIP screen that the back stack re-creates is replaced before its plans load.
+            s.Device.Tap("#" + (int)AdPaymentType.BankTransfer);
+            s.Device.Tap("buttonGoToPay");
+            s.Device.Wait();
+            var bank = s.Device.Screen();
+            Assert.Contains("title: Invoice created", bank);
+            Assert.DoesNotContain("progress_overlay", bank);
+            Assert.DoesNotContain("crashlytics", bank);
 
             Open(s, "Add funds");
             s.Device.Tap("gotopayment");
@@ -89,6 +97,11 @@ namespace quavelix.Tests
             var text = File.ReadAllText(pdf);
             Assert.StartsWith("%PDF", text);
             Assert.Contains("(250 ALL)", text);
+            // The menu's Add funds over the invoices list: the Add funds screen that it re-creates throws nothing.
+            Open(s, "Add funds");
+            Assert.DoesNotContain("crashlytics", s.Device.Screen());
+            s.Device.Tap("gotopayment");
+            s.Device.Wait();
 
             // A card top-up on the approving card page: an unpaid ad payment has the invoice's number.
             var adPayment = new Payment { Id = invoice.Id + 1, AdId = 126, AdvertiserId = 1, PaymentType = AdPaymentType.Card, Amount = 200 };

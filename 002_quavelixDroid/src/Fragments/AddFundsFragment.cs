@@ -82,7 +82,8 @@ namespace quavelix.Droid.Fragments
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            this.GetMain().ShowProgressLoading();
+            var main = this.GetMain();
+            main.ShowProgressLoading();
 
             // After ConfigureAwait(false) the rest may run off the UI thread, which is why later
             // view changes are wrapped in RunOnUi.
@@ -90,7 +91,7 @@ namespace quavelix.Droid.Fragments
             BindView();
             isFirstLoad = false;
 
-            this.GetMain().HideProgress();
+            main.HideProgress();
         }
 
         /// <summary>

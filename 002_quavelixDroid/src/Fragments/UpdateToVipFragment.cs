@@ -52,9 +52,10 @@ namespace quavelix.Droid.Fragments
         {
             base.OnViewCreated(view, savedInstanceState);
             _vipMonthPaymentService = new VipMonthPaymentService();
-            this.GetMain().ShowProgressLoading();
+            var main = this.GetMain();
+            main.ShowProgressLoading();
             await BindView();
-            this.GetMain().HideProgress();
+            main.HideProgress();
         }
 
 
